@@ -1,0 +1,13 @@
+using Models = ComtradeService.Models;
+using System.Collections.Generic;
+
+namespace ComtradeService.Interfaces
+{
+    public interface IComtradeRepository
+    {
+        List<ITerminal> GetTerminals();
+        List<IComtradeRecord> ListRecords(ITerminal terminal, Models.ComtradeRecordType type);
+        void LoadRecord(IComtradeRecord record);
+        string GetPath();
+    }
+}

@@ -1,0 +1,9 @@
+namespace ComtradeService.Interfaces
+{
+    public interface ITerminal
+    {
+        string StationName { get; set; }
+        string RecordingDeviceIdentifier { get; set; }
+        string ToString();
+    }
+}

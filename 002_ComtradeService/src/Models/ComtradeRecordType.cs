@@ -1,0 +1,30 @@
+namespace ComtradeService.Models
+{ 
+    public enum ComtradeRecordType
+    {
+        TravelingWave,
+        WaveForm,
+        SteadyState,
+        Disturbance,
+        DisturbanceContinuous,
+        Syncrophasors,
+        FaultContinuous,
+        AverageSeries,
+        FlickerPlt,
+        FlickerPst,
+        SequenceOfEvents,
+        OddHarmonicsP01,
+        OddHarmonicsP10,
+        OddHarmonicsP50,
+        OddHarmonicsP90,
+        OddHarmonicsP95,
+        OddHarmonicsP99,
+        EvenHarmonicsP01,
+        EvenHarmonicsP10,
+        EvenHarmonicsP50,
+        EvenHarmonicsP90,
+        EvenHarmonicsP95,
+        EvenHarmonicsP99,
+        Invalid
+    }
+}

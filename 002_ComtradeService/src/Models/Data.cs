@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace ComtradeService.Models
+{
+    public class Data
+    {
+        public List<DataSampleRecord> DataSampleRecords;
+    }
+}

@@ -1,0 +1,8 @@
+namespace ComtradeService.Models
+{
+    public enum DataType
+    {
+        BINARY,
+        ASCII
+    }
+}

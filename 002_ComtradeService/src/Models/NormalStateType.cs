@@ -1,0 +1,8 @@
+namespace ComtradeService.Models
+{
+    public enum NormalStateType
+    {
+        High = 1,
+        Low = 0 
+    }
+}

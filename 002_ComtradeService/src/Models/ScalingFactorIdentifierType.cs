@@ -1,0 +1,8 @@
+namespace ComtradeService.Models
+{
+    public enum ScalingFactorIdentifierType
+    {
+        Primary,
+        Secondary
+    }
+}

@@ -1,0 +1,229 @@
+using System;
+using System.IO;
+using Interfaces = ComtradeService.Interfaces;
+using Models = ComtradeService.Models;
+using Readers = ComtradeService.Readers;
+using Exceptions = ComtradeService.Exceptions;
+
+namespace ComtradeService.Readers
+{
+    public class ComtradeFileReader : Interfaces.IFileReader
+    {
+        private const string _CONFIGURATION_FILE_EXTENSION = ".cfg";
+        private const string _INFORMATION_FILE_EXTENSION = ".inf";
+        private const string _HEADER_FILE_EXTENSION = ".hdr";
+        private const string _DATA_FILE_EXTENSION = ".dat";
+        private Models.Comname _comname;
+        private FileInfo _file;
+        private DirectoryInfo _directory;
+        
+        private Interfaces.IComtradeRecord _record;
+        
+        public ComtradeFileReader(Interfaces.IComtradeRecord record)
+        {
+            _record = record;
+        }
+
+        public void Read(string fileName, string comtradeRecordType = null)
+        {
+            _file = new FileInfo(fileName);
+            _directory = Archiver.Extractor.ExtractToTempDirectory(_file, true);
+            try
+            {
+                LoadComname();
+                LoadComtradeRecordType();
+                LoadConfiguration();
+                LoadData();
+                LoadInformation();
+                LoadHeader();
+            } finally
+            {
+                DeleteTemporaryFiles();
+            }
+        }
+
+        private void LoadComname()
+        {
+            _comname = new Models.Comname();
+            Interfaces.IFileReader reader = new Readers.ComnameReader(_comname);
+            
+            reader.Read(_file.Name);
+            
+            _record.StartDate = _comname.StartDate;
+            _record.StartTime = _comname.StartTime;
+        }
+
+        private void LoadComtradeRecordType()
+        {
+            Models.ComtradeRecordType type = Models.ComtradeRecordType.Invalid;
+            switch(_comname.Type)
+            {
+                case "tw":
+                    type = Models.ComtradeRecordType.TravelingWave;
+                    break;
+                case "fault":
+                    type = Models.ComtradeRecordType.WaveForm;
+                    break;
+                case "faultcontinuous":
+                    type = Models.ComtradeRecordType.FaultContinuous;
+                    break;
+                case "disturbance":
+                    type = Models.ComtradeRecordType.Disturbance;
+                    break;
+                case "steadystate":
+                    type = Models.ComtradeRecordType.SteadyState;
+                    break;
+                case "syncrophasors":
+                    type = Models.ComtradeRecordType.Syncrophasors;
+                    break;
+                case "soe":
+                    type = Models.ComtradeRecordType.SequenceOfEvents;
+                    break;
+                case "avgs":
+                    type = Models.ComtradeRecordType.AverageSeries;
+                    break;
+                case "pst":
+                    type = Models.ComtradeRecordType.FlickerPst;
+                    break;
+                case "plt":
+                    type = Models.ComtradeRecordType.FlickerPlt;
+                    break;
+                case "oharmp01":
+                    type = Models.ComtradeRecordType.OddHarmonicsP01;
+                    break;
+                case "oharmp10":
+                    type = Models.ComtradeRecordType.OddHarmonicsP10;
+                    break;
+                case "oharmp50":
+                    type = Models.ComtradeRecordType.OddHarmonicsP50;
+                    break;
+                case "oharmp90":
+                    type = Models.ComtradeRecordType.OddHarmonicsP90;
+                    break;
+                case "oharmp95":
+                    type = Models.ComtradeRecordType.OddHarmonicsP95;
+                    break;
+                 case "oharmp99":
+                    type = Models.ComtradeRecordType.OddHarmonicsP99;
+                    break;
+                 case "eharmp01":
+                    type = Models.ComtradeRecordType.EvenHarmonicsP01;
+                    break;
+                case "eharmp10":
+                    type = Models.ComtradeRecordType.EvenHarmonicsP10;
+                    break;
+                case "eharmp50":
+                    type = Models.ComtradeRecordType.EvenHarmonicsP50;
+                    break;
+                case "eharmp90":
+                    type = Models.ComtradeRecordType.EvenHarmonicsP90;
+                    break;
+                case "eharmp95":
+                    type = Models.ComtradeRecordType.EvenHarmonicsP95;
+                    break;
+                case "eharmp99":
+                    type = Models.ComtradeRecordType.EvenHarmonicsP99;
+                    break;
+            }
+            
+            _record.Type = type;
+        }
+
+        private void DeleteTemporaryFiles()
+        {
+            if (_directory.Exists)
+                Directory.Delete(_directory.FullName, true);
+        }
+
+        private void LoadConfiguration()
+        {
+            _record.Configuration = new Models.Configuration();
+            var reader = new ConfigurationFileReader(_record.Configuration);
+            
+            try
+            {
+                Read(reader, _CONFIGURATION_FILE_EXTENSION);
+            } catch(Exception e) 
+            {
+                if (e is FileNotFoundException || e is DirectoryNotFoundException) {
+                    try 
+                    {
+                        string comnameWithoutDuration = _comname.ToStringWithoutDuration();
+                        Read(reader, _CONFIGURATION_FILE_EXTENSION, comnameWithoutDuration);
+                    } catch
+                    {
+                        throw new Exceptions.ConfigurationNotFoundException();
+                    }
+                }
+            }
+        }
+
+        private void LoadData()
+        {
+            _record.Data = new Models.Data();
+            Interfaces.IFileReader reader;
+            
+            if (_record.Configuration.DataType == Models.DataType.BINARY)
+                reader = new BinaryDataFileReader(_record.Data, _record.Configuration.AnalogInputChannels, _record.Configuration.DigitalInputChannels);
+            else
+                reader = new AsciiDataFileReader(_record.Data, _record.Configuration.AnalogInputChannels, _record.Configuration.DigitalInputChannels);
+
+            try
+            {
+                Read(reader, _DATA_FILE_EXTENSION);
+            } catch(Exception e) 
+            {
+                if (e is FileNotFoundException || e is DirectoryNotFoundException) {
+                    try 
+                    {
+                        string comnameWithoutDuration = _comname.ToStringWithoutDuration();
+                        Read(reader, _DATA_FILE_EXTENSION, comnameWithoutDuration);
+                    } 
+                    catch {
+                        throw new Exceptions.ConfigurationNotFoundException();
+                    }
+                }
+            }
+        }
+
+        private void LoadInformation()
+        {
+            _record.Information = new Models.Information();
+            var reader = new InformationFileReader(_record.Information);
+            try
+            {
+                Read(reader, _INFORMATION_FILE_EXTENSION);
+            } catch (FileNotFoundException)
+            {
+                _record.Information = null;
+            }
+        }
+
+        private void LoadHeader()
+        {
+            _record.Header = new Models.Header();
+            var reader = new HeaderFileReader(_record.Header);
+
+            try
+            {
+                Read(reader, _HEADER_FILE_EXTENSION);
+            } catch (FileNotFoundException)
+            {
+                _record.Header = null;
+            }
+        }
+
+        private void Read(Interfaces.IFileReader reader, string extension)
+        {
+            string filename = Path.Combine(_directory.FullName, $"{_comname}{extension}");
+            reader.Read(filename);
+        }
+
+        private void Read(Interfaces.IFileReader reader, string extension, string comname)
+        {
+            string filename = Path.Combine(_directory.FullName, comname + extension);
+            reader.Read(filename);
+        }
+
+    }
+}

@@ -1,0 +1,8 @@
+namespace FaultLocator.Enums
+{
+    public enum EnumWaveletType
+    {
+        DB3,
+        SPLINE
+    }
+}

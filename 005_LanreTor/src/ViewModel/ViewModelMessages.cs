@@ -1,0 +1,11 @@
+namespace LanreTor.ViewModel
+{
+    public enum ViewModelMessages
+    {
+        CloseAll,
+        DeviceDisconnected,
+        DeviceConnected,
+        UpdateIdentification,
+        LanguageChanged
+    }
+}

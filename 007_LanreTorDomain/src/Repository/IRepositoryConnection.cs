@@ -1,0 +1,8 @@
+namespace LanreTor.Domain.Repository
+{
+    public interface IRepositoryConnection
+    {
+        string ConnectionString { get; set; }  
+
+    }
+}

@@ -1,0 +1,60 @@
+using LanreTor.Domain.Model;
+using LanreTor.Domain.Model.Equipment;
+using LanreTor.Domain.Repository;
+using NLog;
+using System.Collections.Generic;
+using System.Linq;
+using System.Data;
+
+namespace LanreTor.Domain.Service
+{
+    public class Populate
+    {
+        private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
+
+        public static DataTable PopulateDataTableEquipment(IEquipmentRepository equipmentRepository)
+        {
+            Logger.Debug("Populating RPV list.");
+            var dataTable = equipmentRepository.GetDataTableEquipmentAndInstallation();
+            return dataTable;
+        }
+
+        public static List<Download> PopulateDownloadList(List<Equipment> equipmentList,
+            EquipmentPoolManagerConfig equipmentPoolManagerConfig, MailConfig mailConfig,
+            int comtradeTime)
+        {
+            var downloadList = new List<Download>();
+            downloadList.Clear();
+
+            foreach (var equipment in equipmentList.ToList())
+            {
+                equipment.Limit = equipmentPoolManagerConfig.WebServiceLimit;
+                equipment.RowsLimit = equipmentPoolManagerConfig.SqlLimit;
+                equipment.MailConfig = mailConfig;
+                downloadList.Add(equipment.Download);
+            }
+            return downloadList;
+        }
+
+        public static List<Contact> PopulateContacts(IContactRepository contactRepository)
+        {
+            Logger.Debug("Populating Contacts list.");
+            List<Contact> contacts = contactRepository.GetList();
+
+            return contacts;
+        }
+
+        public static List<Installation> PopulateInstallation(IInstallationRepository installationRepository)
+        {
+            Logger.Debug("Populating Substations list.");
+            var installations =  installationRepository.GetList();
+            return installations;
+        }
+
+        public static List<ContactInstallation> PopulateContactInstallation(IContactInstallationRepository contactInstallationRepository)
+        {
+            Logger.Debug("Populating Contact Installation list.");
+            return contactInstallationRepository.GetList();
+        }
+    }
+}

@@ -1,0 +1,100 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using LanreTor.Domain.Enum;
+using LanreTor.Domain.Model.Comtrade;
+using LanreTor.Domain.Repository;
+using Timestamp;
+
+namespace LanreTor.Domain.Service
+{
+    public class RecordFinder
+    {
+        private DateTime AddMinuteToTimestamp(string utcTimestamp, int minutes)
+        {
+            var dotIndex = utcTimestamp.IndexOf(".", StringComparison.Ordinal);
+            var dt = DateTime.UtcNow;
+            DateTime.TryParse(utcTimestamp.Substring(0, dotIndex), out dt);
+            return dt.AddMinutes(minutes);
+        }
+
+        public Comtrade MatchRecord(IComtradeRepository comtradeRepository, Comtrade sourceRecord,
+            AvailableTypes targetRecordType, int equipmentId, long differenceLimit)
+        {
+            var records = MatchFaultRecordList(comtradeRepository, sourceRecord, targetRecordType, equipmentId, 
+                differenceLimit);
+            
+            if(records.Count == 0)
+            {
+                return null;
+            }
+            
+            return records.First();
+        }
+
+        public List<Comtrade> MatchTwRecordList(IComtradeRepository comtradeRepository, Comtrade sourceRecord,
+            AvailableTypes targetRecordType, string terminal, long differenceLimit)
+        {
+            bool isTravelingWaveType = targetRecordType == AvailableTypes.TravelingWave1 || targetRecordType == AvailableTypes.TravelingWave2;
+            
+            string[] terminalStringSplit = terminal.Split(',');
+            
+            if(!isTravelingWaveType || sourceRecord == null || terminalStringSplit.Count() < 3)
+            {
+                return new List<Comtrade>();
+            }
+            
+            DateTime minimumDateRecord = AddMinuteToTimestamp(sourceRecord.TriggerUtc, -1);
+            DateTime maximumDateRecord = AddMinuteToTimestamp(sourceRecord.TriggerUtc, +1);
+
+            var recordList = comtradeRepository.GetTravelingWaveRecords(terminalStringSplit[2],
+                minimumDateRecord, maximumDateRecord);
+                
+            return MatchRecordList(sourceRecord, recordList, differenceLimit);
+        }
+
+        public List<Comtrade> MatchFaultRecordList(IComtradeRepository comtradeRepository, Comtrade sourceRecord,
+            AvailableTypes targetRecordType, int equipmentId, long differenceLimit)
+        {
+            bool isFaultRecordType = targetRecordType == AvailableTypes.Fault || targetRecordType == AvailableTypes.WaveForm;
+            
+            if(!isFaultRecordType || sourceRecord == null)
+            {
+                return new List<Comtrade>();
+            }
+
+            DateTime minimumDateRecord = AddMinuteToTimestamp(sourceRecord.TriggerUtc, -1);
+            DateTime maximumDateRecord = AddMinuteToTimestamp(sourceRecord.TriggerUtc, +1);
+         
+            var recordList= comtradeRepository.GetFaultRecords(equipmentId, minimumDateRecord, maximumDateRecord);
+
+            return MatchRecordList(sourceRecord, recordList, differenceLimit);
+        }
+        
+        private List<Comtrade> MatchRecordList(Comtrade sourceRecord, List<Comtrade> recordsToCompare, long differenceLimit)
+        {
+            List<Comtrade> possibleMatches = new List<Comtrade>();
+            if(sourceRecord == null || recordsToCompare == null)
+            {
+                return possibleMatches;
+            }
+            
+            foreach (var record in recordsToCompare.ToList())
+            {
+                if(Math.Abs(DifferenceNanoseconds(sourceRecord.TriggerUtc, record.TriggerUtc)) <= differenceLimit)
+                {
+                    possibleMatches.Add(record);
+                }
+            }
+            
+            return possibleMatches.OrderBy(record => Math.Abs(DifferenceNanoseconds(sourceRecord.TriggerUtc, record.TriggerUtc))).ToList();
+        }
+        
+        private double DifferenceNanoseconds(string timestamp1, string timestamp2)
+        {
+            NanoDateTime nano1 = new NanoDateTime(timestamp1, true);
+            NanoDateTime nano2 = new NanoDateTime(timestamp2, true);
+            return nano1.DifferenceInNanoseconds(nano2);
+        }
+    }
+}
