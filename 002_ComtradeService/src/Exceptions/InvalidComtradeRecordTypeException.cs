@@ -5,7 +5,6 @@
 namespace ComtradeService.Exceptions
 {
     using System;
-    using ComtradeService.Utils;
     public class InvalidComtradeRecordTypeException : Exception
     {
         public string Type { get; private set; }

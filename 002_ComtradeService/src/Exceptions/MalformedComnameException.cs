@@ -3,7 +3,6 @@
  * InvalidComnameExceptionMessage resource with Name.
  */
 using ComtradeService.Exceptions;
-using ComtradeService.Utils;
 
 namespace ComtradeService.Exceptions
 {
