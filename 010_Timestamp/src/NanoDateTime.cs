@@ -3,12 +3,15 @@
  * one second. The ordering operators all go through operator -, which builds a NanoTimeSpan and
  * relies on its AddNanoseconds to carry seconds. Equality instead compares both fields directly.
  * The Add* methods return new values; milliseconds and microseconds are converted to nanoseconds
- * and split into whole seconds plus a remainder. The string constructor parses the date with
- * DateTime.TryParse, converts it to UTC and reads the fraction digits separately through
- * ObtainNanosecondsFromTimestamp.
+ * and split into whole seconds plus a remainder. The string constructors cut the fraction out of the
+ * text, parse the rest with DateTimeOffset.TryParse (to UTC, or the clock time as written) and read
+ * the fraction digits separately through ObtainNanosecondsFromTimestamp, so Datetime keeps whole
+ * seconds.
  */
 using System;
+using System.Globalization;
 using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
 
 namespace Timestamp
 {
@@ -25,6 +28,8 @@ namespace Timestamp
         /// with zeros to this length.
         /// </summary>
         public const int NANOSECONDS_MAXIMUM_STRING_LENGTH = 9;
+        // The first '.' and the digits right after it.
+        private static readonly Regex Fraction = new Regex(@"\.(\d*)");
 
         // There is no need to create a new instance. They are readonly. 
         public static readonly NanoDateTime MinValue = new NanoDateTime(DateTime.MinValue, 0.0);
@@ -170,10 +175,21 @@ namespace Timestamp
         /// <summary>
         /// Nanoseconds are read from the raw string text rather than from the parsed DateTime.
         /// </summary>
-        public NanoDateTime(String timestamp)
+        public NanoDateTime(String timestamp) : this(timestamp, true)
         {
-            DateTime.TryParse(timestamp, out Datetime);
-            Datetime = Datetime.ToUniversalTime();
+        }
+
+        /// <summary>
+        /// With toUtc the instant is turned to UTC, a text without offset being taken as local time;
+        /// otherwise the clock time is kept as written, whatever the offset. The fraction is cut out
+        /// before parsing, as DateTime would round it to 7 digits and could carry into the next second.
+        /// </summary>
+        public NanoDateTime(String timestamp, bool toUtc)
+        {
+            DateTimeOffset parsed;
+            DateTimeOffset.TryParse(Fraction.Replace(timestamp, "", 1), CultureInfo.CurrentCulture,
+                toUtc ? DateTimeStyles.None : DateTimeStyles.AssumeUniversal, out parsed);
+            Datetime = toUtc ? parsed.UtcDateTime : parsed.DateTime;
             Nanoseconds = ObtainNanosecondsFromTimestamp(timestamp);
         }
 
@@ -185,8 +201,19 @@ namespace Timestamp
 
         public override string ToString()
         {
-            // The nanosecond field is zero-padded to nine digits, so 5 prints as "000000005".
-            return Datetime.ToString() + "." + Nanoseconds.ToString("000000000");
+            // Culture-independent, with "Z" or the offset when Datetime is UTC or local, so the
+            // string constructor with toUtc reads back the same instant.
+            return ToSortableDateTimeString(false) + Datetime.ToString("%K", CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// "yyyy-MM-ddTHH:mm:ss." plus the nanosecond field zero-padded to nine digits, so 5 prints as
+        /// "000000005". With toUtc the time is turned to UTC and marked with "Z".
+        /// </summary>
+        public string ToSortableDateTimeString(bool toUtc)
+        {
+            var datetime = toUtc ? Datetime.ToUniversalTime() : Datetime;
+            return datetime.ToString("s") + "." + Nanoseconds.ToString("000000000", CultureInfo.InvariantCulture) + (toUtc ? "Z" : "");
         }
         /// <summary>
         /// Letters i, u and n are not DateTime format specifiers, so they pass through
@@ -309,20 +336,13 @@ namespace Timestamp
         }
 
         /// <summary>
-        /// The fraction starts after the first '.' and ends at the first '+' or '-' after it; a '-'
-        /// found takes priority over a '+'. The digits are right-padded to nine, so
-        /// "12:00:00.123+01:00" yields "123", then "123000000", then 123000000.
+        /// The fraction is the run of digits after the first '.', empty when there is no '.' or
+        /// nothing follows it. The digits are right-padded to nine, so "12:00:00.123+01:00" yields
+        /// "123", then "123000000", then 123000000.
         /// </summary>
         public static int ObtainNanosecondsFromTimestamp(string timestamp)
         {
-            var indexFirstSeparator = timestamp.IndexOf(".", StringComparison.Ordinal);
-            var indexPlusChar = timestamp.IndexOf("+", indexFirstSeparator, StringComparison.Ordinal);
-            var indexMinusChar = timestamp.IndexOf("-", indexFirstSeparator, StringComparison.Ordinal);
-
-            var indexEndCounting = indexPlusChar;
-            if (indexMinusChar > 0) indexEndCounting = indexMinusChar;
-
-            var tempString = timestamp.Substring(indexFirstSeparator + 1, indexEndCounting - indexFirstSeparator - 1);
+            var tempString = Fraction.Match(timestamp).Groups[1].Value;
             while(tempString.Length < NANOSECONDS_MAXIMUM_STRING_LENGTH)
                 tempString = tempString + "0";            
 
