@@ -48,7 +48,7 @@ namespace ComtradeService {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Revisão COMTRADE não suportada.
+        ///   Looks up a localized string similar to Revisão COMTRADE não suportada: {0}.
         /// </summary>
         internal static string ComtradeRevisionNotSupportedExceptionMessage {
             get {
@@ -75,7 +75,7 @@ namespace ComtradeService {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Codificação de dados não suportada.
+        ///   Looks up a localized string similar to Codificação de dados não suportada: {0}.
         /// </summary>
         internal static string DataTypeNotSupportedExceptionMessage {
             get {
@@ -102,7 +102,7 @@ namespace ComtradeService {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to O comname fornecido possui tamanho inválido ou está ausente..
+        ///   Looks up a localized string similar to O comname fornecido possui tamanho inválido ou está ausente: {0}..
         /// </summary>
         internal static string InvalidComnameExceptionMessage {
             get {
@@ -111,7 +111,7 @@ namespace ComtradeService {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Tipo de perturbação não identificado. Verifique a configuração..
+        ///   Looks up a localized string similar to Tipo de perturbação não identificado: {0}. Verifique a configuração..
         /// </summary>
         internal static string InvalidComtradeRecordTypeExceptionMessage {
             get {
@@ -120,7 +120,7 @@ namespace ComtradeService {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Arquivo de configuração COMTRADE mal formado na linha {0}: {1}.
+        ///   Looks up a localized string similar to Arquivo de configuração COMTRADE mal formado na linha {0}.
         /// </summary>
         internal static string MalformedComtradeConfigurationExceptionMessage {
             get {

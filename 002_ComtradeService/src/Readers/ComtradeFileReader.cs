@@ -166,7 +166,7 @@ namespace ComtradeService.Readers
             if (_record.Configuration.DataType == Models.DataType.BINARY)
                 reader = new BinaryDataFileReader(_record.Data, _record.Configuration.AnalogInputChannels, _record.Configuration.DigitalInputChannels);
             else
-                reader = new AsciiDataFileReader(_record.Data, _record.Configuration.AnalogInputChannels, _record.Configuration.DigitalInputChannels);
+                reader = new AsciiDataFileReader(_record.Data, _record.Configuration.AnalogInputChannels, _record.Configuration.DigitalInputChannels, _record.Configuration.EndRate);
 
             try
             {
@@ -180,7 +180,7 @@ namespace ComtradeService.Readers
                         Read(reader, _DATA_FILE_EXTENSION, comnameWithoutDuration);
                     } 
                     catch {
-                        throw new Exceptions.ConfigurationNotFoundException();
+                        throw new Exceptions.DataSamplesNotFoundException();
                     }
                 }
             }
