@@ -10,9 +10,8 @@ using MathNet.Numerics.LinearAlgebra;
 using ComtradeService.Interfaces;
 using FaultLocator.Advanced;
 using FaultLocator.Utility;
-using FaultLocator.Utility.Model;
 using FaultLocator.Enums;
-using FaultLocator.Utility.Profiles.Algorithms;
+using FaultLocator.Utility.Algorithms;
 
 namespace FaultLocator.Methods
 {
@@ -342,7 +341,7 @@ namespace FaultLocator.Methods
                 Matrix<double> SNRFac;
                 SNRFac = MathFunctions.Abs(snrmat).PointwiseMultiply(MathFunctions.Pow(SVSNR2));
 
-                double thresholdSNRFac = faultParameters.WaveformFactor * MathFunctions.Max(SNRFac.ToColumnWiseArray());
+                double thresholdSNRFac = faultParameters.WaveformFactor * MathFunctions.Max(SNRFac.ToColumnMajorArray());
                 Vector<double> vecArray = MathFunctions.FindIndexes(SNRFac.Transpose(), thresholdSNRFac, true).PointwiseMultiply(
                                           MathFunctions.FindIndexes(Residual.Transpose(), 5, true)).ColumnSums();
                 return vecArray;

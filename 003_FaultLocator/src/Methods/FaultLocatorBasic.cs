@@ -2,7 +2,6 @@ using ComtradeService.Interfaces;
 using FaultLocator.Utility.Algorithms;
 using FaultLocator.Utility.Profiles;
 using Timestamp;
-using static FaultLocator.Extensions.ComtradeReaderExtension;
 
 namespace FaultLocator.Methods {
 	public class FaultLocatorBasic : FaultLocatorBase<FaultBase>, IFaultLocator {
@@ -41,7 +40,7 @@ namespace FaultLocator.Methods {
 			NanoDateTime timestampFaultSource = this.ObtainNextFaultTimestamp(this.travelingWaveSourceRecord);
 			NanoDateTime timestampFaultTarget = this.ObtainNextFaultTimestamp(this.travelingWaveTargetRecord);
 
-			BasicProfile basicProfile = new BasicProfile(new BasicAlgorithm());
+			BasicProfile basicProfile = new BasicProfile(new BasicAlgorithm(), true);
 
 			this.faults.Add(new FaultBase(
 				timestampFaultSource,

@@ -6,7 +6,7 @@ using Timestamp;
 namespace FaultLocator.Methods {
 	public class FaultLocatorTimestamp : FaultLocatorBase<FaultBase>, IFaultLocator {
 		public FaultLocatorTimestamp(List<NanoDateTime> faultTimestampForSource, List<NanoDateTime> faultTimestampForTarget) {
-			BasicProfile basicProfile = new BasicProfile(new TimestampAlgorithm());
+			BasicProfile basicProfile = new BasicProfile(new TimestampAlgorithm(), true);
 			this.faults = new List<FaultBase>();
 
 			for (int i = 0; i < faultTimestampForSource.Count; i++) {

@@ -55,8 +55,8 @@ namespace FaultLocator.Utility
 			var waveletSpline = new WaveletSplineAlgorithm(Constants.DEFAULT_SPLINE_PERCENTAGE_THRESHOLD,
 						Constants.MIN_WAVELET_ENERGY,
 						Constants.MINIMUM_SIGNAL_WAVELET_PERCENTAGE_ENERGY);
-			var standard = new StandardProfile(correlation);
-			var saturated = new SaturatedProfile(waveletDb3);
+			var standard = new StandardProfile(correlation, Constants.STANDARD_PROFILE_ENABLED);
+			var saturated = new SaturatedProfile(waveletDb3, Constants.SATURATED_PROFILE_ENABLED);
 			var highFrequencyAttenuation = new HighFrequencyAttenuationProfile(highImpedance, true, Constants.SIGNAL_ATTENUATION_THRESHOLD_RATIO);
 			var switchOn = new SwitchOnProfile(waveletSpline, true,
 						Constants.SOTF_DEADBAND_BEFORE_FAULT_SECONDS,

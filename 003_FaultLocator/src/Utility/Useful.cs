@@ -1,6 +1,5 @@
-using ComtradeService.Enums;
+using ComtradeService.Models;
 using ComtradeService.Interfaces;
-using ComtradeService.Records;
 using MathNet.Numerics.LinearAlgebra;
 using System;
 using System.IO;

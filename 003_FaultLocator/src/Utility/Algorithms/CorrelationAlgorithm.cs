@@ -93,11 +93,11 @@ namespace FaultLocator.Utility.Algorithms
                     double val2 = this.MathFunctions.Max(maxTarget.ToArray());
                     if (val1 > val2)
                     {
-                        return dt - ((d.At(0, this.MathFunctions.FirstMax(maxSource.ToArray(), val1)) - pointIndex5Hz - 1) / sampleRate);
+                        return dt - ((d.At(0, this.MathFunctions.FirstMax(maxSource.ToArray(), val1)) - pointIndex5Hz) / sampleRate);
                     }
                     else
                     {
-                        return dt + ((c.At(0, this.MathFunctions.FirstMax(maxTarget.ToArray(), val2)) - pointIndex5Hz - 1) / sampleRate);
+                        return dt + ((c.At(0, this.MathFunctions.FirstMax(maxTarget.ToArray(), val2)) - pointIndex5Hz) / sampleRate);
                     }
                 }
                 return null;

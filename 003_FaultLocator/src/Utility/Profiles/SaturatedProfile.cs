@@ -17,7 +17,7 @@ namespace FaultLocator.Utility.Profiles
         /// </summary>
         public bool IsSaturated(Matrix<double> travelingWaveSourceSection, Matrix<double> travelingWaveTargetSection)
         {
-            double[] allValues = mathFunctions.ConcatenateArrays(travelingWaveSourceSection.ToColumnWiseArray(), travelingWaveTargetSection.ToColumnWiseArray());
+            double[] allValues = mathFunctions.ConcatenateArrays(travelingWaveSourceSection.ToColumnMajorArray(), travelingWaveTargetSection.ToColumnMajorArray());
             return mathFunctions.Max(mathFunctions.Abs(allValues)) > 0.9921875;
         }
     }

@@ -1,6 +1,5 @@
-using ComtradeService.Enums;
+using ComtradeService.Models;
 using ComtradeService.Interfaces;
-using ComtradeService.Records;
 using FaultLocator.Enums;
 using FaultLocator.Utility.Algorithms;
 using MathNet.Numerics.LinearAlgebra;
