@@ -1,0 +1,2 @@
+-- Brings a database of version 3 to version 4.
+UPDATE "Version" SET version = '4';
