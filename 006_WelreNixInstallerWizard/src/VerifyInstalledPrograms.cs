@@ -27,7 +27,7 @@ namespace WelreNix.InstallerWizard
         {
             try
             {
-                string server = "Server=" + host + " ;Port=5432;User Id=postgres;Password=YOUR_DB_PASSWORD; Database=template1; Pooling=False;";
+                string server = "Server=" + host + " ;Port=5432;User Id=postgres;Password=" + Constants.USERDB_PASSWORD + "; Database=template1; Pooling=False;";
                 connection = new NpgsqlConnection(server);
                 registryKeys = new RegistryKey[] { baseKey32, baseKey64 };
             }
@@ -147,6 +147,8 @@ namespace WelreNix.InstallerWizard
             catch (Exception ex)
             {
                 Logger.Error($"Error checking Database tables. Reason: [{ex.Message}]");
+
+                result = false;
 
                 connection.Close();
             }

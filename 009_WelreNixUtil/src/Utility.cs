@@ -687,7 +687,7 @@ namespace WelreNix.Util
             try
             {
                 StringBuilder arguments = new StringBuilder();
-                arguments.AppendLine("SET PGPASSWORD=DATABASE_PASSWORD_PLACEHOLDER");
+                arguments.AppendLine("SET \"PGPASSWORD=" + Constants.USERDB_PASSWORD + "\"");
                 arguments.AppendLine("\"C:\\pgsql\\bin\\pg_restore.exe\" \"" + EscapeBatchArgument(fileName) + "\" > \"" + fileTemp + "\"");
 
                 batPath = CreateFile("restore.bat", arguments, true, Directory.GetCurrentDirectory());
@@ -1071,7 +1071,7 @@ namespace WelreNix.Util
             {
                 string fileTemp = Path.Combine(Directory.GetCurrentDirectory(), "restoreTable.pg");
                 StringBuilder strSB = new StringBuilder();
-                strSB.AppendLine("SET PGPASSWORD=DATABASE_PASSWORD_PLACEHOLDER");
+                strSB.AppendLine("SET \"PGPASSWORD=" + Constants.USERDB_PASSWORD + "\"");
                 strSB.AppendLine("\"C:\\pgsql\\bin\\pg_restore.exe\" --data-only --table=\"" + EscapeBatchArgument(tableName) + "\" \"" + EscapeBatchArgument(backupFile) + "\" >> \"" + fileTemp + "\"");
 
                 var batPath = CreateFile("restore.bat", strSB, true, Directory.GetCurrentDirectory());
@@ -1108,7 +1108,7 @@ namespace WelreNix.Util
         private StringBuilder GetStringBuilder(string app, string parameters)
         {
             StringBuilder strSB = new StringBuilder();
-            strSB.AppendLine("SET PGPASSWORD=DATABASE_PASSWORD_PLACEHOLDER");
+            strSB.AppendLine("SET \"PGPASSWORD=" + Constants.USERDB_PASSWORD + "\"");
             strSB.AppendLine("\"C:\\pgsql\\bin\\" + app + "\" -U postgres -h localhost " + parameters);
             return strSB;
         }
@@ -1184,7 +1184,7 @@ namespace WelreNix.Util
         private string CreateUserFile()
         {
             StringBuilder arguments = new StringBuilder();
-            arguments.Append("DATABASE_PASSWORD_PLACEHOLDER");
+            arguments.Append(Constants.USERDB_PASSWORD);
 
             return CreateFile("user", arguments);
         }

@@ -181,7 +181,7 @@ namespace WelreNix.InstallerWizard.View
             backgroundWorker.RunWorkerAsync();
         }
 
-        public IntPtr Handle { get; private set; }
+        public IntPtr Handle { get { return new System.Windows.Interop.WindowInteropHelper(this).Handle; } }
 
         [DllImport("user32.dll", CharSet = CharSet.Auto)]
         [return: MarshalAs(UnmanagedType.Bool)]
@@ -349,6 +349,8 @@ namespace WelreNix.InstallerWizard.View
 
                     if (checkData)
                     {
+                        databaseDataVersion = utility.GetDatabaseVersion();
+
                         checkTables = Constants.CompatibleVersions[Utility.GetBuildVersion()] == databaseDataVersion && verifyInstalledPrograms.CheckTablesDB();
                     }
                 }
@@ -398,6 +400,8 @@ namespace WelreNix.InstallerWizard.View
 
                     if (checkData)
                     {
+                        databaseDataVersion = utility.GetDatabaseVersion();
+
                         checkTables = Constants.CompatibleVersions[Utility.GetBuildVersion()] == databaseDataVersion && verifyInstalledPrograms.CheckTablesDB();
                     }
                 }
@@ -1179,7 +1183,7 @@ namespace WelreNix.InstallerWizard.View
 
             bool checkIfReasonDRManagerIsCompatible = verifyInstalledPrograms.IsInstalled("Reason DR Manager", Utility.GetSoftwareVersion());
 
-            mainWindowViewModel.IsReasonDRManager = checkIfReasonDRManagerIsInstalled;
+            mainWindowViewModel.IsQuadeDex = checkIfReasonDRManagerIsInstalled;
 
             if (checkIfReasonDRManagerIsCompatible)
             {
@@ -1317,7 +1321,7 @@ namespace WelreNix.InstallerWizard.View
 
                 StreamWriter streamWriter = new StreamWriter(locationBat);
 
-                streamWriter.WriteLine("SET PGPASSWORD=DATABASE_PASSWORD_PLACEHOLDER");
+                streamWriter.WriteLine("SET \"PGPASSWORD=" + Constants.USERDB_PASSWORD + "\"");
 
                 streamWriter.WriteLine(strSB);
 
