@@ -1,8 +1,6 @@
 using NLog;
-using LanreTor.Domain.Model.DAO;
 using LanreTor.Domain.Repository;
 using LanreTor.Domain.Service;
-using LanreTor.Extractor.Model.DAO;
 using LanreTor.Useful;
 using System;
 using System.Collections.Generic;
@@ -21,9 +19,9 @@ namespace LanreTor.Domain.Model
         public bool Continue = true;
         private readonly PoolManager poolManager;
         private readonly Dictionary<int, int> equipmentDownloadRequest;
-        private readonly Equipment equipmentService;
+        private readonly Service.Equipment equipmentService;
 
-        public EquipmentListener(PoolManager poolManager, IEquipmentRepository equipmentRepository, IComtradeRepository comtradeRepository, ILocationFaultLineRepository locationFaultLineRepository, Dictionary<int, int> equipmentDownloadRequest, IPowerlineRepository powerlineRepository, Equipment equipmentService)
+        public EquipmentListener(PoolManager poolManager, IEquipmentRepository equipmentRepository, IComtradeRepository comtradeRepository, ILocationFaultLineRepository locationFaultLineRepository, Dictionary<int, int> equipmentDownloadRequest, IPowerlineRepository powerlineRepository, Service.Equipment equipmentService)
         {
             this.poolManager = poolManager;
             this.equipmentDownloadRequest = equipmentDownloadRequest;

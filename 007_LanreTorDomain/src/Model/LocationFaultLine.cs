@@ -9,7 +9,7 @@ using LanreTor.Domain.Model.Equipment;
 
 namespace LanreTor.Domain.Model
 {
-	internal partial class LocationFaultLine
+	public partial class LocationFaultLine
 	{
 		public static List<LocationFaultLine> GetZicLocationFaultLine(Equipment.Equipment equipment, Comtrade.Comtrade comtrade, string comtradeRecordPath)
 		{

@@ -8,14 +8,11 @@
  * over 95% used.
  */
 using ComtradeService;
-using Extractor;
 using NLog;
 using LanreTor.Domain.Model.Comtrade;
 using LanreTor.Domain.Model.Equipment;
 using LanreTor.Domain.Repository;
 using LanreTor.Domain.Service;
-using LanreTor.Useful.Security;
-using WelreNix.Util.Xml;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -696,7 +693,7 @@ namespace LanreTor.Domain.Model
                 // AlarmList.
                 if (equipment.AlarmList != null)
                 {
-                    Alarm alarm = equipment.AlarmList.Find(o => o.Type == (int)AlarmEnum.CommunicationFailure);
+                    Alarm alarm = equipment.AlarmList.Find(o => o.Type == (int)Enum.AlarmNames.CommunicationError);
                     alarm.State = true;
                     Service.Alarm.AlarmLogic(alarmRepository, alarm, equipment);
                 }

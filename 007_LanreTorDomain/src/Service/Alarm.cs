@@ -26,7 +26,7 @@ namespace LanreTor.Domain.Service
         /// </summary>
         private const int MAX_NUMBER_OF_RECORDS = 70;
 
-        public static void CheckAlarms(IComtradeRepository comtradeRepository, IAlarmRepository alarmRepository, Equipment equipment)
+        public static void CheckAlarms(IComtradeRepository comtradeRepository, IAlarmRepository alarmRepository, Model.Equipment.Equipment equipment)
         {
             try
             {
@@ -46,7 +46,7 @@ namespace LanreTor.Domain.Service
                     // is false.
                     var communicationAlarm = new Model.Alarm
                     {
-                        Type = AlarmType.NoCommunication,
+                        Type = (int)Enum.AlarmNames.CommunicationError,
                         State = !equipment.Communication,
                         EquipmentId = equipment.Id
                     };
@@ -74,13 +74,13 @@ namespace LanreTor.Domain.Service
                 // both.
                 var oldCapacityAlarm = new Model.Alarm
                 {
-                    Type = AlarmType.OldCapacityAlarm,
+                    Type = (int)Enum.AlarmNames.NoRecordsInPeriod,
                     State = false,
                     EquipmentId = equipment.Id
                 };
                 var aboutToLoseLogsAlarm = new Model.Alarm
                 {
-                    Type = AlarmType.AboutToLoseLogsAlarm,
+                    Type = (int)Enum.AlarmNames.TooManyRecordsInPeriod,
                     State = false,
                     EquipmentId = equipment.Id
                 };
@@ -105,7 +105,7 @@ namespace LanreTor.Domain.Service
             }
         }
 
-        public static void AlarmLogic(IAlarmRepository alarmRepository, Model.Alarm alarm, Equipment equipment)
+        public static void AlarmLogic(IAlarmRepository alarmRepository, Model.Alarm alarm, Model.Equipment.Equipment equipment)
         {
             // A non-null result is treated as the stored active alarm matching this candidate.
             var alarmOn = alarmRepository.HasAlarmOn(alarm);
@@ -137,7 +137,7 @@ namespace LanreTor.Domain.Service
         }
 
         public static List<Model.Alarm> GetAlarmHistory(IAlarmRepository alarmRepository,
-            List<Equipment> equipmentList)
+            List<Model.Equipment.Equipment> equipmentList)
         {
             try
             {
@@ -157,7 +157,7 @@ namespace LanreTor.Domain.Service
         }
 
         public static List<Model.Alarm> GetAlarmOn(IAlarmRepository alarmRepository,
-            List<Equipment> equipmentList)
+            List<Model.Equipment.Equipment> equipmentList)
         {
             try
             {

@@ -26,7 +26,7 @@ namespace LanreTor.Domain.Service
     {
 	    static readonly Logger Logger = LogManager.GetCurrentClassLogger();
 
-	    public static string GetLocalComtradeRecordPath(Equipment equipment, Model.Comtrade.Comtrade record, string recordsPath)
+	    public static string GetLocalComtradeRecordPath(Model.Equipment.Equipment equipment, Model.Comtrade.Comtrade record, string recordsPath)
 	    {
 		    string subPath = Path.Combine(GetLocalEquipmentPath(equipment, recordsPath), equipment.GetLocalTypeDirectory(record.Type));
 
@@ -38,14 +38,14 @@ namespace LanreTor.Domain.Service
 		    return Path.Combine(subPath, $"{record.Name}.zic");
 	    }
 
-        public static string GetLocalEquipmentPath(Equipment equipment, string recordsPath)
+        public static string GetLocalEquipmentPath(Model.Equipment.Equipment equipment, string recordsPath)
         {
             string subPath = equipment.Location + "," + equipment.Name;
             return Path.Combine(recordsPath, subPath);
         }
 
         public static void CheckLocationFaultLine(IComtradeRepository comtradeRepository, ILocationFaultLineRepository locationFaultLineRepository,
-            Equipment equipment, Model.Comtrade.Comtrade comtrade, List<ContactInstallation> contactInstallationItems,
+            Model.Equipment.Equipment equipment, Model.Comtrade.Comtrade comtrade, List<ContactInstallation> contactInstallationItems,
             List<Contact> contactItems, string comtradeRecordLocalPath)
         {
             var locationFaultLList = LocationFaultLine.GetZicLocationFaultLine(equipment, comtrade, comtradeRecordLocalPath);
@@ -60,12 +60,13 @@ namespace LanreTor.Domain.Service
             comtradeRepository.UpdateComtradeFaultAlarm(comtrade, equipment.Id);
             {
                 var allMailSent = true;
-                var items = new List<ContactInstallation>(contactInstallationItems);
+                var items = contactInstallationItems.Where(o => o.InstallationId == equipment.InstallationId).ToList();
                 foreach (var contactInstallation in items)
                 {
                     if (!contactInstallation.SendFault) continue;
                     var textToSend = string.Format(Resources.Fault_location_found, equipment.Name);
                     var rpvContact = contactItems.FirstOrDefault(o => o.Id == contactInstallation.ContactId);
+                    if (rpvContact == null) continue;
 
                     if (!Mail.SendEmail(equipment, comtradeRecordLocalPath, textToSend, contactInstallation.AttachComtrade, rpvContact.Email))
                     {
@@ -80,7 +81,7 @@ namespace LanreTor.Domain.Service
             }
         }
 
-        public static bool DeleteRecords(IComtradeRepository comtradeRepository, IList comtradeRecords, List<Equipment> equipments, EquipmentPoolManagerConfig equipmentPoolManagerConfig)
+        public static bool DeleteRecords(IComtradeRepository comtradeRepository, IList comtradeRecords, List<Model.Equipment.Equipment> equipments, EquipmentPoolManagerConfig equipmentPoolManagerConfig)
         {
             try
             {

@@ -10,10 +10,10 @@ namespace LanreTor.Domain.Service
 {
     internal class DeviceStatus
     {
-        public static void Status(Equipment equipment, XContainer container)
+        public static void Status(Model.Equipment.Equipment equipment, XContainer container)
         {
             // Reset List
-            equipment.AlarmList = new List<Alarm>();
+            equipment.AlarmList = new List<Model.Alarm>();
             equipment.CoolerList = new List<Cooler>();
 
             DateTime date;
@@ -32,7 +32,7 @@ namespace LanreTor.Domain.Service
 
             // Parsing ALARM DEVICE
             var alarmeList = container.Descendants("warnings").DescendantNodes().ToList();
-            var notRespondAlarm = new Alarm
+            var notRespondAlarm = new Model.Alarm
             {
                 Type = 13,
                 State = false,
@@ -42,10 +42,10 @@ namespace LanreTor.Domain.Service
 
             for (var i = 0; i < alarmeList.Count / 2; i++)
             {
-                var alarm = new Alarm(alarmeList[i * 2]);
+                var alarm = new Model.Alarm(alarmeList[i * 2]);
                 if (alarm.Type == 13)
                 {
-                    var comunitationAlarm = new Alarm
+                    var comunitationAlarm = new Model.Alarm
                     {
                         Type = 16,
                         State = alarm.State,

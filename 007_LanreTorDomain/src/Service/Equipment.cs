@@ -10,7 +10,6 @@ using LanreTor.Domain.Repository;
 using LanreTor.Domain.Model;
 using LanreTor.Domain.Model.Equipment;
 using LanreTor.Domain.Model.Comtrade;
-using LanreTor.Domain.Model.Algorithm;
 using LanreTor.Useful.Enum;
 using WelreNix.Util;
 using System.IO.Compression;

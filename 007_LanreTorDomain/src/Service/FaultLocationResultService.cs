@@ -25,7 +25,7 @@ namespace LanreTor.Domain.Service
             this.powerlineRepository = powerlineRepository;
         }
 
-        public List<Comtrade> LoadFaultLocationResultList(List<Comtrade> comtradeItems)
+        public List<Model.Comtrade.Comtrade> LoadFaultLocationResultList(List<Model.Comtrade.Comtrade> comtradeItems)
         {
             List<FaultLocation> faultLocationList = faultLocationRepository.GetList();
 
@@ -37,7 +37,7 @@ namespace LanreTor.Domain.Service
 
                 List<Powerline> powerlines = powerlineRepository.GetList();
 
-                foreach (Comtrade comtrade in comtradeItems.ToList())
+                foreach (Model.Comtrade.Comtrade comtrade in comtradeItems.ToList())
                 {
                     int idComtrade = comtrade.Id;
 
@@ -67,7 +67,7 @@ namespace LanreTor.Domain.Service
                             Powerline powerline = powerlines.First(pl => pl.Id == PowerTransmissionLineId[0]);
 
                             var SwitchOnEvent = false;
-                            if (faultLocations.Any(o => o.FaultType == (int) FaultType.SwitchOn))
+                            if (faultLocations.Any(o => o.FaultType == (int) Model.Comtrade.Comtrade.CoherentWaveFaultTypeSpecification.SWITCH_ON))
                             {
                                 SwitchOnEvent = true;
                             }
@@ -144,7 +144,7 @@ namespace LanreTor.Domain.Service
             return strOutput;
         }
 
-        private void UpdateFaultLocationResultItems(Comtrade comtrade, FaultLocationAlgorithm faultLocationAlgorithm,
+        private void UpdateFaultLocationResultItems(Model.Comtrade.Comtrade comtrade, FaultLocationAlgorithm faultLocationAlgorithm,
             List<double> distance, Powerline powerline, string information)
         {
             FaultLocationResult oldResult = comtrade.FaultLocationResultItems.Where(o => o.TransmissionLine.Id == powerline.Id).FirstOrDefault();

@@ -20,10 +20,10 @@ namespace LanreTor.Domain.Service
     {
         private const int DISTANCE_OFFSET = 2;
         private IComtradeReaderService comtradeReaderService;
-        private Comtrade travelingWaveSourceRecord;
-        private Comtrade travelingWaveTargetRecord;
-        private Comtrade waveFormSourceRecord;
-        private Comtrade waveFormTargetRecord;
+        private Model.Comtrade.Comtrade travelingWaveSourceRecord;
+        private Model.Comtrade.Comtrade travelingWaveTargetRecord;
+        private Model.Comtrade.Comtrade waveFormSourceRecord;
+        private Model.Comtrade.Comtrade waveFormTargetRecord;
         private ITerminal sourceTerminal;
         private ITerminal targetTerminal;
         private List<NanoDateTime> sourceTimestamp;
@@ -31,7 +31,7 @@ namespace LanreTor.Domain.Service
         private Powerline powerTransmissionLine;
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
 
-        public FaultLocationService(Comtrade travelingWaveSourceRecord, Comtrade travelingWaveTargetRecord,
+        public FaultLocationService(Model.Comtrade.Comtrade travelingWaveSourceRecord, Model.Comtrade.Comtrade travelingWaveTargetRecord,
             List<NanoDateTime> sourceTimetamp, List<NanoDateTime> targetTimestamp, Powerline powerTransmissionLine)
         {
             this.travelingWaveSourceRecord = travelingWaveSourceRecord;
@@ -41,10 +41,10 @@ namespace LanreTor.Domain.Service
             this.powerTransmissionLine = powerTransmissionLine;
         }
 
-        public FaultLocationService(Comtrade travelingWaveSourceRecord,
-            Comtrade travelingWaveTargetRecord,
-            Equipment sourceEquipment,
-            Equipment targetEquipment,
+        public FaultLocationService(Model.Comtrade.Comtrade travelingWaveSourceRecord,
+            Model.Comtrade.Comtrade travelingWaveTargetRecord,
+            Model.Equipment.Equipment sourceEquipment,
+            Model.Equipment.Equipment targetEquipment,
             Powerline powerTransmissionLine,
             IComtradeReaderService comtradeReaderService)
         {
@@ -56,12 +56,12 @@ namespace LanreTor.Domain.Service
             this.powerTransmissionLine = powerTransmissionLine;
         }
 
-        public FaultLocationService(Comtrade travelingWaveSourceRecord,
-            Comtrade travelingWaveTargetRecord,
-            Comtrade sourceWaveFormRecord,
-            Comtrade targetWaveFormRecord,
-            Equipment sourceEquipment,
-            Equipment targetEquipment,
+        public FaultLocationService(Model.Comtrade.Comtrade travelingWaveSourceRecord,
+            Model.Comtrade.Comtrade travelingWaveTargetRecord,
+            Model.Comtrade.Comtrade sourceWaveFormRecord,
+            Model.Comtrade.Comtrade targetWaveFormRecord,
+            Model.Equipment.Equipment sourceEquipment,
+            Model.Equipment.Equipment targetEquipment,
             Powerline powerTransmissionLine,
             IComtradeReaderService comtradeReaderService)
         {
@@ -75,7 +75,7 @@ namespace LanreTor.Domain.Service
             this.powerTransmissionLine = powerTransmissionLine;
         }
 
-        private ITerminal CreateTerminal(Equipment equipment)
+        private ITerminal CreateTerminal(Model.Equipment.Equipment equipment)
         {
             return new Terminal()
             {

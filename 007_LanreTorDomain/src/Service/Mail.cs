@@ -9,7 +9,7 @@ namespace LanreTor.Domain.Service
 {
 	public class Mail
 	{
-		public static bool SendEmail(Equipment equipment, string comtradePath, string subject, bool attachFile, string receiver)
+		public static bool SendEmail(Model.Equipment.Equipment equipment, string comtradePath, string subject, bool attachFile, string receiver)
 		{
 			var body = "RPV: " + equipment.Name + "\n";
 
@@ -26,12 +26,12 @@ namespace LanreTor.Domain.Service
 			};
 
 			body += Resources.Comtrade + ": " + comtradePath + "\n\n";
-			body += Resources.Sent_by_QuadeDex;
+			body += Resources.Sent_by_Reason_DR_Manager;
 			
 			return mailSender.Send(receiver, subject, body, equipment.MailConfig.Enabled,path);
 		}
 
-        public static bool SendEmailAlarm(Equipment equipment, string subject, string receiver, List<Alarm> AlarmList)
+        public static bool SendEmailAlarm(Model.Equipment.Equipment equipment, string subject, string receiver, List<Model.Alarm> AlarmList)
         {
             var body = "RPV " +  equipment.Name + " - " + Resources.Active_Alarms + ": \n \n";
 
@@ -46,7 +46,7 @@ namespace LanreTor.Domain.Service
             };
 
             body = AlarmList.Aggregate(body, (current, alarm) => current + alarm.NameAlarm + "\n");
-            body += "\n" + Resources.Sent_by_QuadeDex;
+            body += "\n" + Resources.Sent_by_Reason_DR_Manager;
 
             return mailSender.Send(receiver, subject, body, equipment.MailConfig.Enabled, null);
         }

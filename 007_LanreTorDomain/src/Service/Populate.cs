@@ -19,7 +19,7 @@ namespace LanreTor.Domain.Service
             return dataTable;
         }
 
-        public static List<Download> PopulateDownloadList(List<Equipment> equipmentList,
+        public static List<Download> PopulateDownloadList(List<Model.Equipment.Equipment> equipmentList,
             EquipmentPoolManagerConfig equipmentPoolManagerConfig, MailConfig mailConfig,
             int comtradeTime)
         {

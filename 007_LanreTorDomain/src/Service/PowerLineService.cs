@@ -17,7 +17,7 @@ namespace LanreTor.Domain.Service
         {
         }
 
-        public static void CheckAndUpdateTransmissionLine(IPowerlineRepository powerlineRepository, Equipment equipment)
+        public static void CheckAndUpdateTransmissionLine(IPowerlineRepository powerlineRepository, Model.Equipment.Equipment equipment)
         {
             if (powerlineRepository.EquipmentExists(equipment.Id))
             {
@@ -38,7 +38,7 @@ namespace LanreTor.Domain.Service
             }
         }
 
-        public static Powerline GetPowerlineByTwRecord(IPowerlineRepository powerlineRepository, Comtrade travelingWaveRecord)
+        public static Powerline GetPowerlineByTwRecord(IPowerlineRepository powerlineRepository, Model.Comtrade.Comtrade travelingWaveRecord)
         {
             try
             {
@@ -78,7 +78,7 @@ namespace LanreTor.Domain.Service
             }
         }
 
-        private static string GetTerminalName(Comtrade record)
+        private static string GetTerminalName(Model.Comtrade.Comtrade record)
         {
             return string.Format("{0},{1},{2}", record.Equipment.Location, record.Equipment.Name, record.Terminal) ?? string.Empty;
         }

@@ -18,9 +18,9 @@ namespace LanreTor.Domain.Service
         private const string LS_COMMAND = "/bin/ls";
         private const string FIND_COMMAND = "/usr/bin/find";
 
-        public static List<Comtrade> GetRecordsList(Equipment equipment, string type, int time, int limit, string typeDetails = null)
+        public static List<Model.Comtrade.Comtrade> GetRecordsList(Model.Equipment.Equipment equipment, string type, int time, int limit, string typeDetails = null)
         {
-            var records = new List<Comtrade>();
+            var records = new List<Model.Comtrade.Comtrade>();
             var directory = GetDataDirectory(type);
 
             var sshConnection = new SSHConnection(equipment.HostOrIp, equipment.WebUser, equipment.WebPassword);
@@ -36,7 +36,7 @@ namespace LanreTor.Domain.Service
                     if (records.Count >= limit)
                         break;
 
-                    Comtrade comtrade = new Comtrade();
+                    Model.Comtrade.Comtrade comtrade = new Model.Comtrade.Comtrade();
 
                     string dataFormat = string.Empty;
                     if (type == "soe")
@@ -82,7 +82,7 @@ namespace LanreTor.Domain.Service
             return records;
         }
 
-        public static string[] GetSOEList(Equipment equipment)
+        public static string[] GetSOEList(Model.Equipment.Equipment equipment)
         {
             SSHConnection sshConnection = new SSHConnection(equipment.HostOrIp, equipment.WebUser, equipment.WebPassword);
             sshConnection.Connect();
@@ -97,13 +97,13 @@ namespace LanreTor.Domain.Service
             return null;
         }
 
-        public static void LoadEquipmentStatus(Equipment equipment)
+        public static void LoadEquipmentStatus(Model.Equipment.Equipment equipment)
         {
             Logger.Debug("Requesting equipment status. Equipment Name: {0}, Equipment Address: {1}.",
                          equipment.Name, equipment.HostOrIp);
         }
 
-        public static string GetFirmwareVersion(Equipment equipment)
+        public static string GetFirmwareVersion(Model.Equipment.Equipment equipment)
         {
             Logger.Debug("Requesting firmware version from: " + equipment.Name);
 
@@ -127,7 +127,7 @@ namespace LanreTor.Domain.Service
             }
         }
 
-        public static string ReceiveConfiguration(Equipment equipment)
+        public static string ReceiveConfiguration(Model.Equipment.Equipment equipment)
         {
             Logger.Debug("Receiving configuration from:  " + equipment.HostOrIp);
 

@@ -25,7 +25,7 @@ namespace LanreTor.Domain.Service
     {
         static readonly Logger Logger = LogManager.GetCurrentClassLogger();
 
-        public static List<Comtrade> GetRecordsList(Equipment equipment, string type, int time, int limit, string typeDetails = null)
+        public static List<Model.Comtrade.Comtrade> GetRecordsList(Model.Equipment.Equipment equipment, string type, int time, int limit, string typeDetails = null)
         {
             var dataString =
                               "<?xml version=\"1.0\" encoding=\"UTF-8\" ?> " +
@@ -75,11 +75,11 @@ namespace LanreTor.Domain.Service
 
                                 var xDoc = XDocument.Parse(res);
 
-                                var listComtrades = new List<Comtrade>();
+                                var listComtrades = new List<Model.Comtrade.Comtrade>();
 
                                 foreach (var post in xDoc.Descendants("reg"))
                                 {
-                                    var comtrade = new Comtrade
+                                    var comtrade = new Model.Comtrade.Comtrade
                                     {
                                         Name = post.GetElementValue("name"),
                                         Reason = post.GetElementValue("reason"),
@@ -127,7 +127,7 @@ namespace LanreTor.Domain.Service
             return null;
         }
 
-        public static void LoadEquipmentStatus(Equipment equipment)
+        public static void LoadEquipmentStatus(Model.Equipment.Equipment equipment)
         {
             Logger.Debug("Requesting equipment status. Equipment Name: {0}, Address: {1}.", equipment.Name, equipment.HostOrIp);
 
@@ -189,7 +189,7 @@ namespace LanreTor.Domain.Service
             }
         }
 
-        public static string GetFirmwareVersion(Equipment equipment)
+        public static string GetFirmwareVersion(Model.Equipment.Equipment equipment)
         {
             Logger.Debug("Requesting firmware version. Equipment Name: {0}, Address: {1}.",
                                       equipment.Name, equipment.HostOrIp);
@@ -266,7 +266,7 @@ namespace LanreTor.Domain.Service
             return equipment.FirmwareVersion;
         }
 
-        public static void LoadConfiguration(Equipment equipment, string path)
+        public static void LoadConfiguration(Model.Equipment.Equipment equipment, string path)
         {
             const string deviceName = "name";
             const string dai = "DAI";
@@ -295,7 +295,7 @@ namespace LanreTor.Domain.Service
             }
         }
 
-        public static string LoadConfiguration(Equipment equipment)
+        public static string LoadConfiguration(Model.Equipment.Equipment equipment)
         {
             Logger.Debug($"Loading configuration from equipment. Name: {equipment.Name}, Address: {equipment.HostOrIp}.");
 

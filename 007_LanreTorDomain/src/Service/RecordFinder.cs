@@ -18,7 +18,7 @@ namespace LanreTor.Domain.Service
             return dt.AddMinutes(minutes);
         }
 
-        public Comtrade MatchRecord(IComtradeRepository comtradeRepository, Comtrade sourceRecord,
+        public Model.Comtrade.Comtrade MatchRecord(IComtradeRepository comtradeRepository, Model.Comtrade.Comtrade sourceRecord,
             AvailableTypes targetRecordType, int equipmentId, long differenceLimit)
         {
             var records = MatchFaultRecordList(comtradeRepository, sourceRecord, targetRecordType, equipmentId, 
@@ -32,7 +32,7 @@ namespace LanreTor.Domain.Service
             return records.First();
         }
 
-        public List<Comtrade> MatchTwRecordList(IComtradeRepository comtradeRepository, Comtrade sourceRecord,
+        public List<Model.Comtrade.Comtrade> MatchTwRecordList(IComtradeRepository comtradeRepository, Model.Comtrade.Comtrade sourceRecord,
             AvailableTypes targetRecordType, string terminal, long differenceLimit)
         {
             bool isTravelingWaveType = targetRecordType == AvailableTypes.TravelingWave1 || targetRecordType == AvailableTypes.TravelingWave2;
@@ -41,7 +41,7 @@ namespace LanreTor.Domain.Service
             
             if(!isTravelingWaveType || sourceRecord == null || terminalStringSplit.Count() < 3)
             {
-                return new List<Comtrade>();
+                return new List<Model.Comtrade.Comtrade>();
             }
             
             DateTime minimumDateRecord = AddMinuteToTimestamp(sourceRecord.TriggerUtc, -1);
@@ -53,14 +53,14 @@ namespace LanreTor.Domain.Service
             return MatchRecordList(sourceRecord, recordList, differenceLimit);
         }
 
-        public List<Comtrade> MatchFaultRecordList(IComtradeRepository comtradeRepository, Comtrade sourceRecord,
+        public List<Model.Comtrade.Comtrade> MatchFaultRecordList(IComtradeRepository comtradeRepository, Model.Comtrade.Comtrade sourceRecord,
             AvailableTypes targetRecordType, int equipmentId, long differenceLimit)
         {
             bool isFaultRecordType = targetRecordType == AvailableTypes.Fault || targetRecordType == AvailableTypes.WaveForm;
             
             if(!isFaultRecordType || sourceRecord == null)
             {
-                return new List<Comtrade>();
+                return new List<Model.Comtrade.Comtrade>();
             }
 
             DateTime minimumDateRecord = AddMinuteToTimestamp(sourceRecord.TriggerUtc, -1);
@@ -71,9 +71,9 @@ namespace LanreTor.Domain.Service
             return MatchRecordList(sourceRecord, recordList, differenceLimit);
         }
         
-        private List<Comtrade> MatchRecordList(Comtrade sourceRecord, List<Comtrade> recordsToCompare, long differenceLimit)
+        private List<Model.Comtrade.Comtrade> MatchRecordList(Model.Comtrade.Comtrade sourceRecord, List<Model.Comtrade.Comtrade> recordsToCompare, long differenceLimit)
         {
-            List<Comtrade> possibleMatches = new List<Comtrade>();
+            List<Model.Comtrade.Comtrade> possibleMatches = new List<Model.Comtrade.Comtrade>();
             if(sourceRecord == null || recordsToCompare == null)
             {
                 return possibleMatches;

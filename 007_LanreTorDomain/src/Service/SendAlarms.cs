@@ -19,8 +19,8 @@ namespace LanreTor.Domain.Service
             this.comtradeRepository = comtradeRepository;
         }
 
-        public void SendAlarmsToEmail(Equipment equipment, EquipmentPoolManagerConfig equipmentPoolManagerConfig, List<Alarm> alarmActivatedList,
-            List<Comtrade> comtradeHasFault, List<Contact> contactList, 
+        public void SendAlarmsToEmail(Model.Equipment.Equipment equipment, EquipmentPoolManagerConfig equipmentPoolManagerConfig, List<Model.Alarm> alarmActivatedList,
+            List<Model.Comtrade.Comtrade> comtradeHasFault, List<Contact> contactList, 
             List<ContactInstallation> contactInstallationList)
         {
             var alarms = alarmActivatedList.Where(alarm => alarm.EquipmentId == equipment.Id).ToList();
@@ -40,7 +40,7 @@ namespace LanreTor.Domain.Service
                 }
             }
 
-            var commtradeWithoutError = new List<Comtrade>();
+            var commtradeWithoutError = new List<Model.Comtrade.Comtrade>();
             foreach (var comtrade in comtrades)
             {
                 var sendNotification = false;

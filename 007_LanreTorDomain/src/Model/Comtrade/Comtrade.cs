@@ -25,6 +25,16 @@ namespace LanreTor.Domain.Model.Comtrade
     public class Comtrade : INotifyPropertyChanged, ICloneable
     {
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
+
+        /// <summary>
+        /// The FaultLocation.FaultType value of a switch-on event, FaultLocator's SOTF profile; it
+        /// is not one of the phase faults of FaultType.
+        /// </summary>
+        public enum CoherentWaveFaultTypeSpecification
+        {
+            SWITCH_ON = (int)FaultLocator.Enums.EnumProfileType.SOTF
+        }
+
         public event PropertyChangedEventHandler PropertyChanged;
         public int Id { get; set; }
         private string name;

@@ -5,7 +5,7 @@
  * SetConfiguration must run after the host and web credentials are filled in. It derives the URL,
  * key path and transfer helpers from them, and the callback, progress and download methods all go
  * through the helpers it creates. When no value has been set, the Comtrade and Installation
- * getters fall back to the injected repositories, keyed by this equipment's Id.
+ * getters fall back to the injected repositories, keyed by this equipment's Id and InstallationId.
  */
 using System;
 using System.Collections.Generic;
@@ -601,10 +601,10 @@ namespace LanreTor.Domain.Model.Equipment
         public Installation Installation
         {
             // This is the same fallback as Comtrade: each read without a set value queries
-            // installationRepository by Id, and the result is not kept.
+            // installationRepository by InstallationId, and the result is not kept.
             get
             {
-                return  installation ?? installationRepository.Get(Id);
+                return  installation ?? installationRepository.Get(InstallationId);
             }
             set
             {
