@@ -2,6 +2,7 @@ namespace LanreTor.ViewModel
 {
     using WelreNix.Util.Properties;
     using Services;
+    using Commands;
     using System;
     using System.Windows.Input;
 
@@ -192,7 +193,7 @@ namespace LanreTor.ViewModel
         {
             if (CloseRequested != null)
             {
-                CloseRequested(this, new ParameterEventArgs(dialogResult));
+                CloseRequested(this, new ParameterEventArgs(new object[] { dialogResult }));
             }
         }
 
@@ -204,7 +205,7 @@ namespace LanreTor.ViewModel
         {
             if (FocusRequested != null)
             {
-                FocusRequested(this, new ParameterEventArgs(controlName));
+                FocusRequested(this, new ParameterEventArgs(new object[] { controlName }));
             }
         }
 
