@@ -43,17 +43,8 @@ namespace LanreTor.Tests
         }
 
         // Zips <innerName>.cfg/.dat/.inf into <root>/STA,DEV/fault/<zicName>, the repository's layout.
-        private string WriteRecord(string zicName, string innerName, string cfg, byte[] dat, string inf = null)
-        {
-            string staging = Directory.CreateDirectory(Path.Combine(_root, Path.GetRandomFileName())).FullName;
-            File.WriteAllText(Path.Combine(staging, innerName + ".cfg"), cfg);
-            if (dat != null) File.WriteAllBytes(Path.Combine(staging, innerName + ".dat"), dat);
-            if (inf != null) File.WriteAllText(Path.Combine(staging, innerName + ".inf"), inf);
-            var zic = new FileInfo(Path.Combine(Directory.CreateDirectory(Path.Combine(_root, "STA,DEV", "fault")).FullName, zicName));
-            Compressor.CompressDirectoryTo(zic, new DirectoryInfo(staging));
-            Directory.Delete(staging, true);
-            return zic.FullName;
-        }
+        private string WriteRecord(string zicName, string innerName, string cfg, byte[] dat, string inf = null) =>
+            RecordFiles.Write(Path.Combine(_root, "STA,DEV", "fault"), zicName, innerName, cfg, dat, inf);
 
         [Fact]
         public void ServiceLoadsAsciiAndBinaryRecordsFromTheRepository()

@@ -14,9 +14,9 @@ namespace LanreTor.Tests
     {
         // A 100 km line, waves at 0.98 c; the fault starts at 12:00:00.105 and its fronts reach
         // the source end 102 us and the target end 238 us later, so it lies 30.02 km from the source.
-        const double Length = 100, K = 0.98, TwRate = 1e6, WfRate = 7680, Inception = 0.105;
-        const int SourceDelayUs = 102, TargetDelayUs = 238;
-        static readonly double Expected = (Length - K * 299792.458 * (TargetDelayUs - SourceDelayUs) * 1e-6) / 2;
+        internal const double Length = 100, K = 0.98, TwRate = 1e6, WfRate = 7680, Inception = 0.105;
+        internal const int SourceDelayUs = 102, TargetDelayUs = 238;
+        internal static readonly double Expected = (Length - K * 299792.458 * (TargetDelayUs - SourceDelayUs) * 1e-6) / 2;
 
         static FileSystemComtradeRecord Record(double rate, int rows, double start, double multiplier, Func<double, int, double> value)
         {
@@ -48,7 +48,7 @@ namespace LanreTor.Tests
         }
 
         // 10 ms of travelling-wave record, 1/128 per unit a step, with a decaying front of the given height.
-        static FileSystemComtradeRecord TravellingWave(double start, int delayUs, double height)
+        internal static FileSystemComtradeRecord TravellingWave(double start, int delayUs, double height)
         {
             double[] phases = { 1, -0.3, -0.7 };
             double arrival = Inception + delayUs * 1e-6;

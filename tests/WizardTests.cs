@@ -15,6 +15,7 @@ using Xunit;
 
 namespace LanreTor.Tests
 {
+    [Collection("Database")]
     public class WizardTests
     {
         private class MessageBoxRecorder : IMessageBoxService

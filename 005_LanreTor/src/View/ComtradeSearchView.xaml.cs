@@ -96,7 +96,7 @@ namespace LanreTor.View
 				queryWhere = queryWhere + " LOWER(reason) LIKE '%" + textBox_Cause.Text.ToLower().Replace("'", "''") + "%' ";
 				flag = true;
 			}
-			if (comboBox_Type.SelectedItem != null && comboBox_Type.Text != "All")
+			if (comboBox_Type.SelectedItem != null && comboBox_Type.Text != WelreNix.Util.Properties.Resources.All)
 			{
 				if (flag)
 				{

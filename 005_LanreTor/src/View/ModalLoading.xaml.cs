@@ -11,6 +11,7 @@ namespace LanreTor.View
         public ModalLoading(string message)
         {
             InitializeComponent();
+            DataContext = new ViewModel.ModalLoadingViewModel();
             statusText.Text = message;
         }
     }

@@ -11,7 +11,6 @@ using LanreTor.Domain.Model;
 using LanreTor.Domain.Model.Equipment;
 using LanreTor.Domain.Repository;
 using LanreTor.ViewModel;
-using WelreNix.Domain.Util;
 using WelreNix.Util.Properties;
 using System.Windows;
 using System.Windows.Controls;

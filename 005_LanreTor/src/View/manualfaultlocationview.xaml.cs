@@ -14,15 +14,10 @@ using LanreTor.ViewModel;
 using LanreTor.Domain.Repository;
 using System.ComponentModel;
 using System.Windows.Controls.Primitives;
-using LanreTor.Domain.Util;
 using WelreNix.Util.Properties;
 using LanreTor.Domain.Model;
-using LanreTor.Domain.Util.LineErrorCalculation;
 using System.Windows.Threading;
 using NLog;
-using WelreNix.Util.ExceptionCatcher;
-using WelreNix.Useful;
-using LanreTor.Domain.Model.PowerTransformerGraph;
 
 namespace LanreTor.View
 {
@@ -154,12 +149,12 @@ namespace LanreTor.View
         {
             // SelectedItem is null when the selection is cleared, and that null is passed on to
             // the view model.
-            manualFaultLocationViewModel.TravelingWaveRecordFromSource = (Comtrade.Comtrade)listBox_TravelingWaveRecordItemsFromSource.SelectedItem;
+            manualFaultLocationViewModel.TravelingWaveRecordFromSource = (Domain.Model.Comtrade.Comtrade)listBox_TravelingWaveRecordItemsFromSource.SelectedItem;
         }
 
         private void listBox_SelectRecordFromTarget_SelectionChanged(object sender, RoutedEventArgs e)
         {
-            manualFaultLocationViewModel.TravelingWaveRecordFromTarget = (Comtrade.Comtrade)listBox_TravelingWaveRecordItemsFromTarget.SelectedItem;
+            manualFaultLocationViewModel.TravelingWaveRecordFromTarget = (Domain.Model.Comtrade.Comtrade)listBox_TravelingWaveRecordItemsFromTarget.SelectedItem;
         }
 
         private void checkBox_EnableTimestamp_Check(object sender, RoutedEventArgs e)

@@ -135,7 +135,7 @@ namespace LanreTor.View
             if (!ValidateSectionInputData(textBox_LengthSectionA, textBox_KSectionA))
                 return isValid;
 
-            if (powerlineViewModel.NumberOfSections.Equals("2"))
+            if (powerlineViewModel.NumberOfSections == "2")
             {
                 if (!ValidateSectionInputData(textBox_LengthSectionB, textBox_KSectionB))
                     return isValid;
@@ -266,7 +266,7 @@ namespace LanreTor.View
             }
             if ((sideTerminal == sideB || sideTerminal == bothSides))
             {
-                return powerline.TerminalA.Equals(terminalA) || powerline.TerminalA.Equals(terminalA);
+                return powerline.TerminalA.Equals(terminalA) || powerline.TerminalB.Equals(terminalA);
             }
             return true;
         }

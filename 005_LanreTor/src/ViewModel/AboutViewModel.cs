@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.Windows.Input;
+using Commands;
 using WelreNix.Util;
 
 namespace LanreTor.ViewModel

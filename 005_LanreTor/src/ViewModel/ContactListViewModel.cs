@@ -5,6 +5,7 @@ namespace LanreTor.ViewModel
     using WelreNix.Util.Properties;
     using System.Collections.Generic;
     using System.Windows.Input;
+    using Commands;
 
 
     /// <summary>

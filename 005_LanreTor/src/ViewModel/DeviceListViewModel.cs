@@ -3,6 +3,7 @@ using LanreTor.Domain.Model.Equipment;
 using LanreTor.Domain.Repository;
 using WelreNix.Util.Properties;
 using Services;
+using Commands;
 using System;
 using System.Data;
 using System.Windows.Input;

@@ -9,7 +9,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using Timestamp;
 
@@ -445,6 +444,8 @@ namespace LanreTor.ViewModel
             {
                 if (IsValidTimestamp(TimestampFromSource) && IsValidTimestamp(TimestampFromTarget))
                     faultLocations = Domain.Service.Comtrade.LocateFault(TravelingWaveRecordFromSource, TravelingWaveRecordFromTarget, PowerTransmissionLine, timestampAlgorithm, TimestampFromSource, TimestampFromTarget);
+                else
+                    faultLocations = new List<FaultLocation>();
             }
             else
             {
@@ -465,10 +466,11 @@ namespace LanreTor.ViewModel
                 InfoMessage = $"Switch-on Event detected. ";
             }
 
-            DistanceFromSource = faultLocations.Select(fault => fault.DistanceFromSource).ToList();
-            DistanceFromTarget = faultLocations.Select(fault => fault.DistanceFromTarget).ToList();
-            TimestampFromSource = faultLocations.Select(fault => fault.TimestampFromSource.ToSortableDateTimeString(false)).ToList();
-            TimestampFromTarget = faultLocations.Select(fault => fault.TimestampFromTarget.ToSortableDateTimeString(false)).ToList();
+            // the rows with an invalid fault distance (NaN) or timestamp (MinValue) are left out
+            DistanceFromSource = faultLocations.Select(fault => fault.DistanceFromSource).Where(distance => !double.IsNaN(distance)).ToList();
+            DistanceFromTarget = faultLocations.Select(fault => fault.DistanceFromTarget).Where(distance => !double.IsNaN(distance)).ToList();
+            TimestampFromSource = faultLocations.Select(fault => fault.TimestampFromSource.ToSortableDateTimeString(false)).Where(ts => !string.Equals(ts, NanoDateTime.MinValue.ToSortableDateTimeString(false))).ToList();
+            TimestampFromTarget = faultLocations.Select(fault => fault.TimestampFromTarget.ToSortableDateTimeString(false)).Where(ts => !string.Equals(ts, NanoDateTime.MinValue.ToSortableDateTimeString(false))).ToList();
 
             if (usedAlgorithms[0] == advancedAlgorithm.Id)
             {
@@ -482,12 +484,6 @@ namespace LanreTor.ViewModel
             {
                 AlgorithmName = timestampAlgorithm.Name;
             }
-
-            // get rid of the row that contains an invalid fault distance (NaN)
-            DistanceFromSource.RemoveAll(distance => double.IsNaN(distance));
-            DistanceFromTarget.RemoveAll(distance => double.IsNaN(distance));
-            TimestampFromSource.RemoveAll(ts => string.Equals(ts, NanoDateTime.MinValue.ToSortableDateTimeString(false).ToString()));
-            TimestampFromTarget.RemoveAll(ts => string.Equals(ts, NanoDateTime.MinValue.ToSortableDateTimeString(false).ToString()));
 
             SaveResults = true;
 

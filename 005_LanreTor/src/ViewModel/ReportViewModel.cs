@@ -10,6 +10,7 @@ namespace LanreTor.ViewModel
     using LanreTor.Domain.Model.Equipment;
     using LanreTor.Domain.Repository;
     using WelreNix.Util.Properties;
+    using Commands;
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;

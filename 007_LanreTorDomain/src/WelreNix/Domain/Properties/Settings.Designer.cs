@@ -72,5 +72,17 @@ namespace WelreNix.Domain.Properties {
                 this["dataBasePassword"] = value;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute(global::WelreNix.Util.Constants.DATNAME)]
+        public string dataBaseName {
+            get {
+                return ((string)(this["dataBaseName"]));
+            }
+            set {
+                this["dataBaseName"] = value;
+            }
+        }
     }
 }

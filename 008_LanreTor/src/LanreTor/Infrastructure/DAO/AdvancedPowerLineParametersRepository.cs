@@ -1,9 +1,11 @@
+using System;
+using System.Collections.Generic;
 using NLog;
 using LanreTor.Domain.Repository;
-using Domain = LanreTor.Domain.Model;
 
 namespace LanreTor.Infrastructure.DAO
 {
+    using Domain = LanreTor.Domain.Model;
     public partial class AdvancedPowerLineParametersRepository : IAdvancedPowerLineParametersRepository
     {
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
@@ -23,6 +25,26 @@ namespace LanreTor.Infrastructure.DAO
         public Domain.AdvancedPowerLineParameters GetByPowerLineId(int powerLineId)
         {
             return new Domain.AdvancedPowerLineParameters();
+        }
+
+        public List<Domain.AdvancedPowerLineParameters> GetList()
+        {
+            throw new NotSupportedException();
+        }
+
+        public void Create(Domain.AdvancedPowerLineParameters advancedPowerLineParameters)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void Update(Domain.AdvancedPowerLineParameters advancedPowerLineParameters)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void Delete(Domain.AdvancedPowerLineParameters advancedPowerLineParameters)
+        {
+            throw new NotSupportedException();
         }
     }
 }

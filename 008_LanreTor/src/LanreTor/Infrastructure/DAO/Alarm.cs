@@ -95,7 +95,7 @@ namespace LanreTor.Infrastructure.DAO
             // replaced, so a command should be passed in only once.
             npgsqlCommand.Parameters.AddWithValue("@id", alarm.Id);
             npgsqlCommand.Parameters.AddWithValue("@startDate", alarm.StartDate);
-            npgsqlCommand.Parameters.AddWithValue("@endDate", alarm.EndDate);
+            npgsqlCommand.Parameters.AddWithValue("@endDate", (object)alarm.EndDate ?? DBNull.Value);
             npgsqlCommand.Parameters.AddWithValue("@state", alarm.State);
             npgsqlCommand.Parameters.AddWithValue("@equipmentId", alarm.EquipmentId);
             npgsqlCommand.Parameters.AddWithValue("@type", alarm.Type);
@@ -127,7 +127,7 @@ namespace LanreTor.Infrastructure.DAO
             alarm.NameAlarm = alarm.ArrayNames[alarm.Type];
             // One equipment lookup is made for every row read, and the result is cast to
             // Equipment.
-            alarm.Equipment = (Equipment)equipmentRepository.Get(alarm.EquipmentId);            
+            alarm.Equipment = (Domain.Model.Equipment.Equipment)equipmentRepository.Get(alarm.EquipmentId);            
         }
 
         /// <summary>
@@ -250,7 +250,7 @@ namespace LanreTor.Infrastructure.DAO
         /// Clears the history of alarms.
         /// </summary>
         /// <param name="equipment">Equipment to clear alarms.</param>
-        public void ClearOldAlarms(Equipment equipment)
+        public void ClearOldAlarms(Domain.Model.Equipment.Equipment equipment)
         {
             try
             {
@@ -413,6 +413,21 @@ namespace LanreTor.Infrastructure.DAO
                 Logger.ErrorException("Error setting alarms as sent by email on database.", ex);
                 throw;
             }
+        }
+
+        public Domain.Model.Alarm Get(int id)
+        {
+            throw new NotSupportedException();
+        }
+
+        public List<Domain.Model.Alarm> GetList()
+        {
+            throw new NotSupportedException();
+        }
+
+        public void Update(Domain.Model.Alarm alarm)
+        {
+            throw new NotSupportedException();
         }
         #endregion
     }

@@ -66,14 +66,14 @@ namespace LanreTor.Infrastructure.DAO
         public void LoadCommand(Domain.Model.Comtrade.Comtrade comtrade, NpgsqlCommand npgsqlCommand)
         {
             npgsqlCommand.Parameters.AddWithValue("@id", comtrade.Id);
-            npgsqlCommand.Parameters.AddWithValue("@name", comtrade.Name);
+            npgsqlCommand.Parameters.AddWithValue("@name", (object)comtrade.Name ?? DBNull.Value);
             npgsqlCommand.Parameters.AddWithValue("@trigger", comtrade.Trigger);
-            npgsqlCommand.Parameters.AddWithValue("@reason", comtrade.Reason);
-            npgsqlCommand.Parameters.AddWithValue("@duration", comtrade.Duration);
+            npgsqlCommand.Parameters.AddWithValue("@reason", (object)comtrade.Reason ?? DBNull.Value);
+            npgsqlCommand.Parameters.AddWithValue("@duration", (object)comtrade.Duration ?? DBNull.Value);
             npgsqlCommand.Parameters.AddWithValue("@type", comtrade.Type.GetStringValue());
-            npgsqlCommand.Parameters.AddWithValue("@terminal", comtrade.Terminal);
+            npgsqlCommand.Parameters.AddWithValue("@terminal", (object)comtrade.Terminal ?? DBNull.Value);
             npgsqlCommand.Parameters.AddWithValue("@insertDate", comtrade.InsertDate);
-            npgsqlCommand.Parameters.AddWithValue("@triggerUtc", comtrade.TriggerUtc);
+            npgsqlCommand.Parameters.AddWithValue("@triggerUtc", (object)comtrade.TriggerUtc ?? DBNull.Value);
             npgsqlCommand.Parameters.AddWithValue("@hasFault", comtrade.HasFault);
             npgsqlCommand.Parameters.AddWithValue("@sentFaultMail", comtrade.SentFaultMail);
         }
@@ -85,6 +85,7 @@ namespace LanreTor.Infrastructure.DAO
                 using (var conn = new Connection(connectionString))
                 {
                     var npgsqlCommand = new NpgsqlCommand("INSERT INTO \"Comtrade\" (name, trigger, reason, duration, type, terminal, \"insertDate\", \"triggerUtc\", \r\n                    \"hasFault\", \"sentFaultMail\")  VALUES (@name, @trigger, @reason, @duration, @type, \r\n                    @terminal, @insertDate, @triggerUtc, @hasFault, @sentFaultMail) RETURNING id;", conn.Conn);
+                    comtrade.InsertDate = DateTime.Now;
                     LoadCommand(comtrade, npgsqlCommand);
                     var id = npgsqlCommand.ExecuteScalar().ToString();
                     npgsqlCommand.Dispose();
@@ -157,6 +158,7 @@ namespace LanreTor.Infrastructure.DAO
                     if (Boolean.Parse(result))
                     {
                         npgsqlCommand = new NpgsqlCommand("INSERT INTO \"Comtrade\" (name, trigger, reason, duration, type, terminal, \"equipmentId\", \"insertDate\", \"triggerUtc\", \r\n                    \"hasFault\", \"sentFaultMail\") \r\n                    VALUES (@name, @trigger, @reason, @duration, @type, @terminal, @equipmentId, @insertDate, @triggerUtc, @hasFault, \r\n                    @sentFaultMail) RETURNING id; ", conn.Conn);
+                        comtrade.InsertDate = DateTime.Now;
                         LoadCommand(comtrade, npgsqlCommand);
                         npgsqlCommand.Parameters.AddWithValue("@equipmentId", equipmentId);
                         result = npgsqlCommand.ExecuteScalar().ToString();
@@ -240,7 +242,7 @@ namespace LanreTor.Infrastructure.DAO
                 throw;
             }
         }
-        public int CheckFaultAndManyRecords(Equipment equipment)
+        public int CheckFaultAndManyRecords(Domain.Model.Equipment.Equipment equipment)
         {
             try
             {
@@ -440,8 +442,8 @@ namespace LanreTor.Infrastructure.DAO
                 {
                     var lst = new List<Domain.Model.Comtrade.Comtrade>();
                     var npgsqlCommand = new NpgsqlCommand("SELECT * FROM \"Comtrade\" \r\n                    WHERE (type = @availableTypes2 OR type = @availableTypes23) AND \"equipmentId\" = @equipmentId \r\n                    ORDER BY trigger DESC LIMIT @limit ", conn.Conn);
-                    npgsqlCommand.Parameters.AddWithValue("@availableTypes2", AvailableTypes.TravelingWave.GetStringValue());
-                    npgsqlCommand.Parameters.AddWithValue("@availableTypes23", AvailableTypes.TravelingWaveSystemLevel.GetStringValue());
+                    npgsqlCommand.Parameters.AddWithValue("@availableTypes2", AvailableTypes.TravelingWave1.GetStringValue());
+                    npgsqlCommand.Parameters.AddWithValue("@availableTypes23", AvailableTypes.TravelingWave2.GetStringValue());
                     npgsqlCommand.Parameters.AddWithValue("@equipmentId", equipmentId);
                     npgsqlCommand.Parameters.AddWithValue("@limit", limit);
                     using (var dr = npgsqlCommand.ExecuteReader())
@@ -472,8 +474,8 @@ namespace LanreTor.Infrastructure.DAO
                 {
                     var lst = new List<Domain.Model.Comtrade.Comtrade>();
                     var npgsqlCommand = new NpgsqlCommand("SELECT * FROM \"Comtrade\" \r\n                    WHERE (type = @availableTypes2 OR type = @availableTypes23) AND \"equipmentId\" = @equipmentId AND terminal = @terminal\r\n                    ORDER BY trigger DESC LIMIT @limit ", conn.Conn);
-                    npgsqlCommand.Parameters.AddWithValue("@availableTypes2", AvailableTypes.TravelingWave.GetStringValue());
-                    npgsqlCommand.Parameters.AddWithValue("@availableTypes23", AvailableTypes.TravelingWaveSystemLevel.GetStringValue());
+                    npgsqlCommand.Parameters.AddWithValue("@availableTypes2", AvailableTypes.TravelingWave1.GetStringValue());
+                    npgsqlCommand.Parameters.AddWithValue("@availableTypes23", AvailableTypes.TravelingWave2.GetStringValue());
                     npgsqlCommand.Parameters.AddWithValue("@equipmentId", equipmentId);
                     npgsqlCommand.Parameters.AddWithValue("@terminal", terminal);
                     npgsqlCommand.Parameters.AddWithValue("@limit", limit);
@@ -504,7 +506,7 @@ namespace LanreTor.Infrastructure.DAO
                 using (var conn = new Connection(connectionString))
                 {
                     var lst = new List<Domain.Model.Comtrade.Comtrade>();
-                    var npgsqlCommand = new NpgsqlCommand("SELECT * FROM \"Comtrade\" \r\n                    WHERE to_timestamp(SUBSTRING(\"triggerUtc\",1,19),'YYYY-MM-DD HH24:MI:SS')>=@startInterval AND \r\n                    to_timestamp(SUBSTRING(\"triggerUtc\",1,19),'YYYY-MM-DD HH24:MI:SS')<=@stopInterval AND\r\n                    \"terminal\" = @terminal AND type = 'tw'", conn.Conn);
+                    var npgsqlCommand = new NpgsqlCommand("SELECT * FROM \"Comtrade\" \r\n                    WHERE to_timestamp(SUBSTRING(\"triggerUtc\",1,19),'YYYY-MM-DD\"T\"HH24:MI:SS')>=@startInterval AND \r\n                    to_timestamp(SUBSTRING(\"triggerUtc\",1,19),'YYYY-MM-DD\"T\"HH24:MI:SS')<=@stopInterval AND\r\n                    \"terminal\" = @terminal AND type = 'tw'", conn.Conn);
                     npgsqlCommand.Parameters.AddWithValue("@terminal", terminal);
                     npgsqlCommand.Parameters.AddWithValue("@startInterval", startInterval);
                     npgsqlCommand.Parameters.AddWithValue("@stopInterval", stopInterval);
@@ -535,8 +537,8 @@ namespace LanreTor.Infrastructure.DAO
                 {
                     var lst = new List<Domain.Model.Comtrade.Comtrade>();
                     var npgsqlCommand = new NpgsqlCommand("SELECT * FROM \"Comtrade\" \r\n                    WHERE (type = @availableTypes0 OR type = @availableTypes21) AND \"equipmentId\" = @equipmentId \r\n                    ORDER BY trigger DESC LIMIT @limit ", conn.Conn);
-                    npgsqlCommand.Parameters.AddWithValue("@availableTypes0", AvailableTypes.WaveForm.GetStringValue());
-                    npgsqlCommand.Parameters.AddWithValue("@availableTypes21", AvailableTypes.WaveFormSystemLevel.GetStringValue());
+                    npgsqlCommand.Parameters.AddWithValue("@availableTypes0", AvailableTypes.Fault.GetStringValue());
+                    npgsqlCommand.Parameters.AddWithValue("@availableTypes21", AvailableTypes.WaveForm.GetStringValue());
                     npgsqlCommand.Parameters.AddWithValue("@equipmentId", equipmentId);
                     npgsqlCommand.Parameters.AddWithValue("@limit", limit);
                     using (var dr = npgsqlCommand.ExecuteReader())
@@ -566,9 +568,9 @@ namespace LanreTor.Infrastructure.DAO
                 using (var conn = new Connection(connectionString))
                 {
                     var lst = new List<Domain.Model.Comtrade.Comtrade>();
-                    var npgsqlCommand = new NpgsqlCommand("SELECT * FROM \"Comtrade\" \r\n                    WHERE to_timestamp(SUBSTRING(\"triggerUtc\",1,19),'YYYY-MM-DD HH24:MI:SS')>=@startInterval AND \r\n                    to_timestamp(SUBSTRING(\"triggerUtc\",1,19),'YYYY-MM-DD HH24:MI:SS')<=@stopInterval AND\r\n                    \"equipmentId\" = @equipmentId AND (type = @availableTypes0 OR type = @availableTypes21)", conn.Conn);
-                    npgsqlCommand.Parameters.AddWithValue("@availableTypes0", AvailableTypes.WaveForm.GetStringValue());
-                    npgsqlCommand.Parameters.AddWithValue("@availableTypes21", AvailableTypes.WaveFormSystemLevel.GetStringValue());
+                    var npgsqlCommand = new NpgsqlCommand("SELECT * FROM \"Comtrade\" \r\n                    WHERE to_timestamp(SUBSTRING(\"triggerUtc\",1,19),'YYYY-MM-DD\"T\"HH24:MI:SS')>=@startInterval AND \r\n                    to_timestamp(SUBSTRING(\"triggerUtc\",1,19),'YYYY-MM-DD\"T\"HH24:MI:SS')<=@stopInterval AND\r\n                    \"equipmentId\" = @equipmentId AND (type = @availableTypes0 OR type = @availableTypes21)", conn.Conn);
+                    npgsqlCommand.Parameters.AddWithValue("@availableTypes0", AvailableTypes.Fault.GetStringValue());
+                    npgsqlCommand.Parameters.AddWithValue("@availableTypes21", AvailableTypes.WaveForm.GetStringValue());
                     npgsqlCommand.Parameters.AddWithValue("@equipmentId", equipmentId);
                     npgsqlCommand.Parameters.AddWithValue("@startInterval", startInterval);
                     npgsqlCommand.Parameters.AddWithValue("@stopInterval", stopInterval);
@@ -630,7 +632,7 @@ namespace LanreTor.Infrastructure.DAO
                     var lst = new List<Domain.Model.Comtrade.Comtrade>();
                     var npgsqlCommand = new NpgsqlCommand("SELECT * FROM \"Comtrade\" \r\n                    WHERE (type = @availableTypes1 OR type = @availableTypes22) AND \"equipmentId\" = @equipmentId \r\n                    ORDER BY trigger DESC LIMIT @limit ", conn.Conn);
                     npgsqlCommand.Parameters.AddWithValue("@availableTypes1", AvailableTypes.Disturbance.GetStringValue());
-                    npgsqlCommand.Parameters.AddWithValue("@availableTypes22", AvailableTypes.DisturbanceSystemLevel.GetStringValue());
+                    npgsqlCommand.Parameters.AddWithValue("@availableTypes22", AvailableTypes.Syncrophasors.GetStringValue());
                     npgsqlCommand.Parameters.AddWithValue("@equipmentId", equipmentId);
                     npgsqlCommand.Parameters.AddWithValue("@limit", limit);
                     using (var dr = npgsqlCommand.ExecuteReader())
@@ -691,21 +693,21 @@ namespace LanreTor.Infrastructure.DAO
                     var lst = new List<Domain.Model.Comtrade.Comtrade>();
                     var npgsqlCommand = new NpgsqlCommand("SELECT * FROM \"Comtrade\" WHERE (type = @availableTypes3 OR type = @availableTypes6 \r\n                    OR type = @availableTypes7 OR type = @availableTypes8\r\n                    OR type = @availableTypes9 OR type = @availableTypes10\r\n                    OR type = @availableTypes11 OR type = @availableTypes12\r\n                    OR type = @availableTypes13 OR type = @availableTypes14\r\n                    OR type = @availableTypes15 OR type = @availableTypes16\r\n                    OR type = @availableTypes17 OR type = @availableTypes18\r\n                    OR type = @availableTypes19 OR type = @availableTypes20) \r\n                    AND \"equipmentId\" = @equipmentId \r\n                    ORDER BY trigger DESC LIMIT @limit ", conn.Conn);
                     npgsqlCommand.Parameters.AddWithValue("@availableTypes3", AvailableTypes.SteadyState.GetStringValue());
-                    npgsqlCommand.Parameters.AddWithValue("@availableTypes6", AvailableTypes.Minimal.GetStringValue());
-                    npgsqlCommand.Parameters.AddWithValue("@availableTypes7", AvailableTypes.BrazilianFault.GetStringValue());
-                    npgsqlCommand.Parameters.AddWithValue("@availableTypes8", AvailableTypes.CircleImpedance.GetStringValue());
-                    npgsqlCommand.Parameters.AddWithValue("@availableTypes9", AvailableTypes.Voltages.GetStringValue());
-                    npgsqlCommand.Parameters.AddWithValue("@availableTypes10", AvailableTypes.Power.GetStringValue());
-                    npgsqlCommand.Parameters.AddWithValue("@availableTypes11", AvailableTypes.Virtual.GetStringValue());
-                    npgsqlCommand.Parameters.AddWithValue("@availableTypes12", AvailableTypes.Impedance.GetStringValue());
-                    npgsqlCommand.Parameters.AddWithValue("@availableTypes13", AvailableTypes.Analysis.GetStringValue());
-                    npgsqlCommand.Parameters.AddWithValue("@availableTypes14", AvailableTypes.MaximumMinimum.GetStringValue());
-                    npgsqlCommand.Parameters.AddWithValue("@availableTypes15", AvailableTypes.SystemWatch.GetStringValue());
-                    npgsqlCommand.Parameters.AddWithValue("@availableTypes16", AvailableTypes.Pilot.GetStringValue());
-                    npgsqlCommand.Parameters.AddWithValue("@availableTypes17", AvailableTypes.Impedances.GetStringValue());
-                    npgsqlCommand.Parameters.AddWithValue("@availableTypes18", AvailableTypes.PilotDifferential.GetStringValue());
-                    npgsqlCommand.Parameters.AddWithValue("@availableTypes19", AvailableTypes.AdaptiveAnalogData.GetStringValue());
-                    npgsqlCommand.Parameters.AddWithValue("@availableTypes20", AvailableTypes.Miscellaneous.GetStringValue());
+                    npgsqlCommand.Parameters.AddWithValue("@availableTypes6", AvailableTypes.Plt.GetStringValue());
+                    npgsqlCommand.Parameters.AddWithValue("@availableTypes7", AvailableTypes.Pst.GetStringValue());
+                    npgsqlCommand.Parameters.AddWithValue("@availableTypes8", AvailableTypes.Avgs.GetStringValue());
+                    npgsqlCommand.Parameters.AddWithValue("@availableTypes9", AvailableTypes.Oharmp01.GetStringValue());
+                    npgsqlCommand.Parameters.AddWithValue("@availableTypes10", AvailableTypes.Oharmp10.GetStringValue());
+                    npgsqlCommand.Parameters.AddWithValue("@availableTypes11", AvailableTypes.Oharmp50.GetStringValue());
+                    npgsqlCommand.Parameters.AddWithValue("@availableTypes12", AvailableTypes.Oharmp90.GetStringValue());
+                    npgsqlCommand.Parameters.AddWithValue("@availableTypes13", AvailableTypes.Oharmp95.GetStringValue());
+                    npgsqlCommand.Parameters.AddWithValue("@availableTypes14", AvailableTypes.Oharmp99.GetStringValue());
+                    npgsqlCommand.Parameters.AddWithValue("@availableTypes15", AvailableTypes.Eharmp01.GetStringValue());
+                    npgsqlCommand.Parameters.AddWithValue("@availableTypes16", AvailableTypes.Eharmp10.GetStringValue());
+                    npgsqlCommand.Parameters.AddWithValue("@availableTypes17", AvailableTypes.Eharmp50.GetStringValue());
+                    npgsqlCommand.Parameters.AddWithValue("@availableTypes18", AvailableTypes.Eharmp90.GetStringValue());
+                    npgsqlCommand.Parameters.AddWithValue("@availableTypes19", AvailableTypes.Eharmp95.GetStringValue());
+                    npgsqlCommand.Parameters.AddWithValue("@availableTypes20", AvailableTypes.Eharmp99.GetStringValue());
                     npgsqlCommand.Parameters.AddWithValue("@equipmentId", equipmentId);
                     npgsqlCommand.Parameters.AddWithValue("@limit", limit);
                     using (var dr = npgsqlCommand.ExecuteReader())

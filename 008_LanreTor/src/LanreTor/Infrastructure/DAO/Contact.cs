@@ -4,10 +4,10 @@ using LanreTor.Domain.Repository;
 using System;
 using System.Collections.Generic;
 using System.Data;
-using Domain = LanreTor.Domain.Model;
 
 namespace LanreTor.Infrastructure.DAO
 {
+    using Domain = LanreTor.Domain.Model;
     public class Contact : IContactRepository
     {
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
@@ -36,9 +36,9 @@ namespace LanreTor.Infrastructure.DAO
         public void LoadCommand(Domain.Contact contact, NpgsqlCommand npgsqlCommand)
         {
             npgsqlCommand.Parameters.AddWithValue("@Id", contact.Id);
-            npgsqlCommand.Parameters.AddWithValue("@name", contact.Name);
-            npgsqlCommand.Parameters.AddWithValue("@telephone", contact.Telephone);
-            npgsqlCommand.Parameters.AddWithValue("@email", contact.Email);
+            npgsqlCommand.Parameters.AddWithValue("@name", (object)contact.Name ?? DBNull.Value);
+            npgsqlCommand.Parameters.AddWithValue("@telephone", (object)contact.Telephone ?? DBNull.Value);
+            npgsqlCommand.Parameters.AddWithValue("@email", (object)contact.Email ?? DBNull.Value);
         }
 
         public Domain.Contact Get(int id)

@@ -5,10 +5,10 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
-using Domain = LanreTor.Domain.Model;
 
 namespace LanreTor.Infrastructure.DAO
 {
+    using Domain = LanreTor.Domain.Model;
     public partial class ContactInstallation : IContactInstallationRepository
     {
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();

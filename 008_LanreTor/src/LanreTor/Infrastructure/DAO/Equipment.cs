@@ -51,7 +51,7 @@ namespace LanreTor.Infrastructure.DAO
             equipment.AutoRefreshEnabled = !DBNull.Value.Equals(dr["autoRefreshEnabled"]) && Convert.ToBoolean(dr["autoRefreshEnabled"]);
             equipment.InstallationId = DBNull.Value.Equals(dr["installationId"]) ? 0 : Convert.ToInt32(dr["installationId"]);
 
-            equipment.Installation = installationRepository.GetInstallationByEquipment(equipment.InstallationId);
+            equipment.Installation = installationRepository.GetInstallationByEquipment(equipment.Id);
             equipment.SetConfiguration();
         }
 

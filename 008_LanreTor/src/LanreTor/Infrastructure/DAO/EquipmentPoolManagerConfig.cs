@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using Npgsql;
 using LanreTor.Domain.Model;
@@ -126,11 +127,11 @@ namespace LanreTor.Infrastructure.DAO
                         ""sqlLimit"", ""webServiceLimit"", ""rtTimeStatus"", ""rtTimeout"",""binaryOrAscii"",""automaticallyCalculateDistanceComtrade"") 
                         VALUES (@autoPoolComtradeTime, @manualComtradeTime, @autoPoolFault, @autoPoolDisturbance, @autoPoolTravelingWave, @autoPoolSteadyState, 
                         @autoPoolSequenceOfEvents, @startAutoPoolOnInit, @comtradeDirectory, @autoPoolInterval, @autoRefreshInterval, @sqlLimit, @webServiceLimit, 
-                        @rtTimeStatus, @rtTimeout, @binaryOrAscii, @automaticallyCalculateDistanceComtrade) ", connection.Conn);
+                        @rtTimeStatus, @rtTimeout, @binaryOrAscii, @automaticallyCalculateDistanceComtrade) RETURNING id; ", connection.Conn);
 
                         LoadCommand(equipmentPoolManagerConfig, command);
 
-                        command.ExecuteNonQuery();
+                        equipmentPoolManagerConfig.Id = Convert.ToInt32(command.ExecuteScalar());
                         command.Dispose();
                     }
                 }
@@ -186,6 +187,20 @@ namespace LanreTor.Infrastructure.DAO
             }
         }
 
+        public Domain.Model.EquipmentPoolManagerConfig Get(int id)
+        {
+            throw new NotSupportedException();
+        }
+
+        public List<Domain.Model.EquipmentPoolManagerConfig> GetList()
+        {
+            throw new NotSupportedException();
+        }
+
+        public void Delete(Domain.Model.EquipmentPoolManagerConfig equipmentPoolManagerConfig)
+        {
+            throw new NotSupportedException();
+        }
         #endregion
     }
 }

@@ -4,10 +4,10 @@ using LanreTor.Domain.Repository;
 using System;
 using System.Collections.Generic;
 using System.Data;
-using Domain = LanreTor.Domain.Model;
 
 namespace LanreTor.Infrastructure.DAO
 {
+    using Domain = LanreTor.Domain.Model;
     public partial class FaultLocationAlgorithmRepository : IFaultLocationAlgorithmRepository
     {
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
@@ -176,6 +176,16 @@ namespace LanreTor.Infrastructure.DAO
         public Domain.FaultLocationAlgorithm GetTimestampAlgorithm()
         {
             return GetByName(TIMESTAMP_ALGORITHM_NAME);
+        }
+
+        public void Create(Domain.FaultLocationAlgorithm faultLocationAlgorithm)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void Delete(Domain.FaultLocationAlgorithm faultLocationAlgorithm)
+        {
+            throw new NotSupportedException();
         }
     }
 }

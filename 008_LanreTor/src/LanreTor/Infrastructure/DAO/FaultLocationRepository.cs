@@ -32,12 +32,12 @@ namespace LanreTor.Infrastructure.DAO
             string tsFromSource = DBNull.Value.Equals(dataRecord["timestampFromSource"]) ? "" : dataRecord["timestampFromSource"].ToString();
             if (!string.IsNullOrWhiteSpace(tsFromSource))
             {
-                faultLocation.TimestampFromSource = new NanoDateTime(tsFromSource, true);
+                faultLocation.TimestampFromSource = new NanoDateTime(tsFromSource, false);
             }
             string tsFromTarget = DBNull.Value.Equals(dataRecord["timestampFromTarget"]) ? "" : dataRecord["timestampFromTarget"].ToString();
             if (!string.IsNullOrWhiteSpace(tsFromTarget))
             {
-                faultLocation.TimestampFromTarget = new NanoDateTime(tsFromTarget, true);
+                faultLocation.TimestampFromTarget = new NanoDateTime(tsFromTarget, false);
             }
         }
 
@@ -52,7 +52,7 @@ namespace LanreTor.Infrastructure.DAO
             command.Parameters.AddWithValue("@distanceFromTarget", faultLocation.DistanceFromTarget);
             command.Parameters.AddWithValue("@timestampFromSource", faultLocation.TimestampFromSource.ToString());
             command.Parameters.AddWithValue("@timestampFromTarget", faultLocation.TimestampFromTarget.ToString());
-            command.Parameters.AddWithValue("@faultType", faultLocation.FaultType.ToString());
+            command.Parameters.AddWithValue("@faultType", faultLocation.FaultType);
         }
 
         public FaultLocation Get(int id)

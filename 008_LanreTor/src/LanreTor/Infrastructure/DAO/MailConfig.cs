@@ -45,7 +45,7 @@ namespace LanreTor.Infrastructure.DAO
         {
             npgsqlCommand.Parameters.AddWithValue("@id", mailConfig.Id);
             npgsqlCommand.Parameters.AddWithValue("@sender", mailConfig.Sender);
-            npgsqlCommand.Parameters.AddWithValue("@receiver", mailConfig.Receiver);
+            npgsqlCommand.Parameters.AddWithValue("@receiver", (object)mailConfig.Receiver ?? DBNull.Value);
             npgsqlCommand.Parameters.AddWithValue("@auth", mailConfig.Auth);
             npgsqlCommand.Parameters.AddWithValue("@authUser", mailConfig.AuthUser);
             npgsqlCommand.Parameters.AddWithValue("@authPass", mailConfig.AuthPass);
