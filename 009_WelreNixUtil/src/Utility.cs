@@ -699,7 +699,7 @@ namespace WelreNix.Util
                         var lines = File.ReadAllLines(fileTemp);
                         for (var i = 0; i < lines.Length; i++)
                         {
-                            if (lines[i] == "COPY \"Version\" (id, version) FROM stdin;")
+                            if (lines[i].Replace("public.", "") == "COPY \"Version\" (id, version) FROM stdin;")
                             {
                                 string version_aux = lines[i + 1].Split('\t')[1];
                                 version = version_aux.Contains('.') ? System.Convert.ToInt32(version_aux.Split('.')[0]) : System.Convert.ToInt32(version_aux);
