@@ -6,22 +6,29 @@
  * one pattern: ask for a .pg file through IMessageBoxService, check the backup version (restore
  * only), and run the Utility call on a BackgroundWorker. A ModalLoading dialog blocks until the
  * completion handler closes it, and the method then returns a tri-state result in which null means
- * no file was chosen.
+ * no file was chosen. The window's device jobs touch no WPF type and run on its worker threads:
+ * refreshing device status, listing and downloading a device's records, and exporting a record's
+ * fault lines to PDF.
  */
+using LanreTor.Domain;
+using LanreTor.Domain.Enum;
 using LanreTor.Domain.Model;
+using LanreTor.Domain.Service;
+using LanreTor.Useful.Enum;
 using LanreTor.View;
-using WelreNix.Domain.Model;
-using WelreNix.Infrastructure.Model;
 using WelreNix.Useful;
 using WelreNix.Util;
 using WelreNix.Util.Properties;
-using WelreNix.ViewModel;
-using WelreNix.Util.Enumerator;
 using Services;
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.Linq;
+using System.Text;
 using NLog;
+using Device = LanreTor.Domain.Model.Equipment.Equipment;
+using Record = LanreTor.Domain.Model.Comtrade.Comtrade;
 
 namespace LanreTor.ViewModel
 {
@@ -530,6 +537,113 @@ namespace LanreTor.ViewModel
             }
 
             return null;
+        }
+
+        /// <summary>
+        /// Reads the status of each chosen device in turn, asking the grid to redraw after each; the
+        /// refresh items stay disabled meanwhile. Runs on a worker thread.
+        /// </summary>
+        public void RefreshDevices(Func<Device, bool> chosen)
+        {
+            IsUpdateAllDevicesItemEnabled = false;
+            try
+            {
+                foreach (Device device in poolManager.EquipmentList.Where(chosen))
+                {
+                    poolManager.LoadEquipmentStatus(device);
+                    poolManager.UpdateViewGrid = true;
+                }
+            }
+            finally
+            {
+                IsUpdateAllDevicesItemEnabled = true;
+            }
+        }
+
+        /// <summary>
+        /// Lists the records a device holds of the age shown for manual download (days, in seconds as
+        /// the equipment service takes it) as the device's available records; false when the device
+        /// could not be read.
+        /// </summary>
+        public bool LoadRemoteRecords(Domain.Service.Equipment equipmentService, Device device)
+        {
+            device.AvailableRecords = equipmentService.ListAvailableComtradeRecords(device, poolManager.EquipmentPoolManagerConfig.ManualComtradeTime * 86400);
+            return device.AvailableRecords != null;
+        }
+
+        /// <summary>
+        /// Downloads the given records a device holds that are not stored yet, oldest first, as a
+        /// polling pass does, through the device's Download: the downloads grid shows it and polling
+        /// leaves the device alone meanwhile. A device already downloading is left alone; a failed
+        /// download or StopManualDownload ends the run. Runs on a worker thread.
+        /// </summary>
+        public void DownloadRecords(Domain.Service.Equipment equipmentService, ServerModbusService serverModbusService, Device device, List<Record> records)
+        {
+            Download download = device.Download;
+            if (download.Downloading)
+            {
+                return;
+            }
+            EquipmentPoolManagerConfig config = poolManager.EquipmentPoolManagerConfig;
+            List<Record> missing = records.Where(record => !record.LocalData).OrderBy(record => record.Trigger).ToList();
+            download.Reset();
+            download.TotalFiles = missing.Count;
+            download.Downloading = true;
+            poolManager.StopManualDownload = false;
+            try
+            {
+                // Enumerated lazily, so a stop asked for during a download ends the run before the next record.
+                foreach (Record record in missing.TakeWhile(record => !poolManager.StopManualDownload))
+                {
+                    download.FileName = record.Name;
+                    bool? result = device.DeviceModel == "DR60"
+                        ? equipmentService.DownloadAndEvaluateComtradeRecord(record, device, config.ComtradeDirectory, config.BinaryOrAscii == 1)
+                        : equipmentService.DownloadAndEvaluateComtradeRecord(record, device, poolManager.ContactList, poolManager.ContactInstallationList,
+                            config.ComtradeDirectory, config.AutomaticallyCalculateDistanceComtrade, config.BinaryOrAscii == 1, serverModbusService);
+                    download.FileName = string.Empty;
+                    if (result == null)
+                    {
+                        break;
+                    }
+                    if (record.LocalData)
+                    {
+                        download.OneFileDownloaded();
+                    }
+                    poolManager.UpdateViewGrid = true;
+                }
+            }
+            finally
+            {
+                download.Downloading = false;
+            }
+        }
+
+        /// <summary>
+        /// Writes the fault lines the device found in a record (circuit, fault type, distance) under
+        /// the Fault details heading to report.pdf in the export folder, and shows where in the
+        /// status line; false when there is no record, it has no fault line, or the file could not
+        /// be written.
+        /// </summary>
+        public bool ExportFault(Record record)
+        {
+            if (record == null || record.LocationFaultLineList == null || !record.LocationFaultLineList.Any())
+            {
+                return false;
+            }
+            StatusText = Resources.Exporting_fault_information;
+            var text = new StringBuilder();
+            text.AppendLine(Resources.Fault_details);
+            text.AppendLine(record.Name);
+            text.AppendLine(string.Format("{0}: {1}", Resources.Trigger_Local, record.Trigger));
+            text.AppendLine(string.Format("{0}: {1}", Resources.Trigger_UTC, record.TriggerUtc));
+            foreach (LocationFaultLine line in record.LocationFaultLineList)
+            {
+                text.AppendLine(string.Format("{0}: {1} {2}", line.Circuit, StringEnum.GetStringValue((FaultType)line.Type), line.Length));
+            }
+            // TextToPdf answers with this text on success and with the error's message otherwise.
+            bool exported = new PdfGenerator().TextToPdf(text.ToString()) == "Arquivo gerado com sucesso!";
+            StatusText = exported ? WelreNix.Domain.Properties.Settings.Default.directoryExport + @"\report.pdf" : LanreTor;
+            return exported;
         }
     }
 }
