@@ -182,7 +182,7 @@ namespace LanreTor.Tests
         /// <summary>
         /// Modbus TCP function 4 (read input registers) from unit 1, as a plain client sends it.
         /// </summary>
-        private static short[] ReadInputRegisters(NetworkStream stream, int start, int count)
+        internal static short[] ReadInputRegisters(NetworkStream stream, int start, int count)
         {
             var request = new byte[] { 0, 1, 0, 0, 0, 6, 1, 4, (byte)(start >> 8), (byte)start, (byte)(count >> 8), (byte)count };
             stream.Write(request, 0, request.Length);

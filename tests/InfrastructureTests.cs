@@ -39,6 +39,8 @@ namespace LanreTor.Tests
         {
             var device = new Device { HostOrIp = Guid.NewGuid().ToString("N"), DeviceModel = "RPV", WebUser = "adm", WebPassword = "pw",
                 Name = name, Location = location, Owner = "owner", InstallationId = installation.Id };
+            // As the device dialog does: the repository keeps this instance for the pool manager.
+            device.SetConfiguration();
             devices.Create(device);
             return device;
         }

@@ -23,7 +23,7 @@ namespace LanreTor.Tests
         /// Answers one SMTP session on listener (220, 250 to EHLO/HELO/MAIL/RCPT, 354 to DATA,
         /// 250 after the closing dot, 221 to QUIT) and returns everything the client sent.
         /// </summary>
-        private static async Task<string> ServeSmtp(TcpListener listener)
+        internal static async Task<string> ServeSmtp(TcpListener listener)
         {
             using (var client = await listener.AcceptTcpClientAsync())
             {

@@ -28,7 +28,8 @@ namespace DeviceStandIn
 
         private static void Run(string script, params string[] arguments)
         {
-            string path = Path.Combine(Path.GetDirectoryName(typeof(SshStandIn).Assembly.Location), script);
+            // CodeBase, not Location: a test runner may load a shadow copy, without the scripts beside it.
+            string path = Path.Combine(Path.GetDirectoryName(new Uri(typeof(SshStandIn).Assembly.CodeBase).LocalPath), script);
             var startInfo = new ProcessStartInfo("/bin/sh", string.Join(" ", new[] { path }.Concat(arguments).Select(a => "\"" + a + "\"")))
             {
                 UseShellExecute = false,

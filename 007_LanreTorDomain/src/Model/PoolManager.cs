@@ -655,8 +655,13 @@ namespace LanreTor.Domain.Model
 
                         // These steps run only when the status carried a date, meaning Date is not
                         // its default. The configuration comparison runs before the info answer is
-                        // tested, so it happens even when that answer is empty.
+                        // tested, so it happens even when that answer is empty. A changed
+                        // configuration is saved as the copy the next comparison reads.
                         equipmentService.CompareRemoteConfiguration(equipment, config.ComtradeDirectory);
+                        if (equipment.ConfigurationHasChanged)
+                        {
+                            equipmentService.SaveConfiguration(equipment, config);
+                        }
 
                         if (!string.IsNullOrEmpty(packetFileInfo))
                         {

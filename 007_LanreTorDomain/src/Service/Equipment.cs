@@ -209,7 +209,7 @@ namespace LanreTor.Domain.Service
 
                     equipment.Name = equipmentInformation.Name;
                     equipment.Location = equipmentInformation.Location;
-                    equipment.Owner = equipmentInformation.Owner;
+                    equipment.Owner = equipmentInformation.Owner ?? string.Empty;
 
                     if(equipment.Id > 0)
                     {
@@ -673,7 +673,7 @@ namespace LanreTor.Domain.Service
             {
                 List<Model.Comtrade.Comtrade> list = ReadXml.GetRecordsList(equipment, directory, comtradeTime, equipment.Limit, extraData);
 
-                if(list.Count == 0)
+                if(list == null || list.Count == 0)
                 {
                     list = ReadRPV311.GetRecordsList(equipment, directory, comtradeTime, equipment.Limit, extraData);
                 }
@@ -727,7 +727,7 @@ namespace LanreTor.Domain.Service
             {
                 List<Model.Comtrade.Comtrade> list = ReadXml.GetRecordsList(equipment, directory, comtradeTime, equipment.Limit, extraData);
 
-                if (list.Count == 0)
+                if (list == null || list.Count == 0)
                 {
                     list = ReadRPV311.GetRecordsList(equipment, directory, comtradeTime, equipment.Limit, extraData);
                 }
@@ -754,7 +754,7 @@ namespace LanreTor.Domain.Service
             {
                 List<Model.Comtrade.Comtrade> list = ReadXml.GetRecordsList(equipment, directory, comtradeTime, equipment.Limit, null);
 
-                if (list.Count == 0)
+                if (list == null || list.Count == 0)
                 {
                     list = ReadRPV311.GetRecordsList(equipment, directory, comtradeTime, equipment.Limit, null);
                 }
@@ -782,7 +782,7 @@ namespace LanreTor.Domain.Service
             {
                 List<Model.Comtrade.Comtrade> list = ReadXml.GetRecordsList(equipment, directory, comtradeTime, equipment.Limit, extraData);
 
-                if (list.Count == 0)
+                if (list == null || list.Count == 0)
                 {
                     list = ReadRPV311.GetRecordsList(equipment, directory, comtradeTime, equipment.Limit, null);
                 }

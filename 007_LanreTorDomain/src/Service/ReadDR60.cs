@@ -145,6 +145,7 @@ namespace LanreTor.Domain.Service
                     Logger.ErrorException($"Error deleting files in Temp: {equipment.HostOrIp}.", e);
                 }
             }
+            System.IO.Directory.CreateDirectory(Constants.TEMP_PATH);
 
             SSHConnection sshConnection = null;
             string source = "cfg.tar";

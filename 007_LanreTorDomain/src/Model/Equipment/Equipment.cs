@@ -718,6 +718,7 @@ namespace LanreTor.Domain.Model.Equipment
             r.Proxy = null;
             r.AuthenticationLevel = System.Net.Security.AuthenticationLevel.MutualAuthRequested;
             r.Headers.Add("Authorization", auth);
+            r.GetResponse().Close();
 
             return true;
         }
