@@ -16,6 +16,7 @@ using Record = LanreTor.Domain.Model.Comtrade.Comtrade;
 
 namespace LanreTor.Tests
 {
+    [Collection("Database")]
     public class DomainTests
     {
         /// <summary>
