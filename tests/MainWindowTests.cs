@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using LanreTor.Domain.Enum;
 using LanreTor.Domain.Model;
 using LanreTor.ViewModel;
 using WelreNix.Domain.Properties;
@@ -63,23 +65,33 @@ namespace LanreTor.Tests
         }
 
         // The fault lines of the selected record go to report.pdf in the export folder, named in the
-        // status line; no record, or one without fault lines, gives no export.
+        // status line. A listed record holds none in memory, so they are read from the stored record;
+        // no record, or a record stored without fault lines, gives no export.
         [Fact]
-        public void ExportWritesTheFaultLinesOfTheRecordToThePdfOfTheExportFolder()
+        public void ExportWritesTheStoredFaultLinesOfTheListedRecordToThePdfOfTheExportFolder()
         {
             string before = Settings.Default.directoryExport, folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             string pdf = folder + @"\report.pdf";
             Settings.Default.directoryExport = folder;
             try
             {
-                var record = new Record { Name = "200101,120000000000,+0,STA,A,CO,10ms,fault", Trigger = new DateTime(2020, 1, 1, 12, 0, 0),
-                    TriggerUtc = "2020-01-01T12:00:00.000000000" };
-                Assert.False(viewModel.ExportFault(null));
-                Assert.False(viewModel.ExportFault(record));
+                Device device = StoreDevice(root, "STA", "A");
+                var trigger = new DateTime(2020, 1, 1, 12, 0, 0);
+                Record stored = StoreRecord(root, device, "200101,120000000000,+0,STA,A,CO,10ms,fault", AvailableTypes.Disturbance, trigger);
+                stored.LocationFaultLineList = new List<LocationFaultLine> { new LocationFaultLine { Circuit = "LT1", Type = 1, Length = "12.345 Km" } };
+                root.LocationFaultLineRepository.InsertFaultLocationInfo(stored);
+                StoreRecord(root, device, "200101,130000000000,+0,STA,A,CO,10ms,nofault", AvailableTypes.Disturbance, trigger.AddHours(1));
+                // As the device's list gives them: name, trigger and device, with their download status.
+                var listed = new List<Record> { new Record { Name = stored.Name, Trigger = trigger, EquipmentId = device.Id },
+                    new Record { Name = "200101,130000000000,+0,STA,A,CO,10ms,nofault", Trigger = trigger.AddHours(1), EquipmentId = device.Id } };
+                root.ComtradeRepository.LoadRecordsDownloadStatus(listed, device.Id);
+
+                Assert.False(viewModel.ExportFault(null, root.ComtradeRepository));
+                Assert.False(viewModel.ExportFault(listed[1], root.ComtradeRepository));
                 Assert.False(File.Exists(pdf));
 
-                record.LocationFaultLineList = new List<LocationFaultLine> { new LocationFaultLine { Circuit = "LT1", Type = 1, Length = "12.345 Km" } };
-                Assert.True(viewModel.ExportFault(record));
+                Assert.Null(listed[0].LocationFaultLineList);
+                Assert.True(viewModel.ExportFault(listed[0], root.ComtradeRepository));
 
                 Assert.StartsWith("%PDF", File.ReadAllText(pdf));
                 Assert.Equal(pdf, viewModel.StatusText);

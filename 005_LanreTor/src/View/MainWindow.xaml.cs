@@ -316,7 +316,7 @@ namespace LanreTor.View
 
         private void ExportSelectedFaultClick(object sender, RoutedEventArgs e)
         {
-            if (!mainWindowViewModel.ExportFault(dataGridRecords.SelectedItem as Record))
+            if (!mainWindowViewModel.ExportFault(dataGridRecords.SelectedItem as Record, root.ComtradeRepository))
             {
                 Messages.ShowErrorMessage(Properties.Resources.Unable_to_export_fault_information);
             }

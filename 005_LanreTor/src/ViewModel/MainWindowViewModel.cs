@@ -13,6 +13,7 @@
 using LanreTor.Domain;
 using LanreTor.Domain.Enum;
 using LanreTor.Domain.Model;
+using LanreTor.Domain.Repository;
 using LanreTor.Domain.Service;
 using LanreTor.Useful.Enum;
 using LanreTor.View;
@@ -624,9 +625,15 @@ namespace LanreTor.ViewModel
         /// status line; false when there is no record, it has no fault line, or the file could not
         /// be written.
         /// </summary>
-        public bool ExportFault(Record record)
+        public bool ExportFault(Record record, IComtradeRepository comtradeRepository)
         {
-            if (record == null || record.LocationFaultLineList == null || !record.LocationFaultLineList.Any())
+            // A listed record holds its fault lines only right after its download; else the stored record's.
+            List<LocationFaultLine> lines = record?.LocationFaultLineList;
+            if (record != null && (lines == null || !lines.Any()))
+            {
+                lines = comtradeRepository.GetRecords(record.Name, record.EquipmentId).FirstOrDefault()?.LocationFaultLineList;
+            }
+            if (lines == null || !lines.Any())
             {
                 return false;
             }
@@ -636,7 +643,7 @@ namespace LanreTor.ViewModel
             text.AppendLine(record.Name);
             text.AppendLine(string.Format("{0}: {1}", Resources.Trigger_Local, record.Trigger));
             text.AppendLine(string.Format("{0}: {1}", Resources.Trigger_UTC, record.TriggerUtc));
-            foreach (LocationFaultLine line in record.LocationFaultLineList)
+            foreach (LocationFaultLine line in lines)
             {
                 text.AppendLine(string.Format("{0}: {1} {2}", line.Circuit, StringEnum.GetStringValue((FaultType)line.Type), line.Length));
             }
