@@ -646,6 +646,10 @@ namespace WelreNix.Util
 
                     if (!isOneTableRestored)
                     {
+                        // A data-only restore brings no sequence: each id sequence goes on from its table's largest id
+                        // (ContactInstallation has no id).
+                        File.AppendAllLines(filePath, Constants.SettingsTables.Where(table => table != "ContactInstallation").Select(table =>
+                            string.Format("SELECT pg_catalog.setval(pg_catalog.pg_get_serial_sequence('public.\"{0}\"', 'id'), MAX(id)) FROM public.\"{0}\";", table)));
                         StringBuilder strSB = GetStringBuilder("psql.exe", "-d WelreNix -f \"" + filePath + "\"");
 
                         var batPath = CreateFile("restore.bat", strSB, true, Directory.GetCurrentDirectory());
@@ -688,7 +692,7 @@ namespace WelreNix.Util
             {
                 StringBuilder arguments = new StringBuilder();
                 arguments.AppendLine("SET \"PGPASSWORD=" + Constants.USERDB_PASSWORD + "\"");
-                arguments.AppendLine("\"C:\\pgsql\\bin\\pg_restore.exe\" \"" + EscapeBatchArgument(fileName) + "\" > \"" + fileTemp + "\"");
+                arguments.AppendLine("\"C:\\pgsql\\bin\\pg_restore.exe\" -f \"" + fileTemp + "\" \"" + EscapeBatchArgument(fileName) + "\"");
 
                 batPath = CreateFile("restore.bat", arguments, true, Directory.GetCurrentDirectory());
 
@@ -1070,9 +1074,12 @@ namespace WelreNix.Util
             try
             {
                 string fileTemp = Path.Combine(Directory.GetCurrentDirectory(), "restoreTable.pg");
+                string tableFile = Path.Combine(Directory.GetCurrentDirectory(), "restoreOneTable.pg");
                 StringBuilder strSB = new StringBuilder();
                 strSB.AppendLine("SET \"PGPASSWORD=" + Constants.USERDB_PASSWORD + "\"");
-                strSB.AppendLine("\"C:\\pgsql\\bin\\pg_restore.exe\" --data-only --table=\"" + EscapeBatchArgument(tableName) + "\" \"" + EscapeBatchArgument(backupFile) + "\" >> \"" + fileTemp + "\"");
+                strSB.AppendLine("\"C:\\pgsql\\bin\\pg_restore.exe\" --data-only --table=\"" + EscapeBatchArgument(tableName) + "\" -f \"" + tableFile + "\" \"" + EscapeBatchArgument(backupFile) + "\"");
+                strSB.AppendLine("type \"" + tableFile + "\" >> \"" + fileTemp + "\"");
+                strSB.AppendLine("del \"" + tableFile + "\"");
 
                 var batPath = CreateFile("restore.bat", strSB, true, Directory.GetCurrentDirectory());
 
