@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Configuration;
 using System.Data;
 using System.IO;
@@ -112,7 +113,11 @@ namespace LanreTor.Tests
             Installation installation = StoreInstallation(root, "North");
             Contact contact = StoreContact("Ann");
             root.ContactInstallationRepository.Create(new ContactInstallation(null, null) { ContactId = contact.Id, InstallationId = installation.Id });
-            Assert.Contains(new InstallationListViewModel(root.InstallationRepository).InstallationCollection, i => i.Id == installation.Id);
+            var list = new InstallationListViewModel(root.InstallationRepository);
+            Assert.Contains(list.InstallationCollection, i => i.Id == installation.Id);
+            // A collection given to the list is the one it shows.
+            list.InstallationCollection = new ObservableCollection<Installation>();
+            Assert.Empty(list.InstallationCollection);
 
             Assert.False(root.EquipmentRepository.InstallationExists(installation.Id));
             root.ContactInstallationRepository.DeleteByInstallation(installation);

@@ -113,7 +113,7 @@ namespace LanreTor.View
 				}
 				// The start date counts from midnight and the end date runs to 23:59:59, so both
 				// chosen days are included in full.
-				queryWhere = queryWhere + " trigger >= '" + ((DateTime)datePicker1.SelectedDate).ToString("yyyy-MM-dd 00:00:00") + "' ";
+				queryWhere = queryWhere + " trigger >= '" + ((DateTime)datePicker1.SelectedDate).ToString("yyyy-MM-dd 00:00:00", CultureInfo.InvariantCulture) + "' ";
 				flag = true;
 			}
 			if (datePicker2.SelectedDate.HasValue)
@@ -122,7 +122,7 @@ namespace LanreTor.View
 				{
 					queryWhere += " AND ";
 				}
-				queryWhere = queryWhere + " trigger <= '" + ((DateTime)datePicker2.SelectedDate).ToString("yyyy-MM-dd 23:59:59") + "' ";
+				queryWhere = queryWhere + " trigger <= '" + ((DateTime)datePicker2.SelectedDate).ToString("yyyy-MM-dd 23:59:59", CultureInfo.InvariantCulture) + "' ";
 				flag = true;
 			}
 			int count = list.Count();
@@ -161,9 +161,9 @@ namespace LanreTor.View
 			};
 			backgroundWorker.RunWorkerCompleted += delegate(object s, RunWorkerCompletedEventArgs args)
 			{
-				// When the result is null only the loading window closes, and the grid and buttons
-				// keep the disabled state set above.
-				if (args.Result != null)
+				// When the query failed (the repository logs why) or the result is null only the
+				// loading window closes, and the grid and buttons keep the disabled state set above.
+				if (args.Error == null && args.Result != null)
 				{
 					List<Domain.Model.Comtrade.Comtrade> list2 = (List<Domain.Model.Comtrade.Comtrade>)args.Result;
 					comtradeSearchViewModel.LoadEquipmentNames(list2);

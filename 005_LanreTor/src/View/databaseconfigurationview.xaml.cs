@@ -36,6 +36,9 @@ namespace LanreTor.View
         //Envia os parametros para o Settings e fecha a janela
         private void Add(object sender, RoutedEventArgs e)
         {
+            // The settings of a previous version are taken over before the new values are set, so
+            // the values typed here are the ones saved.
+            Settings.Default.Upgrade();
             Settings.Default.dataBaseIp = textBoxDbIp.Text;
             Settings.Default.dataBaseUser = textBoxDbUser.Text;
             Settings.Default.dataBasePassword = textBoxDbPass.Password;
@@ -44,7 +47,6 @@ namespace LanreTor.View
             // Until Save runs, the new values exist only in memory. Saving persists all five
             // together.
             Settings.Default.Save();
-            Settings.Default.Upgrade();
             this.Close();
         }
         //Fecha a janela

@@ -21,8 +21,10 @@ namespace LanreTor.ViewModel
         {
             get
             {
-                installationCollection = new ObservableCollection<Installation> 
-                    (installationRepository.GetList());
+                // Read from the repository once; a collection assigned later is the one shown.
+                if (installationCollection == null)
+                    installationCollection = new ObservableCollection<Installation> 
+                        (installationRepository.GetList());
                 return installationCollection;
 
             }
