@@ -73,15 +73,14 @@ namespace LanreTor.View
 					Logger.Debug("Invalid parameter for the e-mail field.");
 					return;
 				}
-				// The e-mail is trimmed only for this check; the untrimmed text is what gets
-				// stored below.
+				// The e-mail is checked, compared and stored trimmed.
 				if (!EmailAndIpValidator.IsEmailAllowed(textBoxEmail.Text.Trim()))
 				{
 					contactViewModel.GetService<IMessageBoxService>().ShowInfoMessage(WelreNix.Util.Properties.Resources.Invalid_parameter_for_the_e_mail_field);
 					Logger.Debug("Invalid parameter for the e-mail field.");
 					return;
 				}
-				if (ContainsContact(textBoxName.Text, textBoxEmail.Text))
+				if (ContainsContact(textBoxName.Text, textBoxEmail.Text.Trim()))
 				{
 					contactViewModel.GetService<IMessageBoxService>().ShowInfoMessage(WelreNix.Util.Properties.Resources.Please_change_name_or_e_mail_There_is_already_a_similar_association_between_the_name_and_the_e_mail);
 					Logger.Debug("There is already a similar association between the name and the e-mail.");
@@ -89,7 +88,7 @@ namespace LanreTor.View
 				}
 				contact.Name = textBoxName.Text;
 				contact.Telephone = textBoxTelephoneNumber.Text;
-				contact.Email = textBoxEmail.Text;
+				contact.Email = textBoxEmail.Text.Trim();
 				if (editionMode)
 				{
 					contactRepository.Create(contact);

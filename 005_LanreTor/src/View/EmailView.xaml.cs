@@ -59,7 +59,7 @@ namespace LanreTor.View
                     return;
                 }
 
-                this.mailConfig.Sender = this.textBoxFrom.Text;
+                this.mailConfig.Sender = this.textBoxFrom.Text.Trim();
                 this.mailConfig.Auth = this.checkBoxAuth.IsChecked.Value;
                 this.mailConfig.AuthUser = this.textBoxSmtpUser.Text;
                 this.mailConfig.AuthPass = this.textBoxSmtpPass.Password;
@@ -82,6 +82,7 @@ namespace LanreTor.View
             catch (Exception exception)
             {
                 logger.Error(string.Format("Error saving e-mail configuration. Reason: {0}", exception.Message));
+                this.emailViewModel.GetService<IMessageBoxService>().ShowErrorMessage(WelreNix.Util.Properties.Resources.Error_Please_check_log);
             }
         }
         private void Cancel(object sender, RoutedEventArgs e)

@@ -95,6 +95,8 @@ namespace LanreTor.View
         private void Window_PluginsManagement_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             pluginsManagementViewModel.StopUpdating();
+            // The descriptor holds the grid and this window while the handler stays added.
+            DependencyPropertyDescriptor.FromProperty(ItemsControl.ItemsSourceProperty, typeof(DataGrid))?.RemoveValueChanged(dataGrid_Plugins, itemSource_Changed);
         }
 
         /// <summary>

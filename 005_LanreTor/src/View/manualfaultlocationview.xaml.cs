@@ -97,7 +97,7 @@ namespace LanreTor.View
             BackgroundWorker backgroundWorker = new BackgroundWorker();
             // LocateFault runs off the UI thread and hands its result through the captured flag,
             // which is read only in the completion handler after DoWork has ended. If LocateFault
-            // throws, the flag stays false and the outcome is logged as not found.
+            // throws, the error is logged and shown to the user.
             backgroundWorker.DoWork += (s, args) =>
             {
                 faultWasFound = manualFaultLocationViewModel.LocateFault();
@@ -106,7 +106,12 @@ namespace LanreTor.View
             // dialog.
             backgroundWorker.RunWorkerCompleted += (s, args) =>
             {
-                if (faultWasFound)
+                if (args.Error != null)
+                {
+                    Logger.Error($"Manual Fault Location: failed. Reason: {args.Error.Message}");
+                    manualFaultLocationViewModel.GetService<Services.IMessageBoxService>().ShowErrorMessage(WelreNix.Util.Properties.Resources.Unable_to_locate_fault_Check_the_log_messages_file);
+                }
+                else if (faultWasFound)
                 {
                     Logger.Info("Manual Fault Location: fault was found.");
                 }

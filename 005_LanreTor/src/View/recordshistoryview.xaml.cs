@@ -93,7 +93,7 @@ namespace LanreTor.View
 
                     # region Preserve History Sorting
                     // Preserve the current sorting (in order to re-apply it afterwards).
-                    var currentView = CollectionViewSource.GetDefaultView(((List<Comtrade>)comtradeHistoryDataGrid.ItemsSource ?? new List<Comtrade>()).ToList());
+                    var currentView = CollectionViewSource.GetDefaultView(comtradeHistoryDataGrid.ItemsSource);
                     SortDescriptionCollection currentSortDescriptions = null;
                     if (currentView != null)
                     {
@@ -108,7 +108,7 @@ namespace LanreTor.View
                     comtradeHistoryDataGrid.ItemsSource = records;
 
                     # region Set Column Sorting
-                    currentView = CollectionViewSource.GetDefaultView(((List<Comtrade>)comtradeHistoryDataGrid.ItemsSource).ToList());
+                    currentView = CollectionViewSource.GetDefaultView(comtradeHistoryDataGrid.ItemsSource);
                     if (currentSortDescriptions != null)
                     {
                         foreach (var description in currentSortDescriptions)

@@ -275,7 +275,7 @@ namespace LanreTor.ViewModel
                 faultOptionsVisible = value;
                 if (faultOptionsVisible)
                 {
-                    disturbanceOptionsVisible = false;
+                    DisturbanceOptionsVisible = false;
                     SteadyStateOptionsVisible = false;
                 }
 

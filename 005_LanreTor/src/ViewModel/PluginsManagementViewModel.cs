@@ -82,11 +82,8 @@ namespace LanreTor.ViewModel
 
 			set
 			{
-				if (value != null)
-				{
-					this.selectedPlugin = value;
-					this.OnPropertyChanged("SelectedPlugin");
-				}
+				this.selectedPlugin = value;
+				this.OnPropertyChanged("SelectedPlugin");
 			}
 		}
 		#endregion
@@ -131,7 +128,7 @@ namespace LanreTor.ViewModel
 				{
 					// Passes " /D=" followed by the plug-in folder as the argument string and
 					// returns once the process starts, without waiting for it to finish.
-					Process.Start(filename, @" /D=" + this.pluginsPath);
+					Process.Start(filename, @" /D=" + this.pluginsPath)?.Dispose();
 				}
 				catch(Exception exc)
 				{
@@ -157,7 +154,7 @@ namespace LanreTor.ViewModel
 			{
 				// Runs the uninstaller path set by GetInstalledPlugins; the list changes only when
 				// a later scan sees the folder change.
-				Process.Start(plugin.UninstallFilePath);
+				Process.Start(plugin.UninstallFilePath)?.Dispose();
 			}
 			catch(Exception exc)
 			{
