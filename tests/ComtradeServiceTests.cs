@@ -128,17 +128,77 @@ namespace LanreTor.Tests
         }
 
         [Fact]
-        public void ConfigurationReaderReportsTruncatedFileAndUnknownDataType()
+        public void ConfigurationReaderReportsTruncatedFileUnknownRevisionAndUnknownDataType()
         {
             string truncated = Path.Combine(_root, "truncated.cfg");
             File.WriteAllText(truncated, "STA,DEV,1999\n3,2A,1D\n1,IA,A,LT1,A,0.5,0,0,-32767,32767,1,1,P\n");
             string float32 = Path.Combine(_root, "float.cfg");
             File.WriteAllText(float32, Cfg1999("FLOAT32"));
+            string rev2013 = Path.Combine(_root, "2013.cfg");
+            File.WriteAllText(rev2013, Cfg1999("ASCII").Replace("STA,DEV,1999", "STA,DEV,2013"));
 
             var rows = Assert.Throws<MalformedComtradeConfigurationException>(() => new ConfigurationFileReader(new Configuration()).Read(truncated));
             Assert.Equal("Arquivo de configuração COMTRADE mal formado na linha 4", rows.Message);
             var type = Assert.Throws<DataTypeNotSupportedException>(() => new ConfigurationFileReader(new Configuration()).Read(float32));
             Assert.Equal("Codificação de dados não suportada: FLOAT32", type.Message);
+            var revision = Assert.Throws<ComtradeRevisionNotSupportedException>(() => new ConfigurationFileReader(new Configuration()).Read(rev2013));
+            Assert.Equal("Revisão COMTRADE não suportada: 2013", revision.Message);
+        }
+
+        [Fact]
+        public void ConfigurationReaderParsesA1999CfgWithTwoRatesAndDayFirstDates()
+        {
+            string path = Path.Combine(_root, "rates.cfg");
+            File.WriteAllText(path, string.Join("\n", "STA,DEV,1999", "1,1A,0D", "1,IA,A,LT1,A,0.5,0,0,-32767,32767,1,1,P",
+                "60", "2", "1000,3", "2000,7", "05/01/2022,10:30:15.000000", "05/01/2022,10:30:15.010000", "BINARY", "1000"));
+            var cfg = new Configuration();
+
+            new ConfigurationFileReader(cfg).Read(path);
+
+            Assert.Equal(1000d, cfg.SampleRate);
+            Assert.Equal(7, cfg.EndRate);
+            Assert.Equal(new DateTime(2022, 1, 5, 10, 30, 15), cfg.StartDate.Datetime);
+            Assert.Equal(new DateTime(2022, 1, 5, 10, 30, 15), cfg.TriggerDate.Datetime);
+            Assert.Equal(DataType.BINARY, cfg.DataType);
+            Assert.Equal(1000d, cfg.TimeMultiplier);
+        }
+
+        // <root>/<name>/ holding the record's .cfg and .dat under the six base comname fields, as DirectoryReader reads them.
+        private string WriteFolder(string name, string cfg, string dat)
+        {
+            string folder = Directory.CreateDirectory(Path.Combine(_root, name)).FullName;
+            string files = Path.Combine(folder, string.Join(",", name.Split(',').Take(6)));
+            File.WriteAllText(files + ".cfg", cfg);
+            File.WriteAllText(files + ".dat", dat);
+            return folder;
+        }
+
+        [Fact]
+        public void DirectoryReaderReadsAFolderWithoutARecordType()
+        {
+            var record = new FileSystemComtradeRecord();
+
+            new DirectoryReader(record).Read(WriteFolder(Comname, Cfg1999("ASCII"), "1,0,100,-200,0\n2,1000,99999,50,1\n3,2000,-5,7,1\n"));
+
+            Assert.Equal(ComtradeRecordType.WaveForm, record.Type);
+            Assert.Equal("103015123", record.StartTime);
+            Assert.Equal(new[] { 1000u, 2000u }, record.Data.DataSampleRecords.Skip(1).Select(s => s.Timestamp));
+        }
+
+        [Fact]
+        public void ReadersReportAMalformedConfigurationOrDataFile()
+        {
+            const string badData = "1,0,100,-200,0\n2,1000,x,50,1\n3,2000,-5,7,1\n";
+            var service = new ComtradeReaderService(new FileSystemComtradeRepository(_root));
+            var badCfgRecord = new FileSystemComtradeRecord { Id = WriteRecord(Comname + ".zic", Comname, Cfg1999("FLOAT32"), Encoding.ASCII.GetBytes(badData)) };
+            var badDataRecord = new FileSystemComtradeRecord { Id = WriteRecord("220116,0800,-3,STA,DEV,CO,1s,fault.zic", "220116,0800,-3,STA,DEV,CO,1s,fault", Cfg1999("ASCII"), Encoding.ASCII.GetBytes(badData)) };
+            string badCfgFolder = WriteFolder(Comname, Cfg1999("FLOAT32"), badData);
+            string badDataFolder = WriteFolder("220116,0800,-3,STA,DEV,CO,1s,fault", Cfg1999("ASCII"), badData);
+
+            Assert.Throws<DataTypeNotSupportedException>(() => service.LoadRecord(badCfgRecord));
+            Assert.Throws<FormatException>(() => service.LoadRecord(badDataRecord));
+            Assert.Throws<DataTypeNotSupportedException>(() => new DirectoryReader(new FileSystemComtradeRecord()).Read(badCfgFolder, "fault"));
+            Assert.Throws<FormatException>(() => new DirectoryReader(new FileSystemComtradeRecord()).Read(badDataFolder, "fault"));
         }
     }
 }

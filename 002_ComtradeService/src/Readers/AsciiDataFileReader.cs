@@ -69,7 +69,7 @@ namespace ComtradeService.Readers
             {
                 using (StreamReader sr = new StreamReader(fs))
                 {
-                    for (int i = 0; i < _endRate; i++)
+                    for (int i = 0; i < _endRate && !sr.EndOfStream; i++)
                     {
                         string[] fields = sr.ReadLine().Split(',');
                         DataSampleRecord dataSampleRecord = new DataSampleRecord();

@@ -155,6 +155,8 @@ namespace ComtradeService.Readers
                         throw new Exceptions.ConfigurationNotFoundException();
                     }
                 }
+                else
+                    throw;
             }
         }
 
@@ -183,6 +185,8 @@ namespace ComtradeService.Readers
                         throw new Exceptions.DataSamplesNotFoundException();
                     }
                 }
+                else
+                    throw;
             }
         }
 

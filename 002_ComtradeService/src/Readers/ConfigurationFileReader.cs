@@ -114,6 +114,10 @@ namespace ComtradeService.Readers
 
         private ComtradeRevisionYear ParseComtradeRevisionYear(int year)
         {
+            // A cast accepts any number, so a year the enum lacks is refused here.
+            if (!Enum.IsDefined(typeof(ComtradeRevisionYear), year))
+                throw new ComtradeRevisionNotSupportedException(year);
+
             try
             {
                 return (ComtradeRevisionYear)year;
@@ -282,13 +286,22 @@ namespace ComtradeService.Readers
             if (fields.Length >= 2)
             {
                 Cfg.SampleRate = Convert.ToDouble(fields[0].Trim(), NumberFormat);
-                Cfg.EndRate = Convert.ToInt32(fields[1].Trim());
+                // The last rate's end sample is the number of samples in the data file.
+                Cfg.EndRate = Convert.ToInt32(Lines[lineNumber + 1 + ExtraRatesLines].Trim().Split(_FIELD_SEPARATOR)[1].Trim());
             }
+        }
+
+        /// <summary>
+        /// Rate lines after the first: one line for each sampling rate, and one line when there are none.
+        /// </summary>
+        private int ExtraRatesLines
+        {
+            get { return Math.Max(Cfg.Samples, 1) - 1; }
         }
 
         private void LoadDates()
         {
-            int lineNumber = _FIRST_CHANNEL_LINE + Cfg.TotalInputChannels + _ADD_DATES_LINE;
+            int lineNumber = _FIRST_CHANNEL_LINE + Cfg.TotalInputChannels + _ADD_DATES_LINE + ExtraRatesLines;
             if (lineNumber > Lines.Count) throw new MalformedComtradeConfigurationException(lineNumber);
 
             string[] startTimestampFields = Lines[lineNumber].Trim().Split(_FIELD_SEPARATOR);
@@ -312,7 +325,10 @@ namespace ComtradeService.Readers
         private NanoDateTime ConvertFromComtradeDateTimeFormat(string date, string time)
         {
             DateTime parsedDate;
-            if (!DateTime.TryParse(date, CultureInfo.InvariantCulture, DateTimeStyles.None, out parsedDate))
+            // The 1999 revision writes the date day first (dd/mm/yyyy); the 1991 one month first.
+            if (!(Cfg.RevisionYear == ComtradeRevisionYear.IEEE_1999 &&
+                    DateTime.TryParseExact(date, "d/M/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out parsedDate)) &&
+                !DateTime.TryParse(date, CultureInfo.InvariantCulture, DateTimeStyles.None, out parsedDate))
             {
                 string[] dateFormats = { "MM/dd/yyyy", "MM/dd/yy",
                                             "M/dd/yyyy", "M/d/yy",
@@ -345,7 +361,7 @@ namespace ComtradeService.Readers
 
         private void LoadDataType()
         {
-            int lineNumber = _FIRST_CHANNEL_LINE + Cfg.TotalInputChannels + _ADD_DATA_TYPE_LINE;
+            int lineNumber = _FIRST_CHANNEL_LINE + Cfg.TotalInputChannels + _ADD_DATA_TYPE_LINE + ExtraRatesLines;
             if (lineNumber > Lines.Count) throw new MalformedComtradeConfigurationException(lineNumber);
 
             string type = Lines[lineNumber].Trim();
@@ -365,7 +381,7 @@ namespace ComtradeService.Readers
 
         private void LoadTimeMultiplier()
         {
-            int lineNumber = _FIRST_CHANNEL_LINE + Cfg.TotalInputChannels + _ADD_TIME_MULTI_LINE;
+            int lineNumber = _FIRST_CHANNEL_LINE + Cfg.TotalInputChannels + _ADD_TIME_MULTI_LINE + ExtraRatesLines;
             if (lineNumber > Lines.Count) throw new MalformedComtradeConfigurationException(lineNumber);
 
             // Time multiplier is only present in 1999 Comtrade files

@@ -26,8 +26,8 @@ namespace ComtradeService.Readers
             _directory = new DirectoryInfo(fileName);
             try
             {
+                LoadComname(_directory.Name, comtradeRecordType);
                 if (comtradeRecordType != null) {
-                    LoadComname(_directory.Name, comtradeRecordType);
                     _comname.Type = comtradeRecordType;
                 }
 
@@ -146,6 +146,8 @@ namespace ComtradeService.Readers
                         throw new Exceptions.ConfigurationNotFoundException();
                     }
                 }
+                else
+                    throw;
             }
         }
 
@@ -174,6 +176,8 @@ namespace ComtradeService.Readers
                         throw new Exceptions.DataSamplesNotFoundException();
                     }
                 }
+                else
+                    throw;
             }
         }
 

@@ -62,6 +62,9 @@ namespace ComtradeService.Repository
             foreach (var subDirectory in subDirectories)
             {
                 string[] fields = subDirectory.Name.Split(_FIELD_SEPARATOR);
+                if (fields.Length <= _NAME_IDX)
+                    continue;
+
                 Terminal terminal = new Terminal()
                 {
                     StationName = fields[_LOCATION_IDX],
