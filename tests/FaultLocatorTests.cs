@@ -5,6 +5,7 @@ using ComtradeService.Models;
 using FaultLocator.Enums;
 using FaultLocator.Methods;
 using FaultLocator.Utility;
+using MathNet.Numerics.LinearAlgebra;
 using Timestamp;
 using Xunit;
 
@@ -154,6 +155,15 @@ namespace LanreTor.Tests
 
             Assert.Equal(0, timestamps.NumberOfFaults);
             Assert.Equal(0, basic.NumberOfFaults);
+        }
+
+        [Fact]
+        public void MaximumSearchesFromAStartIndexGiveIndexesOfTheWholeVector()
+        {
+            var vector = Vector<double>.Build.DenseOfArray(new[] { 9.0, 0, 1, 3, 1, 5, 0 });
+
+            Assert.Equal(5, MaximumFunctions.GlobalMaximumIndex(vector, 2, 0));
+            Assert.Equal(3, MaximumFunctions.FirstLocalMaximumIndexValue(vector, 2, 0.1).Index);
         }
     }
 }

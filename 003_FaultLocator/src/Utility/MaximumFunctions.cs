@@ -38,7 +38,7 @@ namespace FaultLocator.Utility
 				return (int)returnError.maximumValueBellowThreshold;
 			}
 
-			return vector.AbsoluteMaximumIndex();
+			return vector.AbsoluteMaximumIndex() + startIndex;
 		}
 
 		/// <summary>
@@ -70,7 +70,7 @@ namespace FaultLocator.Utility
 				for (int i = 1; i < vector.Count - 1; i++) {
 					double vectorAt = vector.At(i);
 					if (vectorAt > valueThreshold && vectorAt > vector.At(i - 1) && vectorAt > vector.At(i + 1)) {
-						miv.Index = i;
+						miv.Index = i + startIndex;
 						miv.Value = vectorAt;
 						miv.AbsMaxValue = vectorMax;
 

@@ -38,7 +38,7 @@ namespace FaultLocator.Utility
             }
             catch
             {
-                return null;
+                throw;
             }
         }
 

@@ -121,7 +121,7 @@ namespace FaultLocator.Utility.Algorithms
             Matrix<double> sectionSource = sectionSourceMatrix.SubMatrix(bgSource, deltan + 1, 0, sectionSourceMatrix.ColumnCount);
             Matrix<double> sectionTarget = this.MathFunctions.CreateMatrix(deltan + 1, sectionTargetMatrix.ColumnCount);
 
-            for (int i = -deltan; i < deltan; i++)
+            for (int i = -deltan; i <= deltan; i++)
             {
                 sectionTarget = sectionTargetMatrix.SubMatrix(bgTarget + i, deltan + 1, 0, sectionTargetMatrix.ColumnCount);
                 Vector<double> vectorCc = sectionSource.PointwiseMultiply(sectionTarget).ColumnSums().PointwiseDivide(this.MathFunctions.Pow(sectionSource).ColumnSums().PointwiseMultiply(this.MathFunctions.Pow(sectionTarget).ColumnSums()).PointwisePower(0.5));
