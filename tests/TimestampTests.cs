@@ -77,9 +77,18 @@ namespace LanreTor.Tests
             var nextSecond = new NanoDateTime("2023-01-01T10:00:01.1+0000", true);
 
             Assert.Equal(-2e8, (first - second).TotalNanoseconds, 3);
+            Assert.Equal(8e8, (nextSecond - second).TotalNanoseconds, 3);
             Assert.Equal(-2e8, first.DifferenceInNanoseconds(second), 3);
             Assert.Equal(8e8, nextSecond.DifferenceInNanoseconds(second), 3);
             Assert.True(first < second);
+        }
+
+        [Fact]
+        public void NegativeMillisecondsBorrowASecond()
+        {
+            var value = new NanoDateTime(new DateTime(2023, 1, 1, 10, 0, 0), 0).AddMilliseconds(-200);
+
+            Assert.Equal("2023-01-01T09:59:59.800000000", value.ToSortableDateTimeString(false));
         }
     }
 }

@@ -73,21 +73,14 @@ namespace Timestamp
         }
 
         /// <summary>
-        /// Whole seconds since DateTime.MinValue, truncated, decide the sign of the difference. The
-        /// base span is x.Datetime - y.Datetime. Then x's nanoseconds are added, plus one extra
-        /// second when x is later. After that, y's nanoseconds are subtracted, plus one extra
-        /// second when x is earlier. Each step goes through NanoTimeSpan.AddNanoseconds.
+        /// The base span is x.Datetime - y.Datetime. Then x's nanoseconds are added and y's
+        /// nanoseconds are subtracted. Each step goes through NanoTimeSpan.AddNanoseconds.
         /// </summary>
         public static NanoTimeSpan operator -(NanoDateTime x, NanoDateTime y)
         {
-            var secondsx = Math.Truncate((x.Datetime - DateTime.MinValue).TotalSeconds);
-            var secondsy = Math.Truncate((y.Datetime - DateTime.MinValue).TotalSeconds);
-
-            var secdifference = (secondsx - secondsy);
-
             var value = new NanoTimeSpan(x.Datetime - y.Datetime, 0);
-            value.AddNanoseconds(((secdifference > 0) ? NANOSECONDS_FOR_SECOND : 0) + (x.Nanoseconds));
-            value.AddNanoseconds(-1 * (((secdifference < 0) ? NANOSECONDS_FOR_SECOND : 0) + (y.Nanoseconds)));
+            value.AddNanoseconds(x.Nanoseconds);
+            value.AddNanoseconds(-1 * y.Nanoseconds);
 
             return value;
         }
@@ -275,15 +268,15 @@ namespace Timestamp
 
         /// <summary>
         /// For example, 800000000 + 500000000 = 1.3e9 gives a remainder of 3e8 and 1 second added
-        /// to the DateTime. C# % keeps the dividend's sign and Truncate rounds toward zero, so a
-        /// negative sum such as -2e8 keeps -2e8 in the field with no second moved.
+        /// to the DateTime. A negative sum borrows whole seconds, so -2e8 gives 8e8 in the field and
+        /// 1 second taken from the DateTime.
         /// </summary>
         public NanoDateTime AddNanoseconds(double value)
         {
             var reduceNano = Nanoseconds + value;
 
-            var nano = reduceNano % NANOSECONDS_FOR_SECOND;
-            var sec = Math.Truncate(reduceNano / NANOSECONDS_FOR_SECOND);
+            var sec = Math.Floor(reduceNano / NANOSECONDS_FOR_SECOND);
+            var nano = reduceNano - sec * NANOSECONDS_FOR_SECOND;
 
             return new NanoDateTime(Datetime.AddSeconds(sec), nano);
 
