@@ -1,8 +1,10 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Threading.Tasks;
 using ICSharpCode.SharpZipLib.Tar;
 using WelreNix.Util;
 using WelreNix.Util.Properties;
@@ -71,6 +73,30 @@ namespace LanreTor.Tests
             Assert.Equal("<SCL/>", File.ReadAllText(Path.Combine(dest, "cfg", "cfg.cid")));
             Assert.False(Utility.ExtractTar(Path.Combine(root, "none.tar"), dest));
             Directory.Delete(root, true);
+        }
+
+        [Fact]
+        public async Task BatchWithLongErrorLogEndsAndReturnsTheWholeLog()
+        {
+            string batch = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".sh");
+            File.WriteAllText(batch, "#!/bin/sh\nhead -c 200000 /dev/zero | tr '\\0' e >&2\n");
+            Process.Start("chmod", "+x \"" + batch + "\"").WaitForExit();
+
+            var run = Task.Run(() => Utility.ExecuteCommandInDos(batch));
+
+            Assert.Same(run, await Task.WhenAny(run, Task.Delay(TimeSpan.FromSeconds(30))));
+            Assert.Equal(200000, (await run).Length);
+            File.Delete(batch);
+        }
+
+        [Fact]
+        public void ServiceBatchQuotesTheConfigurationFilesItCopies()
+        {
+            string content = Path.GetFullPath(@".\content\");
+            string[] lines = new Utility().PostgresService().ToString().Split(new[] { Environment.NewLine }, StringSplitOptions.None);
+
+            Assert.Contains("copy /Y \"" + Path.Combine(content, "pg_hba.conf") + "\" C:\\pgsql_data", lines);
+            Assert.Contains("copy /Y \"" + Path.Combine(content, "postgresql.conf") + "\" C:\\pgsql_data", lines);
         }
     }
 }

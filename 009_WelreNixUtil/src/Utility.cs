@@ -77,8 +77,8 @@ namespace WelreNix.Util
 
             batchSB.AppendLine("cd bin");
             batchSB.AppendLine("initdb.exe -U postgres -A md5 --locale=C -D \"C:\\pgsql_data\" --pwfile=\"" + CreateUserFile() + "\"");
-            batchSB.AppendLine("copy /Y " + hbaPath + " C:\\pgsql_data");
-            batchSB.AppendLine("copy /Y " + configPath + " C:\\pgsql_data");
+            batchSB.AppendLine("copy /Y \"" + hbaPath + "\" C:\\pgsql_data");
+            batchSB.AppendLine("copy /Y \"" + configPath + "\" C:\\pgsql_data");
             batchSB.AppendLine("pg_ctl.exe register -N postgresql-9.3 -D \"C:\\pgsql_data\" -U \"NT AUTHORITY\\NetworkService\"");
             batchSB.AppendLine("net start postgresql-9.3");
             return batchSB;
@@ -173,10 +173,11 @@ namespace WelreNix.Util
 
             p.StartInfo = info;
             p.Start();
-            p.WaitForExit();
-
+            // Both pipes are drained while the batch runs, so a long output cannot fill one and block it.
+            var errorRead = p.StandardError.ReadToEndAsync();
             string output = p.StandardOutput.ReadToEnd();
-            string err = p.StandardError.ReadToEnd();
+            string err = errorRead.Result;
+            p.WaitForExit();
             if (!string.IsNullOrWhiteSpace(err))
             {
                 logger.Error(string.Format("{0} executed; standard error: '{1}'", fileName, err));
@@ -360,7 +361,14 @@ namespace WelreNix.Util
                 if (sc.Status.Equals(ServiceControllerStatus.Running) || sc.Status.Equals(ServiceControllerStatus.StartPending))
                     sc.Stop();
 
-                sc.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(5));
+                try
+                {
+                    sc.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(5));
+                }
+                catch (System.ServiceProcess.TimeoutException)
+                {
+                    // Still stopping: logged and returned as not stopped below.
+                }
                 bool stopped = sc.Status == ServiceControllerStatus.Stopped;
                 logger.Info(string.Format("The service '{0}' is {1} stopped.", service, GetStatusText(stopped)));
                 return stopped;
