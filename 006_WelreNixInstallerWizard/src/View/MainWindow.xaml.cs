@@ -1279,9 +1279,12 @@ namespace WelreNix.InstallerWizard.View
 
             proc.Start();
 
-            proc.WaitForExit();
+            // The output is drained and the error read while the child runs, so neither pipe fills and blocks it.
+            proc.BeginOutputReadLine();
 
             var error = proc.StandardError.ReadToEnd();
+
+            proc.WaitForExit();
 
             if (!string.IsNullOrWhiteSpace(error))
             {
