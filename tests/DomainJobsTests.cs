@@ -95,6 +95,34 @@ namespace LanreTor.Tests
         }
 
         [Fact]
+        public void FaultLocationTakesASourceTriggerOfWholeSecondsAndOneWithoutText()
+        {
+            var (line, source, _) = StoreLineWithRecords();
+            List<FaultLocation> Locate() => Domain.Service.Comtrade.LocateFault(root.ComtradeRepository, root.PowerlineRepository, root.FaultLocationRepository,
+                source, root.BasicAlgorithm, root.AdvancedAlgorithm, folder, line);
+
+            // As a device may list it: no fraction, within 0.2 s of the target's.
+            source.TriggerUtc = "2020-01-01T12:00:00";
+            Assert.NotEmpty(Locate());
+            // A record stored without its UTC trigger is paired from the time now: nothing found.
+            source.TriggerUtc = string.Empty;
+            Assert.Empty(Locate());
+        }
+
+        [Fact]
+        public void RecordSearchForSteadyStateFlickerPltFindsThePltAndSteadyStateRecords()
+        {
+            Device device = StoreDevice(root, "STA", "A");
+            DateTime day = new DateTime(2020, 1, 1);
+            Record plt = StoreRecord(root, device, "plt", AvailableTypes.Plt, day.AddHours(12)), steady = StoreRecord(root, device, "steady", AvailableTypes.SteadyState, day.AddHours(11));
+            StoreRecord(root, device, "pst", AvailableTypes.Pst, day.AddHours(10));
+
+            // As the search screen asks with only the PLT box of steady state checked.
+            string where = $"WHERE ({new Record().GetQueryWhereType(4, optionD: true)}) AND \"equipmentId\" = {device.Id}";
+            Assert.Equal(new[] { plt.Id, steady.Id }, root.ComtradeRepository.GetRecordsWithLimit(where, 10).Select(r => r.Id));
+        }
+
+        [Fact]
         public void FaultLocationResultsShowTheDistancesFromTheRecordsEndWithoutNearRepeats()
         {
             var (line, source, target) = StoreLineWithRecords();

@@ -155,6 +155,58 @@ namespace LanreTor.Tests
         }
 
         [Fact]
+        public void RecordDataConvertedToBinaryAndBackKeepsItsAnalogAndDigitalValues()
+        {
+            const string dat = "1,0,100,-200,1,0,1\n2,1000,101,-201,0,1,1\n";
+            string cfg = string.Join("\n", "STA,DEV,1999", "5,2A,3D", "1,IA,A,LT,A,1,0,0,-32767,32767,1,1,S", "2,IB,B,LT,A,1,0,0,-32767,32767,1,1,S",
+                "1,D1,,,0", "2,D2,,,0", "3,D3,,,0", "60", "1", "1000,2", "01/01/2020,12:00:00.000000", "01/01/2020,12:00:00.000000", "ASCII", "1");
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()), name = Guid.NewGuid().ToString("N");
+            string zic = RecordFiles.Write(folder, name + ".zic", name, cfg, Encoding.ASCII.GetBytes(dat));
+            byte[] Dat()
+            {
+                DirectoryInfo files = Archiver.Extractor.ExtractToTempDirectory(new FileInfo(zic), true);
+                try { return File.ReadAllBytes(Path.Combine(files.FullName, name + ".dat")); }
+                finally { files.Delete(true); }
+            }
+            try
+            {
+                Assert.True(DataConverter.ConvertComtradeAsciiDataToBinaryData(folder, name + ".zic"));
+                // Per sample: number and time stamp of 4 bytes, the two analog words, one word of the
+                // three digitals (1, 0, 1 in its low bits).
+                byte[] binary = Dat();
+                Assert.Equal(2 * 14, binary.Length);
+                Assert.Equal(new byte[] { 5, 0 }, binary.Skip(12).Take(2));
+
+                Assert.True(DataConverter.ConvertComtradeBinaryDataToAscii(folder, name + ".zic"));
+                Assert.Equal(dat, Encoding.ASCII.GetString(Dat()));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void FaultLocationLinesAreReadFromTheHeaderOfARecordPastItsBlankLines()
+        {
+            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+            File.WriteAllText(Path.Combine(folder, "record.hdr"), string.Join(Environment.NewLine,
+                "Fault location", "LT1\tAG, 12.345 Km", "", "LT2\tBG, 3.000 Km", "\t", ""));
+            var zic = new FileInfo(folder + ".zic");
+            try
+            {
+                Archiver.Compressor.CompressDirectoryTo(zic, new DirectoryInfo(folder));
+                Assert.Equal(new[] { "LT1 12.345 Km", "LT2 3.000 Km" },
+                    LocationFaultLine.GetZicLocationFaultLine(null, null, zic.FullName).Select(l => l.Circuit + " " + l.Length));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+                zic.Delete();
+            }
+        }
+
+        [Fact]
         public void ModbusServerPublishesTheLineAndDistanceOfALocatedFault()
         {
             var service = new ServerModbusService(10);

@@ -267,10 +267,15 @@ namespace LanreTor.Tests
             root.PoolManager.LoadEquipmentStatus(a);
             Assert.True(a.Communication);
 
+            // Another, whose alarm list lacks the communication alarm (as CheckAlarms may be given it).
+            Device other = Store(A, "RPV", "STA", "A2");
+            other.AlarmList = new List<Alarm> { new Alarm { Type = HighTemperature, State = true } };
+
             devices.Web[A].Stop();
             try
             {
                 root.PoolManager.LoadEquipmentStatus(a);
+                root.PoolManager.LoadEquipmentStatus(other);
             }
             finally
             {
@@ -278,7 +283,29 @@ namespace LanreTor.Tests
             }
 
             Assert.False(a.Communication);
-            Assert.Contains(root.AlarmRepository.GetOn(), x => x.EquipmentId == a.Id && x.Type == CommunicationError);
+            Assert.False(root.PoolManager.StatusRunning);
+            Assert.All(new[] { a, other }, d => Assert.Contains(root.AlarmRepository.GetOn(), x => x.EquipmentId == d.Id && x.Type == CommunicationError));
+        }
+
+        // Established connections of this machine to the SSH port of the address.
+        private static int SshSessions(string address)
+        {
+            string remote = BitConverter.ToUInt32(IPAddress.Parse(address).GetAddressBytes(), 0).ToString("X8") + ":0016";
+            return File.ReadLines("/proc/net/tcp").Skip(1).Select(l => l.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)).Count(f => f[2] == remote && f[3] == "01");
+        }
+
+        [Fact]
+        public void SoeListsOfAnRpvAndADr60LeaveNoSshSessionOpen()
+        {
+            Device rpv = Rpv(A, "15", "STA", "A"), dr60 = Dr60("STC", "C");
+            devices.Write(A, "data/soe/record.ced.1", "soe");
+            int before = SshSessions(A) + SshSessions(C);
+
+            Assert.Single(Domain.Service.ReadRPV311.GetSOEList(rpv), line => line.EndsWith("/data/soe/record.ced.1"));
+            // The DR60 has no SOE folder.
+            Assert.Null(Domain.Service.ReadDR60.GetSOEList(dr60));
+
+            Assert.InRange(SshSessions(A) + SshSessions(C), 0, before);
         }
 
         [Fact]

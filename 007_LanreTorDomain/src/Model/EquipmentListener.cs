@@ -46,12 +46,22 @@ namespace LanreTor.Domain.Model
 
                 while (Continue)
                 {
-                    var client = TcpListener.AcceptTcpClient();
-                    var remote = (IPEndPoint)client.Client.RemoteEndPoint;
-                    var ip = $"{remote.Address}";
+                    using (var client = TcpListener.AcceptTcpClient())
+                    {
+                        IPEndPoint remote;
+                        try
+                        {
+                            remote = (IPEndPoint)client.Client.RemoteEndPoint;
+                        }
+                        catch (SocketException)
+                        {
+                            continue; // the peer left before its address was read; go on accepting
+                        }
+                        var ip = $"{remote.Address}";
 
-                    client.Close();
-                    Logger.Info($"TcpClient closed for equipment: {ip}");
+                        client.Close();
+                        Logger.Info($"TcpClient closed for equipment: {ip}");
+                    }
                 }
             }
             catch(Exception ex)

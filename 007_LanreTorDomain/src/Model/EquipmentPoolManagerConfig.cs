@@ -27,10 +27,9 @@ namespace LanreTor.Domain.Model
                 if (value != autoPollingComtradeTime)
                 {
                     autoPollingComtradeTime = value;
-                    // Subscribers see the name AutoPoolComtradeTime here rather than the
-                    // property's own name, so handlers that filter by name must match this exact
-                    // string; several setters below follow the same pattern.
-                    OnPropertyChanged("AutoPoolComtradeTime");
+                    // Several setters below raise a name other than their property's own, so
+                    // handlers that filter by name must match that exact string.
+                    OnPropertyChanged("AutoPollingComtradeTime");
                 }
             }
         }
@@ -44,8 +43,7 @@ namespace LanreTor.Domain.Model
                 if (value != manualComtradeTime)
                 {
                     manualComtradeTime = value;
-                    // Raised under the name ManulComtradeTime.
-                    OnPropertyChanged("ManulComtradeTime");
+                    OnPropertyChanged("ManualComtradeTime");
                 }
             }
         }

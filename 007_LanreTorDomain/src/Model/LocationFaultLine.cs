@@ -34,7 +34,7 @@ namespace LanreTor.Domain.Model
 
 				var fullContent = Regex.Split(content, System.Environment.NewLine).ToList();
 
-				fullContent.Remove(string.Empty);
+				fullContent.RemoveAll(string.IsNullOrWhiteSpace);
 
 				var isLocationFaultLine = false;
 				var containsDate = false;

@@ -693,12 +693,13 @@ namespace LanreTor.Domain.Model
             }
             catch (System.Net.WebException e)
             {
-                // On a WebException, the device's communication-failure alarm is switched on and
-                // passed to the alarm logic. Alarms are left alone when the device has no
-                // AlarmList.
+                // On a WebException, the device's communication-failure alarm (a new one when its
+                // list lacks it) is switched on and passed to the alarm logic. Alarms are left
+                // alone when the device has no AlarmList.
                 if (equipment.AlarmList != null)
                 {
-                    Alarm alarm = equipment.AlarmList.Find(o => o.Type == (int)Enum.AlarmNames.CommunicationError);
+                    Alarm alarm = equipment.AlarmList.Find(o => o.Type == (int)Enum.AlarmNames.CommunicationError)
+                        ?? new Alarm { Type = (int)Enum.AlarmNames.CommunicationError, EquipmentId = equipment.Id };
                     alarm.State = true;
                     Service.Alarm.AlarmLogic(alarmRepository, alarm, equipment);
                 }

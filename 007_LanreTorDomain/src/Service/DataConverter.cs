@@ -58,7 +58,7 @@ namespace LanreTor.Domain.Service
                         {
                             using (var sr = new StreamReader(fstream))
                             {
-                                converted = ConvertToBinaryData(sr, configuration.EndRate, temporaryDatConvertedFullName, newFileName);
+                                converted = ConvertToBinaryData(sr, configuration.EndRate, configuration.AnalogInputChannels, configuration.DigitalInputChannels, temporaryDatConvertedFullName, newFileName);
                             }
                         }
                         WriteTextFileContent(temporaryCfgConvertedFullName, configFileContent.Replace(ASCII, BINARY));
@@ -87,9 +87,10 @@ namespace LanreTor.Domain.Service
                     File.Delete(temporaryCfgFullName);
                     File.Move(temporaryCfgConvertedFullName, temporaryCfgFullName);
 
+                    // Compressed beside the original first, so a failure leaves the original in place.
+                    Compressor.CompressDirectoryTo(new FileInfo(temporaryZipFullName + ".tmp"), temporaryUnzipPath);
                     File.Delete(temporaryZipFullName);
-
-                    Compressor.CompressDirectoryTo(unzippedFileInfo, temporaryUnzipPath);
+                    File.Move(temporaryZipFullName + ".tmp", temporaryZipFullName);
                 }
 
                 Directory.Delete(temporaryUnzipPath.FullName, true);
@@ -122,7 +123,7 @@ namespace LanreTor.Domain.Service
             }
         }
 
-        static bool ConvertToBinaryData(TextReader streamReader, int endRate, string datFullName, string comtradeName)
+        static bool ConvertToBinaryData(TextReader streamReader, int endRate, int analogChannels, int digitalChannels, string datFullName, string comtradeName)
         {
             try
             {
@@ -134,9 +135,19 @@ namespace LanreTor.Domain.Service
 
                         writer.Write(Convert.ToInt32(line[SAMPLE_INDEX_FIELD]));
                         writer.Write(Convert.ToInt32(line[SAMPLE_TIMESPAMP_FIELD]));
+                        // Analog values one 16-bit word each, then the digital states 16 to a word.
+                        var digitalsGroups = new short[(int)Math.Ceiling((double)digitalChannels / 16)];
                         for (var j = SAMPLE_START_CHANNELS_FIELD; j < line.Length; j++)
                         {
-                            writer.Write(Convert.ToInt16(line[j]));
+                            var digitalChannel = j - SAMPLE_START_CHANNELS_FIELD - analogChannels;
+                            if (digitalChannel < 0)
+                                writer.Write(Convert.ToInt16(line[j]));
+                            else if (Convert.ToInt16(line[j]) != 0)
+                                digitalsGroups[digitalChannel / 16] |= (short)(1 << (digitalChannel % 16));
+                        }
+                        foreach (var digitalsGroup in digitalsGroups)
+                        {
+                            writer.Write(digitalsGroup);
                         }
                     }
                 }

@@ -154,8 +154,8 @@ namespace LanreTor.Domain.Service
                     Match matchRevision = regexRevision.Match(localConfiguration);
 
                     equipment.LocalConfigurationVersion = matchRevision.Value.Trim();
-                    equipment.LocalConfigurationVersion = equipment.LocalConfigurationVersion.Split(':')[1].Replace('$', ' ');
-                    equipment.LocalConfigurationVersion = equipment.LocalConfigurationVersion.Split('.')[1];
+                    equipment.LocalConfigurationVersion = equipment.LocalConfigurationVersion.Split(':').ElementAtOrDefault(1)?.Replace('$', ' ');
+                    equipment.LocalConfigurationVersion = equipment.LocalConfigurationVersion?.Split('.').ElementAtOrDefault(1);
 
                     equipment.ConfigurationHasChanged = localConfiguration != equipment.XMLConfiguration;
                 }

@@ -72,7 +72,7 @@ namespace LanreTor.Domain.Service
                                 SwitchOnEvent = true;
                             }
 
-                            faultLocations.RemoveAll(fault => double.IsNaN(fault.DistanceFromSource));
+                            faultLocations.RemoveAll(fault => double.IsNaN(fromSource ? fault.DistanceFromSource : fault.DistanceFromTarget));
 
                             var listAlgorithmItems =
                                 faultLocations.Select(o => o.FaultLocationAlgorithmId).Distinct().ToList();

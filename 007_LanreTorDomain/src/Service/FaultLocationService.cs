@@ -186,7 +186,7 @@ namespace LanreTor.Domain.Service
                     fault.distanceFromSource = connectivityDistance; //manda o ponto para o B
                     fault.distanceFromTarget = 0;
                 }
-                else
+
                 // Removes duplicate faults (if there is less than 0.5 km of difference between them)
                 if (faultLocations.Any(savedFault => Math.Abs(savedFault.DistanceFromSource - fault.distanceFromSource) < 0.5))
                 {

@@ -91,10 +91,17 @@ namespace LanreTor.Domain.Service
             string directory = GetDataDirectory("soe");
             string command = GetListRecordsCommand("soe", directory);
 
-            if (sshConnection.FileExists(directory) && sshConnection.RunCommand(command, ref listRecords) == Result.Success && listRecords != string.Empty)
-                return listRecords.Split('\n');
+            try
+            {
+                if (sshConnection.FileExists(directory) && sshConnection.RunCommand(command, ref listRecords) == Result.Success && listRecords != string.Empty)
+                    return listRecords.Split('\n');
 
-            return null;
+                return null;
+            }
+            finally
+            {
+                sshConnection.Disconnect();
+            }
         }
 
         public static void LoadEquipmentStatus(Model.Equipment.Equipment equipment)

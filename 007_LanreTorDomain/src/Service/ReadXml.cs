@@ -48,7 +48,7 @@ namespace LanreTor.Domain.Service
             http.Headers.Add("Authorization", basicAuthorization);
 
             http.Method = "POST";
-            http.ContentType = "'text/xml; charset=\"UTF-8\"";
+            http.ContentType = "text/xml; charset=\"UTF-8\"";
 
             http.ContentLength = data.Length;
 
@@ -147,7 +147,7 @@ namespace LanreTor.Domain.Service
             http.Headers.Add("Authorization", basicAuthorization);
 
             http.Method = "POST";
-            http.ContentType = "'text/xml; charset=\"UTF-8\"";
+            http.ContentType = "text/xml; charset=\"UTF-8\"";
 
             http.ContentLength = data.Length;
 
@@ -209,7 +209,7 @@ namespace LanreTor.Domain.Service
             http.Headers.Add("Authorization", basicAuthorization);
 
             http.Method = "POST";
-            http.ContentType = "'text/xml; charset=\"UTF-8\"";
+            http.ContentType = "text/xml; charset=\"UTF-8\"";
             http.ContentLength = data.Length;
 
             try
@@ -315,7 +315,7 @@ namespace LanreTor.Domain.Service
             http.Headers.Add("Authorization", basicAuthorization);
 
             http.Method = "POST";
-            http.ContentType = "'text/xml; charset=\"UTF-8\"";
+            http.ContentType = "text/xml; charset=\"UTF-8\"";
 
             http.ContentLength = data.Length;
 

@@ -13,8 +13,9 @@ namespace LanreTor.Domain.Service
         private DateTime AddMinuteToTimestamp(string utcTimestamp, int minutes)
         {
             var dotIndex = utcTimestamp.IndexOf(".", StringComparison.Ordinal);
-            var dt = DateTime.UtcNow;
-            DateTime.TryParse(utcTimestamp.Substring(0, dotIndex), out dt);
+            DateTime dt;
+            if (!DateTime.TryParse(dotIndex < 0 ? utcTimestamp : utcTimestamp.Substring(0, dotIndex), out dt))
+                dt = DateTime.UtcNow;
             return dt.AddMinutes(minutes);
         }
 

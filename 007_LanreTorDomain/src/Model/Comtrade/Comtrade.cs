@@ -401,6 +401,7 @@ namespace LanreTor.Domain.Model.Comtrade
                         }
 
                         query += "LOWER(type) = 'plt'";
+                        options = true;
                     }
 
                     // 'steadystate' is always appended. For example, optionA and optionC give

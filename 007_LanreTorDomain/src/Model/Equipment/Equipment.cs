@@ -142,7 +142,7 @@ namespace LanreTor.Domain.Model.Equipment
                 if (value == autoPollingEnabled)
                     return;
                 autoPollingEnabled = value;
-                OnPropertyChanged("AutoPoolEnable");
+                OnPropertyChanged("AutoPollingEnabled");
             }
         }
 
