@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using System.Threading.Tasks;
 using LanreTor.Domain.Enum;
 using LanreTor.Domain.Model;
 using LanreTor.Domain.Repository;
@@ -91,11 +92,30 @@ namespace LanreTor.Tests
             DataRow row = devices.GetDataTableEquipmentAndInstallation().Rows.Cast<DataRow>().Single(r => (int)r["id"] == b.Id);
             Assert.Equal(new object[] { b.HostOrIp, "B2", "Renamed" }, new[] { row["hostOrIp"], row["equipmentName"], row["installationName"] });
             Assert.True(devices.EquipmentExistsByIp(a.HostOrIp));
+            // Refused by the database: an installation that still has a device, a device in no stored installation.
+            Assert.ThrowsAny<PostgresException>(() => installations.Delete(second));
+            Assert.ThrowsAny<PostgresException>(() => StoreDevice(devices, new Installation(), "STC", "C"));
+            b.InstallationId = 0;
+            Assert.ThrowsAny<PostgresException>(() => devices.Update(b));
+            b.InstallationId = first.Id;
             devices.Delete(a);
             installations.Delete(second);
             Assert.False(devices.EquipmentExistsByIp(a.HostOrIp));
             Assert.Equal(0, root.ComtradeRepository.Get(record.Id).Id);
             Assert.False(installations.InstallationExists("Second"));
+        }
+
+        // The devices are kept in one cache: one thread reads it while another adds and removes devices.
+        [Fact]
+        public async Task DevicesAreReadWhileOthersAreAddedAndRemoved()
+        {
+            var devices = (LanreTor.Infrastructure.DAO.Equipment)root.EquipmentRepository;
+            Installation installation = StoreInstallation(root, "Busy");
+            Device last = Enumerable.Range(0, 30).Select(i => StoreDevice(devices, installation, "STA", "A" + i)).Last();
+            Task changes = Task.Run(() => { for (int i = 0; i < 20; i++) devices.Delete(StoreDevice(devices, installation, "STB", "B").Id); });
+            Task reads = Task.Run(() => { while (!changes.IsCompleted) Assert.Same(last, devices.Get(last.Id)); });
+
+            await Task.WhenAll(changes, reads);
         }
 
         [Fact]
@@ -111,6 +131,7 @@ namespace LanreTor.Tests
             var link = new ContactInstallation(null, null) { ContactId = contact.Id, InstallationId = installation.Id, SendFault = true, AttachComtrade = true };
             links.Create(link);
 
+            Assert.ThrowsAny<PostgresException>(() => links.Create(link));
             Assert.Equal("123", contacts.Get(contact.Id).Telephone);
             Assert.True(links.Verify(contact, installation));
             Assert.False(links.Verify(other, installation));
@@ -122,6 +143,21 @@ namespace LanreTor.Tests
             Assert.Equal("Bia", links.GetContactListByInstallation(installation.Id).Single().Name);
             contacts.Delete(other);
             Assert.Empty(links.GetContactListByInstallation(installation.Id));
+        }
+
+        // With the server out of reach, a write fails instead of passing for done.
+        [Fact]
+        public void WritesFailWhenTheDatabaseCannotBeReached()
+        {
+            const string unreachable = "Server=127.0.0.1;Port=1;User Id=postgres;Password=postgres;Database=none;Pooling=False";
+            var (contacts, installations, mails) = (new LanreTor.Infrastructure.DAO.Contact(unreachable),
+                new LanreTor.Infrastructure.DAO.Installation(unreachable), new LanreTor.Infrastructure.DAO.MailConfig(unreachable));
+            var (contact, installation, mail) = (new Contact(null) { Name = "Ana" }, new Installation { Name = "Site" }, new MailConfig { Sender = "from@example.com" });
+            var writes = new Action[] { () => contacts.Create(contact), () => contacts.Update(contact), () => contacts.Delete(contact),
+                () => installations.Create(installation), () => installations.Update(installation), () => mails.Create(mail), () => mails.Update(mail),
+                () => new LanreTor.Infrastructure.DAO.Equipment(null, unreachable).Delete(1) };
+
+            Assert.All(writes, write => Assert.ThrowsAny<NpgsqlException>(write));
         }
 
         [Fact]
@@ -159,6 +195,8 @@ namespace LanreTor.Tests
             root.EquipmentPoolManagerConfigRepository.Create(config);
             config.WebServiceLimit = 9;
             root.EquipmentPoolManagerConfigRepository.Update(config);
+            // Settings without a record folder are not stored, and the stored ones stay.
+            Assert.ThrowsAny<InvalidOperationException>(() => root.EquipmentPoolManagerConfigRepository.Create(new EquipmentPoolManagerConfig { SqlLimit = 1 }));
 
             MailConfig storedMail = root.MailConfigRepository.Get();
             Assert.Equal(new object[] { mail.Id, "from@example.com", "", 587 }, new object[] { storedMail.Id, storedMail.Sender, storedMail.Receiver, storedMail.SmtpPort });

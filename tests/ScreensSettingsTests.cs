@@ -178,6 +178,11 @@ namespace LanreTor.Tests
             Assert.True(new WarningViewModel(root.InstallationRepository, root.ContactRepository, root.ContactInstallationRepository,
                 installation, contact, false).AttachComtrade);
             Assert.Equal(new[] { Resources.This_configuration_already_exists_in_the_database_Please_define_another_contact_or_installation }, messages.Shown);
+            // A contact removed while the dialog was open: the link is not saved and the error is shown.
+            Contact removed = StoreContact("Dora");
+            root.ContactRepository.Delete(removed);
+            Assert.False(add.Link(installation, removed, new ContactInstallation(null, null) { InstallationId = installation.Id, ContactId = removed.Id }, 0));
+            Assert.Equal(2, messages.Shown.Count);
         }
 
         // Save stores and closes with true; Cancel closes with false, without asking or saving.

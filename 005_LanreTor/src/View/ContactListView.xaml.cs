@@ -8,6 +8,7 @@ using LanreTor.Domain.Model;
 using LanreTor.Domain.Repository;
 using LanreTor.ViewModel;
 using WelreNix.Util;
+using System;
 using System.CodeDom.Compiler;
 using System.Windows;
 using System.Windows.Controls;
@@ -60,16 +61,23 @@ namespace LanreTor.View
 				Contact contact = (Contact)dataGridContact.SelectedItem;
 				// A contact still linked to installations gets an extra warning in the
 				// confirmation; in both cases it is deleted only on Yes.
-				if (contactInstallationRepository.GetInstallationListByContact(contact.Id).Count > 0)
+				try
 				{
-					if (contactListViewModel.GetService<IMessageBoxService>().ShowQuestionMessage(WelreNix.Util.Properties.Resources.There_is_some_warning_associated_with_this_contact + "\n" + WelreNix.Util.Properties.Resources.Are_you_sure_you_want_to_delete_this_item, cancelbutton: false) == Services.MessageBoxResult.Yes)
+					if (contactInstallationRepository.GetInstallationListByContact(contact.Id).Count > 0)
+					{
+						if (contactListViewModel.GetService<IMessageBoxService>().ShowQuestionMessage(WelreNix.Util.Properties.Resources.There_is_some_warning_associated_with_this_contact + "\n" + WelreNix.Util.Properties.Resources.Are_you_sure_you_want_to_delete_this_item, cancelbutton: false) == Services.MessageBoxResult.Yes)
+						{
+							contactRepository.Delete(contact);
+						}
+					}
+					else if (contactListViewModel.GetService<IMessageBoxService>().ShowQuestionMessage(WelreNix.Util.Properties.Resources.Are_you_sure_you_want_to_delete_this_item, cancelbutton: false) == Services.MessageBoxResult.Yes)
 					{
 						contactRepository.Delete(contact);
 					}
 				}
-				else if (contactListViewModel.GetService<IMessageBoxService>().ShowQuestionMessage(WelreNix.Util.Properties.Resources.Are_you_sure_you_want_to_delete_this_item, cancelbutton: false) == Services.MessageBoxResult.Yes)
+				catch (Exception ex)
 				{
-					contactRepository.Delete(contact);
+					contactListViewModel.GetService<IMessageBoxService>().ShowErrorMessage(ex.Message);
 				}
 				contactListViewModel = new ContactListViewModel(contactInstallationRepository, contactRepository);
 				base.DataContext = contactListViewModel;

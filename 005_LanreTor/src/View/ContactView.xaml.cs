@@ -105,7 +105,7 @@ namespace LanreTor.View
 			catch (Exception ex)
 			{
 				Logger.Error($"Error adding new contact. Reason: {ex.Message}");
-				throw;
+				contactViewModel.GetService<IMessageBoxService>().ShowErrorMessage(ex.Message);
 			}
 		}
 

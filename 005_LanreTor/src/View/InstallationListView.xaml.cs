@@ -55,8 +55,15 @@ namespace LanreTor.View
 
                     if (result == Services.MessageBoxResult.Yes)
                     {
-                        this.contactInstallationRepository.DeleteByInstallation(installation);
-                        this.installationRepository.Delete(installation);
+                        try
+                        {
+                            this.contactInstallationRepository.DeleteByInstallation(installation);
+                            this.installationRepository.Delete(installation);
+                        }
+                        catch (System.Exception ex)
+                        {
+                            this.installationListViewModel.GetService<Services.IMessageBoxService>().ShowErrorMessage(ex.Message);
+                        }
                         this.installationListViewModel = new InstallationListViewModel(this.installationRepository);
                         base.DataContext = this.installationListViewModel;
                     }

@@ -71,7 +71,7 @@ namespace LanreTor.View
             catch (Exception ex)
             {
                 Logger.Error(String.Format("Error adding new installation. Reason: {0}", ex.Message));
-                throw;
+                installationViewModel.GetService<IMessageBoxService>().ShowErrorMessage(ex.Message);
             }
         }
 

@@ -62,7 +62,8 @@ namespace LanreTor.ViewModel
         public bool AttachComtrade { get; set; }
 
         /// <summary>
-        /// Returns false, after a message, when the pair is already linked; true once saved.
+        /// Returns false, after a message, when the pair is already linked or saving fails; true
+        /// once saved.
         /// </summary>
         public bool Link(Installation installation, Contact contact, ContactInstallation contactInstallation, int oldContactId)
         {
@@ -72,13 +73,21 @@ namespace LanreTor.ViewModel
                 return false;
             }
 
-            if (insertOrEdit)
+            try
             {
-                contactInstallationRepository.Create(contactInstallation);
+                if (insertOrEdit)
+                {
+                    contactInstallationRepository.Create(contactInstallation);
+                }
+                else
+                {
+                    contactInstallationRepository.Update(contactInstallation, oldContactId);
+                }
             }
-            else
+            catch (System.Exception e)
             {
-                contactInstallationRepository.Update(contactInstallation, oldContactId);
+                GetService<IMessageBoxService>().ShowErrorMessage(e.Message);
+                return false;
             }
             return true;
         }

@@ -4,7 +4,7 @@
  * share one mapping step that turns each row into a domain alarm and looks up its equipment
  * through the injected equipment repository. Create inserts rows stamped with the database clock
  * and Disable stamps the end time. ClearOldAlarms deletes rows closed for more than 90 days, and
- * MarkAsSent flips sentMail. Errors are logged and rethrown, except in Delete, which only logs.
+ * MarkAsSent flips sentMail. Errors are logged and rethrown.
  */
 using Npgsql;
 using NLog;
@@ -58,8 +58,7 @@ namespace LanreTor.Infrastructure.DAO
         public void Delete(Domain.Model.Alarm alarm)
         {
             // A null alarm, or an id that matches no row, removes nothing. Any database error is
-            // logged and not rethrown, so the caller cannot tell a failed delete from a successful
-            // one.
+            // logged and rethrown.
             try
             {
                 using (Connection conn = new Connection(connectionString))
@@ -79,6 +78,7 @@ namespace LanreTor.Infrastructure.DAO
             catch (Exception ex)
             {
                 Logger.ErrorException("Error removing alarm on database.", ex);
+                throw;
             }
         }
 

@@ -126,6 +126,7 @@ namespace LanreTor.Infrastructure.DAO
             {
                 string name = (contact != null) ? contact.Name : string.Empty;
                 Logger.ErrorException($"Error adding the contact {name} on database.", e);
+                throw;
             }
         }
 
@@ -156,6 +157,7 @@ namespace LanreTor.Infrastructure.DAO
             {
                 string name = (contact != null) ? contact.Name : string.Empty;
                 Logger.ErrorException($"Error updating the contact {name} on database.", e);
+                throw;
             }
         }
 
@@ -183,6 +185,7 @@ namespace LanreTor.Infrastructure.DAO
             {
                 string name = (contact != null) ? contact.Name : string.Empty;
                 Logger.ErrorException($"Error deleting the contact {name} on database.", e);
+                throw;
             }
         }
     }

@@ -99,6 +99,7 @@ namespace LanreTor.Infrastructure.DAO
             catch (Exception e)
             {
                 Logger.ErrorException($"Error creating a new contact installation.", e);
+                throw;
             }
         }
 

@@ -84,7 +84,9 @@ namespace LanreTor.Infrastructure.DAO
         /// <returns>Equipment encontrado.</returns>
         public Domain.Model.Equipment.Equipment Get(Int32 id)
         {
+            mutex.WaitOne();
             Domain.Model.Equipment.Equipment result = Equipments.FirstOrDefault(u => u.Id == id);
+            mutex.ReleaseMutex();
 
             if (result == null)
             {
@@ -101,10 +103,12 @@ namespace LanreTor.Infrastructure.DAO
 
         private void AddEquipmentInCache(Domain.Model.Equipment.Equipment equipment)
         {
+            mutex.WaitOne();
             if (Equipments.FirstOrDefault(u => u.Id == equipment.Id) == null && equipment != null && equipment.Id > 0)
             {
                 Equipments.Add(equipment);
             }
+            mutex.ReleaseMutex();
         }
 
         private void DeleteEquipmentFromCache(Domain.Model.Equipment.Equipment equipment)
@@ -168,6 +172,7 @@ namespace LanreTor.Infrastructure.DAO
         private List<Domain.Model.Equipment.Equipment> PopulateCacheList(List<Domain.Model.Equipment.Equipment> equipmentList)
         {
             List<Domain.Model.Equipment.Equipment> result = new List<Domain.Model.Equipment.Equipment>();
+            mutex.WaitOne();
 
             foreach (var equipment in equipmentList.ToList())
             {
@@ -184,6 +189,7 @@ namespace LanreTor.Infrastructure.DAO
                 }
             }
 
+            mutex.ReleaseMutex();
             return result;
         }
 
@@ -298,6 +304,7 @@ namespace LanreTor.Infrastructure.DAO
             catch (Exception ex)
             {
                 Logger.ErrorException("Error adding new device on database.", ex);
+                throw;
             }
         }
 
@@ -330,6 +337,7 @@ namespace LanreTor.Infrastructure.DAO
             catch (Exception ex)
             {
                 Logger.ErrorException("Error updating device on database.", ex);
+                throw;
             }
         }
 
@@ -383,6 +391,7 @@ namespace LanreTor.Infrastructure.DAO
                         npgsqlCommand.Dispose();
                     }
 
+                    mutex.WaitOne();
                     Domain.Model.Equipment.Equipment equipment = Equipments.FirstOrDefault(x => x.Id == id);
 
                     if (equipment != null)
@@ -390,11 +399,13 @@ namespace LanreTor.Infrastructure.DAO
                         Equipments.Remove(equipment);
                         Logger.Info("Device {0} was removed.", equipment.HostOrIp);
                     }
+                    mutex.ReleaseMutex();
                 }
             }
             catch (Exception ex)
             {
                 Logger.ErrorException(string.Format("Error deleting device {0} on database.", id), ex);
+                throw;
             }
         }
 

@@ -116,8 +116,11 @@ namespace LanreTor.Infrastructure.DAO
                 {
                     if (equipmentPoolManagerConfig != null)
                     {
+                        // The delete and the insert are one transaction: if the insert fails, the
+                        // stored configuration stays.
+                        var transaction = connection.Conn.BeginTransaction();
                         var command = new NpgsqlCommand(
-                                    @"DELETE FROM ""EquipmentPoolManagerConfig"" ", connection.Conn);
+                                    @"DELETE FROM ""EquipmentPoolManagerConfig"" ", connection.Conn, transaction);
 
                         command.ExecuteNonQuery();
                         command.Dispose();
@@ -127,18 +130,20 @@ namespace LanreTor.Infrastructure.DAO
                         ""sqlLimit"", ""webServiceLimit"", ""rtTimeStatus"", ""rtTimeout"",""binaryOrAscii"",""automaticallyCalculateDistanceComtrade"") 
                         VALUES (@autoPoolComtradeTime, @manualComtradeTime, @autoPoolFault, @autoPoolDisturbance, @autoPoolTravelingWave, @autoPoolSteadyState, 
                         @autoPoolSequenceOfEvents, @startAutoPoolOnInit, @comtradeDirectory, @autoPoolInterval, @autoRefreshInterval, @sqlLimit, @webServiceLimit, 
-                        @rtTimeStatus, @rtTimeout, @binaryOrAscii, @automaticallyCalculateDistanceComtrade) RETURNING id; ", connection.Conn);
+                        @rtTimeStatus, @rtTimeout, @binaryOrAscii, @automaticallyCalculateDistanceComtrade) RETURNING id; ", connection.Conn, transaction);
 
                         LoadCommand(equipmentPoolManagerConfig, command);
 
                         equipmentPoolManagerConfig.Id = Convert.ToInt32(command.ExecuteScalar());
                         command.Dispose();
+                        transaction.Commit();
                     }
                 }
             }
             catch (Exception e)
             {
                 Logger.ErrorException("Error creating poll manager configuration on database.", e);
+                throw;
             }
         }
 

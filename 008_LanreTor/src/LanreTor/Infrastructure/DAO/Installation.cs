@@ -163,6 +163,7 @@ namespace LanreTor.Infrastructure.DAO
             {
                 var name = installation != null ? installation.Name : string.Empty;
                 Logger.ErrorException($"Error creating the installation {name} on database.", e);
+                throw;
             }
         }
 
@@ -195,6 +196,7 @@ namespace LanreTor.Infrastructure.DAO
             {
                 var name = installation != null ? installation.Name : string.Empty;
                 Logger.ErrorException($"Error updating the installation {name} on database.", e);
+                throw;
             }
         }
 
@@ -227,6 +229,7 @@ namespace LanreTor.Infrastructure.DAO
             {
                 var name = installation != null ? installation.Name : string.Empty;
                 Logger.ErrorException($"Error deleting the installation {name} on database.", e);
+                throw;
             }
         }
 

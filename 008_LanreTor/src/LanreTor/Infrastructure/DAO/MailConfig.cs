@@ -102,6 +102,7 @@ namespace LanreTor.Infrastructure.DAO
             catch (Exception e)
             {
                 Logger.ErrorException("Error adding mail on database.", e);
+                throw;
             }
         }
 
@@ -123,6 +124,7 @@ namespace LanreTor.Infrastructure.DAO
             catch (Exception e)
             {
                 Logger.ErrorException("Error updating mail on database.", e);
+                throw;
             }
         }
 
@@ -140,6 +142,7 @@ namespace LanreTor.Infrastructure.DAO
             catch (Exception e)
             {
                 Logger.ErrorException("Error deleting mail on database.", e);
+                throw;
             }
         }
     }
