@@ -183,6 +183,10 @@ namespace LanreTor.Tests
             Assert.Equal(ComtradeRecordType.WaveForm, record.Type);
             Assert.Equal("103015123", record.StartTime);
             Assert.Equal(new[] { 1000u, 2000u }, record.Data.DataSampleRecords.Skip(1).Select(s => s.Timestamp));
+
+            var data = new Data();
+            new AsciiDataFileReader(data, 2, 1).Read(Directory.GetFiles(_root, "*.dat", SearchOption.AllDirectories).Single());
+            Assert.Equal(new[] { 1u, 2u, 3u }, data.DataSampleRecords.Select(s => s.Index));
         }
 
         [Fact]

@@ -44,6 +44,7 @@ namespace ComtradeService.Readers
         public AsciiDataFileReader(Data data, int analogInputChannelsLength, int digitalInputChannelsLength) :
             base(data, analogInputChannelsLength, digitalInputChannelsLength)
         {
+            _endRate = int.MaxValue;
         }
 
         /// <summary>
