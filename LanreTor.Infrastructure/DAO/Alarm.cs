@@ -125,9 +125,8 @@ namespace LanreTor.Infrastructure.DAO
             // Type indexes ArrayNames directly, so it must lie within that array's bounds; a NULL
             // type maps to the name at index 0.
             alarm.NameAlarm = alarm.ArrayNames[alarm.Type];
-            // One equipment lookup is made for every row read, and the result is cast to
-            // Equipment.
-            alarm.Equipment = (Domain.Model.Equipment.Equipment)equipmentRepository.Get(alarm.EquipmentId);            
+            // One equipment lookup is made for every row read.
+            alarm.Equipment = equipmentRepository.Get(alarm.EquipmentId);            
         }
 
         /// <summary>
