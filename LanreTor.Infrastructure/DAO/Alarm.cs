@@ -179,25 +179,25 @@ namespace LanreTor.Infrastructure.DAO
                 {
                     // The alarm is inserted only when its equipment row exists. Otherwise nothing
                     // is written, no error is raised and alarm.Id keeps its previous value.
-                    NpgsqlCommand cmdCheckRow = new NpgsqlCommand(string.Format(@"SELECT exists(select 1 from ""{0}"" where id=@equipmentId)", "Equipment"), conn.Conn);
-                    cmdCheckRow.Parameters.AddWithValue("@equipmentId", alarm.EquipmentId);
+                    NpgsqlCommand cmd = new NpgsqlCommand(string.Format(@"SELECT exists(select 1 from ""{0}"" where id=@equipmentId)", "Equipment"), conn.Conn);
+                    cmd.Parameters.AddWithValue("@equipmentId", alarm.EquipmentId);
 
                     // exists() yields a boolean whose string form is True or False, which
                     // bool.Parse reads back.
-                    var result = cmdCheckRow.ExecuteScalar().ToString();
+                    var result = cmd.ExecuteScalar().ToString();
 
                     if (bool.Parse(result))
                     {
                         // startDate comes from the database clock through NOW(), not from
                         // alarm.StartDate. RETURNING id hands back the generated key, which is
                         // then written into alarm.Id.
-                        cmdCheckRow = new NpgsqlCommand(@"INSERT INTO ""Alarm"" (""startDate"", state, ""equipmentId"", type, ""sentMail"") VALUES (NOW(), @state, @equipmentId, @type, @sentMail) RETURNING id; ", conn.Conn);
+                        cmd = new NpgsqlCommand(@"INSERT INTO ""Alarm"" (""startDate"", state, ""equipmentId"", type, ""sentMail"") VALUES (NOW(), @state, @equipmentId, @type, @sentMail) RETURNING id; ", conn.Conn);
 
-                        LoadCommand(alarm, cmdCheckRow);
-                        result = cmdCheckRow.ExecuteScalar().ToString();
+                        LoadCommand(alarm, cmd);
+                        result = cmd.ExecuteScalar().ToString();
                         alarm.Id = int.Parse(result);
                     }
-                    cmdCheckRow.Dispose();
+                    cmd.Dispose();
                 }
             }
             catch (Exception ex)
