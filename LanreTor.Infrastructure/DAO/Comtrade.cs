@@ -287,7 +287,7 @@ namespace LanreTor.Infrastructure.DAO
             {
                 using (var conn = new Connection(connectionString))
                 {
-                    foreach (var npgsqlCommand in comtradeList.Select(comtrade => "UPDATE \"Comtrade\" SET \"sentFaultMail\" = true WHERE id = " + comtrade.Id.ToString(CultureInfo.InvariantCulture)).Select(alarmeUpdate => new NpgsqlCommand(alarmeUpdate, conn.Conn)).ToList())
+                    foreach (var npgsqlCommand in comtradeList.Select(comtrade => "UPDATE \"Comtrade\" SET \"sentFaultMail\" = true WHERE id = " + comtrade.Id.ToString(CultureInfo.InvariantCulture)).Select(commandText => new NpgsqlCommand(commandText, conn.Conn)).ToList())
                     {
                         npgsqlCommand.ExecuteNonQuery();
                         npgsqlCommand.Dispose();
