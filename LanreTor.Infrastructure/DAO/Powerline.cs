@@ -217,9 +217,9 @@ namespace LanreTor.Infrastructure.DAO
                         OR (""equipmentAId"" = @deviceBId AND ""equipmentBId"" = @deviceAId) ", c.Conn);
                     npgsqlCommand.Parameters.AddWithValue("@deviceAId", deviceAId);
                     npgsqlCommand.Parameters.AddWithValue("@deviceBId", deviceBId);
-                    bool dtResult = npgsqlCommand.ExecuteScalar() != null;
+                    bool exists = npgsqlCommand.ExecuteScalar() != null;
                     npgsqlCommand.Dispose();
-                    return dtResult;
+                    return exists;
                 }
             }
             catch (Exception ex)
@@ -282,9 +282,9 @@ namespace LanreTor.Infrastructure.DAO
                     npgsqlCommand.Parameters.AddWithValue("@deviceBId", deviceBId);
                     npgsqlCommand.Parameters.AddWithValue("@terminalB", terminalB);
 
-                    int dtResult = int.Parse(npgsqlCommand.ExecuteScalar().ToString());
+                    int count = int.Parse(npgsqlCommand.ExecuteScalar().ToString());
                     npgsqlCommand.Dispose();
-                    return dtResult;
+                    return count;
                 }
             }
             catch (Exception ex)
