@@ -105,7 +105,7 @@ namespace LanreTor.Infrastructure.DAO
         {
             string commandText = $@"SELECT * FROM ""{TABLE_NAME}"" ORDER BY name";
 
-            List<Domain.FaultLocationAlgorithm> categoryAlarmList = new List<Domain.FaultLocationAlgorithm>();
+            List<Domain.FaultLocationAlgorithm> faultLocationAlgorithmList = new List<Domain.FaultLocationAlgorithm>();
 
             try
             {
@@ -119,7 +119,7 @@ namespace LanreTor.Infrastructure.DAO
                         {
                             Domain.FaultLocationAlgorithm faultLocationAlgorithm = new Domain.FaultLocationAlgorithm();
                             LoadDataModel(faultLocationAlgorithm, dataReader);
-                            categoryAlarmList.Add(faultLocationAlgorithm);
+                            faultLocationAlgorithmList.Add(faultLocationAlgorithm);
                         }
 
                     command.Dispose();
@@ -132,7 +132,7 @@ namespace LanreTor.Infrastructure.DAO
                 throw;
             }
 
-            return categoryAlarmList;
+            return faultLocationAlgorithmList;
         }
 
         public void Update(Domain.FaultLocationAlgorithm faultLocationAlgorithm)
