@@ -62,8 +62,7 @@ namespace LanreTor.Infrastructure.DAO
             }
             catch (Exception ex)
             {
-                string message = $"Error while retrieving a record from {TABLE_NAME} table.";
-                Logger.ErrorException(message, ex);
+                Logger.ErrorException($"Error while retrieving a record from {TABLE_NAME} table.", ex);
                 throw;
             }
 
@@ -93,8 +92,7 @@ namespace LanreTor.Infrastructure.DAO
             }
             catch (Exception ex)
             {
-                string message = $"Error while retrieving a record from {TABLE_NAME} table.";
-                Logger.ErrorException(message, ex);
+                Logger.ErrorException($"Error while retrieving a record from {TABLE_NAME} table.", ex);
                 throw;
             }
 
@@ -127,8 +125,7 @@ namespace LanreTor.Infrastructure.DAO
             }
             catch (Exception ex)
             {
-                string message = $"Error while retrieving records from {TABLE_NAME} table.";
-                Logger.ErrorException(message, ex);
+                Logger.ErrorException($"Error while retrieving records from {TABLE_NAME} table.", ex);
                 throw;
             }
 
@@ -157,8 +154,7 @@ namespace LanreTor.Infrastructure.DAO
             }
             catch (Exception ex)
             {
-                string message = $"Error while updating a record in {TABLE_NAME} table.";
-                Logger.ErrorException(message, ex);
+                Logger.ErrorException($"Error while updating a record in {TABLE_NAME} table.", ex);
                 throw;
             }
         }

@@ -81,8 +81,7 @@ namespace LanreTor.Infrastructure.DAO
             }
             catch (Exception ex)
             {
-                string msg = $"Error while retrieving a record from {TABLE_NAME} table.";
-                Logger.ErrorException(msg, ex);
+                Logger.ErrorException($"Error while retrieving a record from {TABLE_NAME} table.", ex);
                 throw;
             }
             return faultLocation;
@@ -125,8 +124,7 @@ namespace LanreTor.Infrastructure.DAO
             }
             catch (Exception ex)
             {
-                string msg = $"Error while retrieving records from {TABLE_NAME} table.";
-                Logger.ErrorException(msg, ex);
+                Logger.ErrorException($"Error while retrieving records from {TABLE_NAME} table.", ex);
                 throw;
             }
             return faultLocationList;
@@ -195,8 +193,7 @@ namespace LanreTor.Infrastructure.DAO
             }
             catch (Exception ex)
             {
-                string msg = $"Error while creating a record in {TABLE_NAME} table.";
-                Logger.ErrorException(msg, ex);
+                Logger.ErrorException($"Error while creating a record in {TABLE_NAME} table.", ex);
                 throw;
             }
         }
@@ -220,8 +217,7 @@ namespace LanreTor.Infrastructure.DAO
             }
             catch (Exception ex)
             {
-                string msg = $"Error while updating a record in {TABLE_NAME} table.";
-                Logger.ErrorException(msg, ex);
+                Logger.ErrorException($"Error while updating a record in {TABLE_NAME} table.", ex);
                 throw;
             }
         }
@@ -245,8 +241,7 @@ namespace LanreTor.Infrastructure.DAO
             }
             catch (Exception ex)
             {
-                string msg = $"Error while deleting a record from {TABLE_NAME} table.";
-                Logger.ErrorException(msg, ex);
+                Logger.ErrorException($"Error while deleting a record from {TABLE_NAME} table.", ex);
                 throw;
             }
         }
