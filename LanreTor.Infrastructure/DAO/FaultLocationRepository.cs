@@ -58,7 +58,7 @@ namespace LanreTor.Infrastructure.DAO
         public FaultLocation Get(int id)
         {
             FaultLocation faultLocation = new FaultLocation();
-            string cmd = string.Format($"SELECT * FROM \"{TABLE_NAME}\" WHERE id = @id ");
+            string cmd = $"SELECT * FROM \"{TABLE_NAME}\" WHERE id = @id ";
             try
             {
                 using(var conn = new Connection(connectionString))
@@ -89,7 +89,7 @@ namespace LanreTor.Infrastructure.DAO
 
         public List<FaultLocation> GetList(int sourceComtradeRecordId, int targetComtradeRecordId)
         {
-            NpgsqlCommand command = new NpgsqlCommand(string.Format($"SELECT * FROM \"{TABLE_NAME}\" WHERE (\"sourceComtradeRecordId\" = @sourceComtradeRecordId AND \r\n                \"targetComtradeRecordId\" = @targetComtradeRecordId)"));
+            NpgsqlCommand command = new NpgsqlCommand($"SELECT * FROM \"{TABLE_NAME}\" WHERE (\"sourceComtradeRecordId\" = @sourceComtradeRecordId AND \r\n                \"targetComtradeRecordId\" = @targetComtradeRecordId)");
             command.Parameters.AddWithValue("@sourceComtradeRecordId", sourceComtradeRecordId);
             command.Parameters.AddWithValue("@targetComtradeRecordId", targetComtradeRecordId);
             return List(command);
@@ -97,7 +97,7 @@ namespace LanreTor.Infrastructure.DAO
 
         public List<FaultLocation> GetByFaultType(int recordId, int faultType)
         {
-            NpgsqlCommand command = new NpgsqlCommand(string.Format($"SELECT * FROM \"{TABLE_NAME}\" WHERE (\"sourceComtradeRecordId\" = @recordId OR\r\n                \"targetComtradeRecordId\" = @recordId) AND (\"faultType\" = @faultType)"));
+            NpgsqlCommand command = new NpgsqlCommand($"SELECT * FROM \"{TABLE_NAME}\" WHERE (\"sourceComtradeRecordId\" = @recordId OR\r\n                \"targetComtradeRecordId\" = @recordId) AND (\"faultType\" = @faultType)");
             command.Parameters.AddWithValue("@recordId", recordId);
             command.Parameters.AddWithValue("@faultType", faultType);
             return List(command);
@@ -132,27 +132,27 @@ namespace LanreTor.Infrastructure.DAO
 
         public List<FaultLocation> GetList()
         {
-            NpgsqlCommand command = new NpgsqlCommand(string.Format($"SELECT * FROM \"{TABLE_NAME}\" ORDER BY id"));
+            NpgsqlCommand command = new NpgsqlCommand($"SELECT * FROM \"{TABLE_NAME}\" ORDER BY id");
             return List(command);
         }
 
         public List<FaultLocation> ListBySourceComtradeRecordId(int id)
         {
-            NpgsqlCommand command = new NpgsqlCommand(string.Format($"SELECT * FROM \"{TABLE_NAME}\" WHERE \"sourceComtradeRecordId\" = @sourceComtradeRecordId "));
+            NpgsqlCommand command = new NpgsqlCommand($"SELECT * FROM \"{TABLE_NAME}\" WHERE \"sourceComtradeRecordId\" = @sourceComtradeRecordId ");
             command.Parameters.AddWithValue("@sourceComtradeRecordId", id);
             return List(command);
         }
 
         public List<FaultLocation> ListByTargetComtradeRecordId(int id)
         {
-            NpgsqlCommand command = new NpgsqlCommand(string.Format($"SELECT * FROM \"{TABLE_NAME}\" WHERE \"targetComtradeRecordId\" = @targetComtradeRecordId "));
+            NpgsqlCommand command = new NpgsqlCommand($"SELECT * FROM \"{TABLE_NAME}\" WHERE \"targetComtradeRecordId\" = @targetComtradeRecordId ");
             command.Parameters.AddWithValue("@targetComtradeRecordId", id);
             return List(command);
         }
 
         public void Create(FaultLocation faultLocation)
         {
-            string cmd = string.Format($"INSERT INTO \"{TABLE_NAME}\" (\"sourceComtradeRecordId\", \"targetComtradeRecordId\", \r\n                \"powerTransmissionLineId\", \"faultLocationAlgorithmId\", \"timestampFromSource\", \r\n                \"timestampFromTarget\", \"distanceFromSource\", \"distanceFromTarget\", \"faultType\") VALUES\r\n                (@sourceComtradeRecordId, @targetComtradeRecordId, @powerTransmissionLineId, \r\n                @faultLocationAlgorithmId, @timestampFromSource, @timestampFromTarget, @distanceFromSource, \r\n                @distanceFromTarget, @faultType) RETURNING id;");
+            string cmd = $"INSERT INTO \"{TABLE_NAME}\" (\"sourceComtradeRecordId\", \"targetComtradeRecordId\", \r\n                \"powerTransmissionLineId\", \"faultLocationAlgorithmId\", \"timestampFromSource\", \r\n                \"timestampFromTarget\", \"distanceFromSource\", \"distanceFromTarget\", \"faultType\") VALUES\r\n                (@sourceComtradeRecordId, @targetComtradeRecordId, @powerTransmissionLineId, \r\n                @faultLocationAlgorithmId, @timestampFromSource, @timestampFromTarget, @distanceFromSource, \r\n                @distanceFromTarget, @faultType) RETURNING id;";
             try
             {
                 if(faultLocation != null)
@@ -200,7 +200,7 @@ namespace LanreTor.Infrastructure.DAO
 
         public void Update(FaultLocation faultLocation)
         {
-            string cmd = string.Format($"UPDATE \"{TABLE_NAME}\" SET \"distanceFromSource\" = @distanceFromSource, \r\n                \"distanceFromTarget\" = @distanceFromTarget, \"timestampFromSource\" = @timestampFromSource, \r\n                \"timestampFromTarget\" = @timestampFromTarget, \"faultLocationAlgorithmId\" = @faultLocationAlgorithmId,\r\n                \"faultType\" = @faultType\r\n                WHERE id = @id ");
+            string cmd = $"UPDATE \"{TABLE_NAME}\" SET \"distanceFromSource\" = @distanceFromSource, \r\n                \"distanceFromTarget\" = @distanceFromTarget, \"timestampFromSource\" = @timestampFromSource, \r\n                \"timestampFromTarget\" = @timestampFromTarget, \"faultLocationAlgorithmId\" = @faultLocationAlgorithmId,\r\n                \"faultType\" = @faultType\r\n                WHERE id = @id ";
             try
             {
                 if (faultLocation != null)
@@ -224,7 +224,7 @@ namespace LanreTor.Infrastructure.DAO
 
         public void Delete(FaultLocation faultLocation)
         {
-            string cmd = string.Format($"DELETE FROM \"{TABLE_NAME}\" WHERE id = @id");
+            string cmd = $"DELETE FROM \"{TABLE_NAME}\" WHERE id = @id";
             try
             {
                 if (faultLocation != null)
