@@ -165,26 +165,22 @@ namespace LanreTor.Infrastructure.DAO
 
                         var command = new NpgsqlCommand(powerTransmissionLineCmd, conn.Conn);
                         command.Parameters.AddWithValue("@id", faultLocation.PowerTransmissionLineId);
-                        string foundPTL = command.ExecuteScalar().ToString();
-                        bool existsPTL = bool.Parse(foundPTL);
+                        bool existsPTL = bool.Parse(command.ExecuteScalar().ToString());
 
                         command = new NpgsqlCommand(targetComtradeRecordIdCmd, conn.Conn);
                         command.Parameters.AddWithValue("@id", faultLocation.TargetComtradeRecordId);
-                        string foundTCR = command.ExecuteScalar().ToString();
-                        bool existsTCR = bool.Parse(foundTCR);
+                        bool existsTCR = bool.Parse(command.ExecuteScalar().ToString());
 
                         command = new NpgsqlCommand(sourceComtradeRecordIdCmd, conn.Conn);
                         command.Parameters.AddWithValue("@id", faultLocation.SourceComtradeRecordId);
-                        string foundSCR = command.ExecuteScalar().ToString();
-                        bool existsSCR = bool.Parse(foundSCR);
+                        bool existsSCR = bool.Parse(command.ExecuteScalar().ToString());
 
                         if(existsPTL && existsTCR && existsSCR)
                         {
                             command = new NpgsqlCommand(cmd, conn.Conn);
                             LoadCommandParameters(faultLocation, command);
                             
-                            string result = command.ExecuteScalar().ToString();
-                            faultLocation.Id = Int32.Parse(result);
+                            faultLocation.Id = Int32.Parse(command.ExecuteScalar().ToString());
                             Logger.Info($"A new fault location record (ID = {faultLocation.Id}) has been added.");
                         }
                         command.Dispose();

@@ -93,8 +93,7 @@ namespace LanreTor.Infrastructure.DAO
                         NpgsqlCommand command = new NpgsqlCommand(sql, conn.Conn);
                         command.Parameters.AddWithValue("@id", comtrade.Id);
 
-                        string found = command.ExecuteScalar().ToString();
-                        bool exists = bool.Parse(found);
+                        bool exists = bool.Parse(command.ExecuteScalar().ToString());
 
                         if(exists)
                         {
