@@ -396,16 +396,16 @@ namespace WelreNix.Util
                         DeleteFile(Path.Combine(content, "check.bat"));
 
                         bool compatible = GetDatabaseVersion() == Constants.CompatibleVersions[GetBuildVersion()];
-                        Constants.OutputMessage.TryGetValue(isUpdating ? 8 : compatible ? 6 : 12, out result);
+                        Constants.OutputMessage.TryGetValue(isUpdating ? Constants.MSG_DATA_UPDATED : compatible ? Constants.MSG_DATA_LOADED : Constants.MSG_INCOMPATIBLE_DATA_VERSION, out result);
                         return result;
                     }
-                    Constants.OutputMessage.TryGetValue(0, out result);
+                    Constants.OutputMessage.TryGetValue(Constants.MSG_SERVICE_RUNNING, out result);
                     return result;
                 }
-                Constants.OutputMessage.TryGetValue(1, out result);
+                Constants.OutputMessage.TryGetValue(Constants.MSG_SERVICE_NOT_RUNNING, out result);
                 return result;
             }
-            Constants.OutputMessage.TryGetValue(2, out result);
+            Constants.OutputMessage.TryGetValue(Constants.MSG_UNABLE_TO_FIND_SERVICE, out result);
             return result;
         }
 
