@@ -550,13 +550,13 @@ namespace WelreNix.Util
 
                 DirectoryCopy("C:\\pgsql_data", "C:\\pgsql_data_backup");
 
-                DirectoryInfo sourceFiles = new DirectoryInfo("C:\\pgsql_data");
-                DirectoryInfo destFiles = new DirectoryInfo("C:\\pgsql_data_backup");
+                DirectoryInfo sourceDir = new DirectoryInfo("C:\\pgsql_data");
+                DirectoryInfo destDir = new DirectoryInfo("C:\\pgsql_data_backup");
 
-                FileInfo[] s = sourceFiles.GetFiles("*.*", SearchOption.AllDirectories);
-                FileInfo[] d = destFiles.GetFiles("*.*", SearchOption.AllDirectories);
+                FileInfo[] sourceFiles = sourceDir.GetFiles("*.*", SearchOption.AllDirectories);
+                FileInfo[] destFiles = destDir.GetFiles("*.*", SearchOption.AllDirectories);
 
-                return d.Length == s.Length;
+                return destFiles.Length == sourceFiles.Length;
             }
             catch (Exception exception)
             {
@@ -604,11 +604,11 @@ namespace WelreNix.Util
 
                     var batPath = CreateFile("restore.bat", strSB, true, Directory.GetCurrentDirectory());
 
-                    string content = ExecuteCommandInDos(batPath, false);
+                    string errorOutput = ExecuteCommandInDos(batPath, false);
 
                     DeleteFile(Path.Combine(Directory.GetCurrentDirectory(), "restore.bat"));
 
-                    if (content == string.Empty)
+                    if (errorOutput == string.Empty)
                     {
                         result = true;
                     }
@@ -642,17 +642,17 @@ namespace WelreNix.Util
                 backupFilePath = ClearTables(GetDatabaseVersion(), logger);
                 if (backupFilePath != string.Empty)
                 {
-                    bool isOneTableRestored = false;
+                    bool isOneTableNotRestored = false;
                     foreach (string table in Constants.SettingsTables)
                     {
                         filePath = RestoreOneTable(fileName, table);
                         if (filePath == string.Empty)
                         {
-                            isOneTableRestored = true;
+                            isOneTableNotRestored = true;
                         }
                     }
 
-                    if (!isOneTableRestored)
+                    if (!isOneTableNotRestored)
                     {
                         // A data-only restore brings no sequence: each id sequence goes on from its table's largest id
                         // (ContactInstallation has no id).
@@ -831,8 +831,8 @@ namespace WelreNix.Util
             {
                 var startMenuInternetPath = @"SOFTWARE\Clients\StartMenuInternet";
 
-                RegistryKey internetExplorer = Registry.LocalMachine.OpenSubKey(startMenuInternetPath);
-                foreach (string browserName in internetExplorer.GetSubKeyNames().ToList())
+                RegistryKey startMenuInternet = Registry.LocalMachine.OpenSubKey(startMenuInternetPath);
+                foreach (string browserName in startMenuInternet.GetSubKeyNames().ToList())
                 {
                     if (browserName == "FIREFOX.EXE")
                         compatibles.Add("FF", Resources.Mozilla_Firefox_FF);
