@@ -154,7 +154,7 @@ namespace WelreNix.Util
              {MSG_UNABLE_TO_UPDATE_DATA, "09:Unable to update database data. Please try to update the data again."},
              {MSG_BACKUP_MADE, "10:The backup of database data was successful."},
              {MSG_UNABLE_TO_BACKUP_DATA, "11:Unable to backup database data. Please try to backup the data again."},
-             {MSG_INCOMPATIBLE_DATA_VERSION, $"{"12:The database service is running but the version of database data is incompatible with Reason DR Manager"} {Utility.GetBuildVersion()}{". Please try to update the data again."}"}
+             {MSG_INCOMPATIBLE_DATA_VERSION, $"12:The database service is running but the version of database data is incompatible with Reason DR Manager {Utility.GetBuildVersion()}. Please try to update the data again."}
         };
 
         public static readonly List<string> DatabaseTables = new List<string>
