@@ -1,7 +1,6 @@
 using System;
 using System.Xml;
 using NLog;
-using WelreNix.Util;
 
 namespace WelreNix.Util
 {
