@@ -27,8 +27,8 @@ namespace WelreNix.InstallerWizard
         {
             try
             {
-                string server = "Server=" + host + " ;Port=5432;User Id=postgres;Password=" + Constants.USERDB_PASSWORD + "; Database=template1; Pooling=False;";
-                connection = new NpgsqlConnection(server);
+                string connectionString = "Server=" + host + " ;Port=5432;User Id=postgres;Password=" + Constants.USERDB_PASSWORD + "; Database=template1; Pooling=False;";
+                connection = new NpgsqlConnection(connectionString);
                 registryKeys = new RegistryKey[] { baseKey32, baseKey64 };
             }
             catch (Exception ex)
