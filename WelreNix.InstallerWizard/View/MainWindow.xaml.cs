@@ -46,7 +46,7 @@ namespace WelreNix.InstallerWizard.View
 
         private static Mutex AppMutex;
 
-        private readonly string trpath = AppDomain.CurrentDomain.BaseDirectory;
+        private readonly string baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
 
         private readonly string contentDir = "content";
 
@@ -631,7 +631,7 @@ namespace WelreNix.InstallerWizard.View
 
                 try
                 {
-                    string Command = $"\"{trpath}{contentDir}\\{setupExe}\"";
+                    string Command = $"\"{baseDirectory}{contentDir}\\{setupExe}\"";
 
                     Command = $"/c {Command}";
 
@@ -682,7 +682,7 @@ namespace WelreNix.InstallerWizard.View
         {
             BackgroundWorker backgroundWorker = new BackgroundWorker();
 
-            string locationBat = Path.Combine(trpath, "postgres.bat");
+            string locationBat = Path.Combine(baseDirectory, "postgres.bat");
 
             string outputCmd = string.Empty;
 
@@ -1320,7 +1320,7 @@ namespace WelreNix.InstallerWizard.View
         {
             try
             {
-                string locationBat = Path.Combine(trpath, "postgres.bat");
+                string locationBat = Path.Combine(baseDirectory, "postgres.bat");
 
                 StreamWriter streamWriter = new StreamWriter(locationBat);
 
