@@ -137,9 +137,7 @@ namespace WelreNix.InstallerWizard.View
                     error = true;
                 }
 
-                List<bool> values = new List<bool>() { running, checkIfCopsshExists, existDB, okDB, error };
-
-                args.Result = values;
+                args.Result = new List<bool>() { running, checkIfCopsshExists, existDB, okDB, error };
             };
 
             backgroundWorker.RunWorkerCompleted += (s, args) =>
@@ -438,9 +436,7 @@ namespace WelreNix.InstallerWizard.View
 
                 bool running = utility.IsRunning("postgresql-9.3");
 
-                List<bool> values = new List<bool>() { running };
-
-                args.Result = values;
+                args.Result = new List<bool>() { running };
             };
 
             backgroundWorker.RunWorkerCompleted += (s, args) =>
