@@ -31,27 +31,27 @@ namespace LanreTor.Domain.Service
             equipment.TimeQuality = ElementValue.GetElementValue(container, "timequality");
 
             // Parsing ALARM DEVICE
-            var alarmeList = container.Descendants("warnings").DescendantNodes().ToList();
+            var warningNodes = container.Descendants("warnings").DescendantNodes().ToList();
             var notRespondAlarm = new Model.Alarm
             {
-                Type = 13,
+                Type = (int)Enum.AlarmNames.CommunicationError,
                 State = false,
                 EquipmentId = equipment.Id
             };
             equipment.AlarmList.Add(notRespondAlarm);
 
-            for (var i = 0; i < alarmeList.Count / 2; i++)
+            for (var i = 0; i < warningNodes.Count / 2; i++)
             {
-                var alarm = new Model.Alarm(alarmeList[i * 2]);
-                if (alarm.Type == 13)
+                var alarm = new Model.Alarm(warningNodes[i * 2]);
+                if (alarm.Type == (int)Enum.AlarmNames.CommunicationError)
                 {
-                    var comunitationAlarm = new Model.Alarm
+                    var lostTwLinkAlarm = new Model.Alarm
                     {
-                        Type = 16,
+                        Type = (int)Enum.AlarmNames.LostTWlink,
                         State = alarm.State,
                         EquipmentId = equipment.Id
                     };
-                    equipment.AlarmList.Add(comunitationAlarm);
+                    equipment.AlarmList.Add(lostTwLinkAlarm);
                 }
                 else
                 {
