@@ -48,9 +48,9 @@ namespace LanreTor.Domain.Service
             Model.Equipment.Equipment equipment, Model.Comtrade.Comtrade comtrade, List<ContactInstallation> contactInstallationItems,
             List<Contact> contactItems, string comtradeRecordLocalPath)
         {
-            var locationFaultLList = LocationFaultLine.GetZicLocationFaultLine(equipment, comtrade, comtradeRecordLocalPath);
-            comtrade.LocationFaultLineList = locationFaultLList;
-            if (locationFaultLList == null || locationFaultLList.Count <= 0) return;
+            var locationFaultLineList = LocationFaultLine.GetZicLocationFaultLine(equipment, comtrade, comtradeRecordLocalPath);
+            comtrade.LocationFaultLineList = locationFaultLineList;
+            if (locationFaultLineList == null || locationFaultLineList.Count <= 0) return;
             locationFaultLineRepository.InsertFaultLocationInfo(comtrade);
             if (comtrade.LocationFaultLineList.Exists(o => o.Id == 0))
             {
@@ -128,7 +128,7 @@ namespace LanreTor.Domain.Service
             }
         }
 
-        public static List<FaultLocation> LocateFault(IComtradeRepository comtradeRepository, IPowerlineRepository powerlineRepository, IFaultLocationRepository FaultLocationRepository,
+        public static List<FaultLocation> LocateFault(IComtradeRepository comtradeRepository, IPowerlineRepository powerlineRepository, IFaultLocationRepository faultLocationRepository,
             Model.Comtrade.Comtrade travelingWaveRecord, FaultLocationAlgorithm basicAlgorithm, FaultLocationAlgorithm advancedAlgorithm, string recordsRepositoryPath, Powerline powerTransmissionLine = null)
         {
             Logger.Info("Fault location: started for {0}.", travelingWaveRecord.Name);
@@ -170,7 +170,7 @@ namespace LanreTor.Domain.Service
                 var twRecordSource = sameSource ? travelingWaveRecord : twRecordTarget;
                 var twRecordTarget2 = sameSource ? twRecordTarget : travelingWaveRecord;
 
-                if (FaultLocationRepository.GetByFaultType(twRecordTarget.Id, 1).Count > 0)
+                if (faultLocationRepository.GetByFaultType(twRecordTarget.Id, (int)Model.Comtrade.Comtrade.CoherentWaveFaultTypeSpecification.SWITCH_ON).Count > 0)
                 {
                     hasEvent = true;
                 }
@@ -222,7 +222,7 @@ namespace LanreTor.Domain.Service
                 {
                     if (faultLocationList.Count > 0)
                     {
-                        faultLocationList.First().FaultType = 1;
+                        faultLocationList.First().FaultType = (int)Model.Comtrade.Comtrade.CoherentWaveFaultTypeSpecification.SWITCH_ON;
                     }
                     else
                     {
@@ -230,7 +230,7 @@ namespace LanreTor.Domain.Service
                     }
                 }
 
-                if (faultLocationList.Any(o => o.FaultType == 1))
+                if (faultLocationList.Any(o => o.FaultType == (int)Model.Comtrade.Comtrade.CoherentWaveFaultTypeSpecification.SWITCH_ON))
                 {
                     Logger.Info("Fault location: Switch-on Event detected ");
                     hasEvent = true;
@@ -248,7 +248,7 @@ namespace LanreTor.Domain.Service
 
         static List<FaultLocation> GetSwitchOnEventsOnly(List<FaultLocation> faultLocationList)
         {
-            return faultLocationList.FindAll(fault => (double.IsNaN(fault.DistanceFromSource) && fault.FaultType == 1));
+            return faultLocationList.FindAll(fault => (double.IsNaN(fault.DistanceFromSource) && fault.FaultType == (int)Model.Comtrade.Comtrade.CoherentWaveFaultTypeSpecification.SWITCH_ON));
         }
 
         static List<FaultLocation> GetAllFaultsWithoutEvents(List<FaultLocation> faultLocationList)
@@ -265,9 +265,7 @@ namespace LanreTor.Domain.Service
             var timestampsTarget = timestampFromTarget.Select(ts => new NanoDateTime(ts, false)).ToList();
 
             var faultLocationService = new FaultLocationService(travelingWaveSourceRecord, travelingWaveTargetRecord, timestampsSource, timestampsTarget, powerTransmissionLine);
-            var faultLocationList = faultLocationService.LocateByTimestampAlgorithm(timestampAlgorithm);
-
-            return faultLocationList;
+            return faultLocationService.LocateByTimestampAlgorithm(timestampAlgorithm);
         }
 
         #endregion For Scheduled Task
