@@ -321,7 +321,7 @@ namespace LanreTor.Domain.Model.Comtrade
             {
                 // LOWER makes the match ignore the case of stored types. For example, both flags
                 // give "LOWER(type) = 'fault' OR LOWER(type) = 'faultcontinuous'".
-                case 1: //Fault
+                case Constants.TYPE_FAULT:
                     if (optionA)
                     {
                         query = "LOWER(type) = 'fault'";
@@ -340,7 +340,7 @@ namespace LanreTor.Domain.Model.Comtrade
 
                     break;
 
-                case 2: //Disturbance
+                case Constants.TYPE_DISTURBANCE:
                     if (optionA)
                     {
                         query = "LOWER(type) = 'disturbance'";
@@ -360,11 +360,11 @@ namespace LanreTor.Domain.Model.Comtrade
 
                 // This category ignores every flag and accepts either spelling of the
                 // traveling-wave type.
-                case 3: //TW
+                case Constants.TYPE_TRAVELING_WAVE:
                     query = "LOWER(type) = 'traveling_wave' or LOWER(type) = 'tw'";
                     break;
 
-                case 4: //SteadyState
+                case Constants.TYPE_STEADY_STATE:
                     if (optionA)
                     {
                         query += "LOWER(type) = 'avgs'";
@@ -415,7 +415,7 @@ namespace LanreTor.Domain.Model.Comtrade
                     query += " LOWER(type) = 'steadystate'";
                     break;
 
-                case 5: // SOE
+                case Constants.TYPE_SOE:
                     query = "LOWER(type) = 'soe'";
                     break;
             }
