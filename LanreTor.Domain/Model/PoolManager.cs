@@ -536,7 +536,7 @@ namespace LanreTor.Domain.Model
                                                 record,
                                                 equipmentDownloading,
                                                 equipmentPoolManagerConfig.ComtradeDirectory,
-                                                equipmentPoolManagerConfig.BinaryOrAscii == 1) == null)
+                                                equipmentPoolManagerConfig.BinaryOrAscii == WelreNix.Util.Constants.DAT_FILE_ASCII) == null)
                                         {
                                             // A null result stops this record type. The check
                                             // after the inner loop then skips the remaining types.
@@ -554,7 +554,7 @@ namespace LanreTor.Domain.Model
                                                 ContactInstallationList,
                                                 equipmentPoolManagerConfig.ComtradeDirectory,
                                                 equipmentPoolManagerConfig.AutomaticallyCalculateDistanceComtrade,
-                                                equipmentPoolManagerConfig.BinaryOrAscii == 1,
+                                                equipmentPoolManagerConfig.BinaryOrAscii == WelreNix.Util.Constants.DAT_FILE_ASCII,
                                                 this.serverModbusService
 ) == null)
                                         {
