@@ -170,18 +170,18 @@ namespace LanreTor.Domain.Service
         {
             Logger.Debug("Getting information from {0} ({1}).", equipment.Name, equipment.HostOrIp);
 
-            string retorno = string.Empty;
+            string equipmentInfo = string.Empty;
 
             if (equipment.DeviceModel == "DR60")
             {
-                retorno = ReadDR60.ReceiveConfiguration(equipment);
+                equipmentInfo = ReadDR60.ReceiveConfiguration(equipment);
             }
             else
             {
-                retorno = ReadXml.LoadConfiguration(equipment);
+                equipmentInfo = ReadXml.LoadConfiguration(equipment);
             }
 
-            return retorno;
+            return equipmentInfo;
         }
 
         public bool UpdateEquipmentInfo(Model.Equipment.Equipment equipment, string cfg)
@@ -326,7 +326,7 @@ namespace LanreTor.Domain.Service
 
                 Directory.CreateDirectory(localFilePath);
 
-                if (equipment.FirmwareNumber >= 15 && equipment.Model == "311")
+                if (equipment.FirmwareNumber >= 15 && equipment.Model == Model.Equipment.Equipment.RPV_311_ID)
                 {
                     if (!equipment.GetSFTPFile(remoteFilePath, localFile))
                     {
@@ -383,11 +383,11 @@ namespace LanreTor.Domain.Service
 
                         if (faultLocationList.Count > 0)
                         {
-                            foreach (FaultLocation faulLocation in faultLocationList)
+                            foreach (FaultLocation faultLocation in faultLocationList)
                             {
-                                faultLocationRepository.Create(faulLocation);
+                                faultLocationRepository.Create(faultLocation);
 
-                                if (faulLocation.Id == 0)
+                                if (faultLocation.Id == 0)
                                 {
                                     Logger.Error(string.Format("The fault related to comtrade '{0}' was located but it was not added in database because unable to find " +
                                                                 "the related comtrade(s) or powerline on database during updating status of devices.", comtradeRecord.Name));
@@ -457,11 +457,10 @@ namespace LanreTor.Domain.Service
                     string[] list = ReadDR60.GetSOEList(equipment);
                     if (list != null)
                     {
-                        var f = WelreNix.Util.Utility.GetComfedeFile(comtradeRecord.Name, list);
+                        var remoteFile = WelreNix.Util.Utility.GetComfedeFile(comtradeRecord.Name, list);
 
-                        if (f != String.Empty)
+                        if (remoteFile != String.Empty)
                         {
-                            string remoteFile = f;
                             string localFile = Path.Combine(localRecordDirectory, comtradeRecord.Name + ".ced");
 
                             if (!equipment.GetSFTPFile(remoteFile, localFile))
@@ -553,7 +552,7 @@ namespace LanreTor.Domain.Service
             switch (equipmentModel)
             {
                 // FIRMWARE 311
-                case "311":
+                case Model.Equipment.Equipment.RPV_311_ID:
                     if (equipmentFirmwareNumber < 6)
                     {
                         RemoteFaultDirectory = WAVE_FORM_REMOTE_DIRECTORY;
@@ -563,7 +562,7 @@ namespace LanreTor.Domain.Service
                     break;
 
                 // FIRMWARE 310
-                case "310":
+                case Model.Equipment.Equipment.RPV_310_ID:
                     if (equipmentFirmwareNumber == 34 || equipmentFirmwareNumber == 35)
                     {
                         RemoteFaultDirectory = WAVE_FORM_REMOTE_DIRECTORY;
@@ -645,7 +644,7 @@ namespace LanreTor.Domain.Service
 
             switch (equipment.Model)
             {
-                case "311":
+                case Model.Equipment.Equipment.RPV_311_ID:
                     if (equipment.FirmwareNumber < 6)
                     {
                         directory = "waveform";
@@ -654,7 +653,7 @@ namespace LanreTor.Domain.Service
                     extraData = "continuous=\"1\" triggered=\"1\""; // Option 'Save continuous' from RPV311 must be enabled to read waveform records
                     break;
 
-                case "310":
+                case Model.Equipment.Equipment.RPV_310_ID:
                     if (equipment.FirmwareNumber == 34 || equipment.FirmwareNumber == 35)
                     {
                         directory = "waveform";
@@ -700,7 +699,7 @@ namespace LanreTor.Domain.Service
 
             switch (equipment.Model)
             {
-                case "311":
+                case Model.Equipment.Equipment.RPV_311_ID:
                     if (equipment.FirmwareNumber < 6)
                     {
                         directory = "syncrophasors";
@@ -708,7 +707,7 @@ namespace LanreTor.Domain.Service
 
                     break;
 
-                case "310":
+                case Model.Equipment.Equipment.RPV_310_ID:
                     if (equipment.FirmwareNumber == 34 || equipment.FirmwareNumber == 35)
                     {
                         directory = "syncrophasors"; // OK, that's correct. Did not invert it by mistake. RPV310 has the same history.
@@ -821,18 +820,18 @@ namespace LanreTor.Domain.Service
         {
             Logger.Debug("Listing traveling wave records.");
 
-            List<Model.Comtrade.Comtrade> listWaveFormRecords = Equipment.ListTravelingWaveRecords(equipment, intervalTime);
+            List<Model.Comtrade.Comtrade> listTravelingWaveRecords = Equipment.ListTravelingWaveRecords(equipment, intervalTime);
 
-            if (listWaveFormRecords != null)
+            if (listTravelingWaveRecords != null)
             {
-                comtradeRepository.LoadRecordsDownloadStatus(listWaveFormRecords, equipment.Id);
+                comtradeRepository.LoadRecordsDownloadStatus(listTravelingWaveRecords, equipment.Id);
             }
             else
             {
                 Logger.Debug("Error listing traveling wave records!");
             }
 
-            return listWaveFormRecords;
+            return listTravelingWaveRecords;
         }
 
         /// <summary>
@@ -1057,9 +1056,9 @@ namespace LanreTor.Domain.Service
         /// List available comtrade records.
         /// </summary>
         /// <param name="equipment">Equipment</param>
-        /// <param name="faultLocationResulService">Fault location service to list the fault location results</param>
+        /// <param name="faultLocationResultService">Fault location service to list the fault location results</param>
         /// <returns>Comtrade records mapped by type</returns>
-        public Dictionary<String, List<Model.Comtrade.Comtrade>> ListAvailableComtradeRecords(Model.Equipment.Equipment equipment, FaultLocationResultService faultLocationResulService)
+        public Dictionary<String, List<Model.Comtrade.Comtrade>> ListAvailableComtradeRecords(Model.Equipment.Equipment equipment, FaultLocationResultService faultLocationResultService)
         {
             Logger.Debug("Listing available records in the local repository for equipment '{0}'.", equipment.Name);
 
@@ -1116,7 +1115,7 @@ namespace LanreTor.Domain.Service
                 ///*************************
                 listRecords = comtradeRepository.ListTravelingWaveRecords(equipment.RowsLimit, equipment.Id);
 
-                faultLocationResulService.LoadFaultLocationResultList(listRecords);
+                faultLocationResultService.LoadFaultLocationResultList(listRecords);
 
                 if (listRecords != null)
                 {
