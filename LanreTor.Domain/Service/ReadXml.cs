@@ -275,9 +275,9 @@ namespace LanreTor.Domain.Service
             var sclManager = new SCLManager();
             try
             {
-                var xmlElement = sclManager.Load(path).SelectSingleNode($"//scl:{"LDevice"}[@{"inst"}='{"BSE"}']/scl:{"LN"}[@{"lnClass"}='{"LPHD"}']", sclManager.XMLManager);
+                var xmlElement = sclManager.Load(path).SelectSingleNode("//scl:LDevice[@inst='BSE']/scl:LN[@lnClass='LPHD']", sclManager.XMLManager);
                 var nodeName = xmlElement.SelectSingleNode($"descendant::scl:{dai}[@{deviceName}='{deviceName}']/scl:{val}", sclManager.XMLManager);
-                var nodeLocation = xmlElement.SelectSingleNode($"descendant::scl:{dai}[@{deviceName}='{"location"}']/scl:{val}", sclManager.XMLManager);
+                var nodeLocation = xmlElement.SelectSingleNode($"descendant::scl:{dai}[@{deviceName}='location']/scl:{val}", sclManager.XMLManager);
 
                 if ((nodeName != null) && nodeName.HasChildNodes)
                 {
@@ -355,11 +355,11 @@ namespace LanreTor.Domain.Service
                 return null;
             }
 
-                var regex = new System.Text.RegularExpressions.Regex(@"(?<=revision.*\>)[\S\s]*?(?=\</revision)");
-                var regex2 = new System.Text.RegularExpressions.Regex(@"(?<=data.*\>)[\S\s]*?(?=\</data)");
+                var revisionRegex = new System.Text.RegularExpressions.Regex(@"(?<=revision.*\>)[\S\s]*?(?=\</revision)");
+                var dataRegex = new System.Text.RegularExpressions.Regex(@"(?<=data.*\>)[\S\s]*?(?=\</data)");
 
-                var match2 = regex2.Match(equipment.XMLConfiguration);
-                var effectiveConfig = match2.Value;
+                var dataMatch = dataRegex.Match(equipment.XMLConfiguration);
+                var effectiveConfig = dataMatch.Value;
 
                 if (string.IsNullOrEmpty(effectiveConfig))
                 {
@@ -369,8 +369,8 @@ namespace LanreTor.Domain.Service
                 equipment.XMLConfiguration = effectiveConfig;
                 try
                 {
-                    var match = regex.Match(equipment.XMLConfiguration);
-                    equipment.RemoteConfigurationVersion = match.Value;
+                    var revisionMatch = revisionRegex.Match(equipment.XMLConfiguration);
+                    equipment.RemoteConfigurationVersion = revisionMatch.Value;
                     equipment.RemoteConfigurationVersion = equipment.RemoteConfigurationVersion.Split(':')[1].Replace('$', ' ');
                     equipment.RemoteConfigurationVersion = equipment.RemoteConfigurationVersion.Split('.')[1];
                 }
