@@ -21,8 +21,8 @@ namespace LanreTor.Domain.Service
         private Task taskUpdateRegisters;
         private BlockingCollection<ModbusRegistersInfo> registerUpdateInfo;
         
-        private CancellationTokenSource ts;
-        private CancellationToken ct;
+        private CancellationTokenSource cancellationTokenSource;
+        private CancellationToken cancellationToken;
         private int registersUpdateIntervalMiliseconds;
 
         public ServerModbusService() : this(TIME_BETWEEN_REGISTERS_UPDATE_MS)
@@ -34,7 +34,7 @@ namespace LanreTor.Domain.Service
             this.registersUpdateIntervalMiliseconds = registersUpdateIntervalMiliseconds;
             modbusServer = new ModbusServer();
             modbusServer.Listen();
-            ts = new CancellationTokenSource();
+            cancellationTokenSource = new CancellationTokenSource();
             registerUpdateInfo = new BlockingCollection<ModbusRegistersInfo>(MODBUS_UPDATE_BUFFER_LIMIT);
 
             RunUpdateRegisterThread();
@@ -55,19 +55,19 @@ namespace LanreTor.Domain.Service
 
         public short[] ConvertInt32ToTwoInt16(int value)
         {
-            byte[] newInt = BitConverter.GetBytes(value);
-            byte[] firstByte = { newInt[0], newInt[1] };
-            byte[] secondByte = { newInt[2], newInt[3] };
+            byte[] valueBytes = BitConverter.GetBytes(value);
+            byte[] firstBytes = { valueBytes[0], valueBytes[1] };
+            byte[] secondBytes = { valueBytes[2], valueBytes[3] };
 
-            short val1 = BitConverter.ToInt16(firstByte, 0);
-            short val2 = BitConverter.ToInt16(secondByte, 0);
+            short firstWord = BitConverter.ToInt16(firstBytes, 0);
+            short secondWord = BitConverter.ToInt16(secondBytes, 0);
 
-            return new[] { val1, val2 };
+            return new[] { firstWord, secondWord };
         }
 
         public void StopUpdateRegisterThread()
         {
-            ts.Cancel();
+            cancellationTokenSource.Cancel();
         }
 
         public bool IsUpdateRegisterThreadRunning()
@@ -84,14 +84,14 @@ namespace LanreTor.Domain.Service
                 return;
             }
 
-            ct = ts.Token;
+            cancellationToken = cancellationTokenSource.Token;
             Action action = () =>
             {
                 while (true)
                 {
                     UpdateRegisters();
 
-                    if (ct.IsCancellationRequested)
+                    if (cancellationToken.IsCancellationRequested)
                     {
                         break;
                     }
@@ -102,7 +102,7 @@ namespace LanreTor.Domain.Service
 
             try
             {
-                taskUpdateRegisters = Task.Factory.StartNew(action, ct, TaskCreationOptions.None, TaskScheduler.Default);
+                taskUpdateRegisters = Task.Factory.StartNew(action, cancellationToken, TaskCreationOptions.None, TaskScheduler.Default);
             }
             catch (Exception ex)
             {
@@ -114,7 +114,7 @@ namespace LanreTor.Domain.Service
         {
             try
             {
-                ModbusRegistersInfo info = registerUpdateInfo.Take(ct);
+                ModbusRegistersInfo info = registerUpdateInfo.Take(cancellationToken);
 
                 short lineId = Convert.ToInt16(info.TransmissionLineId);
                 Int32 distance = Convert.ToInt32(info.Distance * KILOMETERS_TO_METERS);
