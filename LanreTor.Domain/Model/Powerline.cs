@@ -24,7 +24,7 @@ namespace LanreTor.Domain.Model
         private int equipmentBId;
         private readonly IEquipmentRepository equipmentRepository;
         private readonly IInstallationRepository installationRepository;
-        private readonly IAdvancedPowerLineParametersRepository AdvancedPowerLineParametersRepository;
+        private readonly IAdvancedPowerLineParametersRepository advancedPowerLineParametersRepository;
         /// <summary>
         /// Hold only objects assigned through the setters; the getters never fill them, so
         /// repository results are not kept between reads.
@@ -88,11 +88,11 @@ namespace LanreTor.Domain.Model
         /// at 0 and names at null.
         /// </summary>
         public Powerline(IEquipmentRepository equipmentRepository, IInstallationRepository installationRepository, 
-            IAdvancedPowerLineParametersRepository AdvancedPowerLineParametersRepository)
+            IAdvancedPowerLineParametersRepository advancedPowerLineParametersRepository)
         {
             this.equipmentRepository = equipmentRepository;
             this.installationRepository = installationRepository;
-            this.AdvancedPowerLineParametersRepository = AdvancedPowerLineParametersRepository;
+            this.advancedPowerLineParametersRepository = advancedPowerLineParametersRepository;
         }
 
         public LanreTor.Domain.Model.Equipment.Equipment EquipmentA
@@ -309,7 +309,7 @@ namespace LanreTor.Domain.Model
         {
             // Looked up again by this line's Id on every read while no parameters object has been
             // assigned.
-            get { return advancedParameters ?? AdvancedPowerLineParametersRepository.GetByPowerLineId(Id); }
+            get { return advancedParameters ?? advancedPowerLineParametersRepository.GetByPowerLineId(Id); }
             set
             {
                 if (value != advancedParameters)

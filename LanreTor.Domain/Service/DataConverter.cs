@@ -12,7 +12,7 @@ namespace LanreTor.Domain.Service
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
 
         private const int SAMPLE_INDEX_FIELD = 0;
-        private const int SAMPLE_TIMESPAMP_FIELD = 1;
+        private const int SAMPLE_TIMESTAMP_FIELD = 1;
         private const int SAMPLE_START_CHANNELS_FIELD = 2;
 
         private const string ASCII = "ASCII";
@@ -67,9 +67,9 @@ namespace LanreTor.Domain.Service
                     {
                         using (var fstream = new FileStream(temporaryDatFullName, FileMode.Open, FileAccess.Read))
                         {
-                            using (var sb = new BinaryReader(fstream))
+                            using (var binaryReader = new BinaryReader(fstream))
                             {
-                                converted = ConvertToAsciiData(sb, configuration.EndRate, configuration.AnalogInputChannels, configuration.DigitalInputChannels, temporaryDatConvertedFullName, newFileName);
+                                converted = ConvertToAsciiData(binaryReader, configuration.EndRate, configuration.AnalogInputChannels, configuration.DigitalInputChannels, temporaryDatConvertedFullName, newFileName);
                             }
                         }
                         WriteTextFileContent(temporaryCfgConvertedFullName, configFileContent.Replace(BINARY, ASCII));
@@ -134,7 +134,7 @@ namespace LanreTor.Domain.Service
                         var line = streamReader.ReadLine().Split(',');
 
                         writer.Write(Convert.ToInt32(line[SAMPLE_INDEX_FIELD]));
-                        writer.Write(Convert.ToInt32(line[SAMPLE_TIMESPAMP_FIELD]));
+                        writer.Write(Convert.ToInt32(line[SAMPLE_TIMESTAMP_FIELD]));
                         // Analog values one 16-bit word each, then the digital states 16 to a word.
                         var digitalsGroups = new short[(int)Math.Ceiling((double)digitalChannels / 16)];
                         for (var j = SAMPLE_START_CHANNELS_FIELD; j < line.Length; j++)

@@ -53,10 +53,10 @@ namespace LanreTor.Domain.Service
 
                     if (faultLocations.Count > 0)
                     {
-                        List<int> PowerTransmissionLineId =
+                        List<int> powerTransmissionLineIds =
                             faultLocations.Select(o => o.PowerTransmissionLineId).Distinct().ToList();
 
-                        if (PowerTransmissionLineId.Count != 1)
+                        if (powerTransmissionLineIds.Count != 1)
                         {
                             string message = string.Format("All fault locations related to Comtrade ID {0}" +
                                                            "should belong to the same Power Transmission Line", idComtrade);
@@ -64,12 +64,12 @@ namespace LanreTor.Domain.Service
                         }
                         else
                         {
-                            Powerline powerline = powerlines.First(pl => pl.Id == PowerTransmissionLineId[0]);
+                            Powerline powerline = powerlines.First(pl => pl.Id == powerTransmissionLineIds[0]);
 
-                            var SwitchOnEvent = false;
+                            var switchOnEvent = false;
                             if (faultLocations.Any(o => o.FaultType == (int) Model.Comtrade.Comtrade.CoherentWaveFaultTypeSpecification.SWITCH_ON))
                             {
-                                SwitchOnEvent = true;
+                                switchOnEvent = true;
                             }
 
                             faultLocations.RemoveAll(fault => double.IsNaN(fromSource ? fault.DistanceFromSource : fault.DistanceFromTarget));
@@ -118,7 +118,7 @@ namespace LanreTor.Domain.Service
                                 }
 
                                 UpdateFaultLocationResultItems(comtrade, faultLocationAlgorithm, distance,
-                                    powerline, FaultInformation(distance, SwitchOnEvent));
+                                    powerline, FaultInformation(distance, switchOnEvent));
                             }
                         }
                     }
@@ -128,10 +128,10 @@ namespace LanreTor.Domain.Service
             return comtradeItems;
         }
 
-        private string FaultInformation(List<double> distance, bool SwitchOnEvent)
+        private string FaultInformation(List<double> distance, bool switchOnEvent)
         {
 	        string strOutput = string.Empty;
-            if (SwitchOnEvent)
+            if (switchOnEvent)
             {
                 strOutput += Resources.switch_on_detected + "\n";
             }

@@ -32,11 +32,11 @@ namespace LanreTor.Domain.Service
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
 
         public FaultLocationService(Model.Comtrade.Comtrade travelingWaveSourceRecord, Model.Comtrade.Comtrade travelingWaveTargetRecord,
-            List<NanoDateTime> sourceTimetamp, List<NanoDateTime> targetTimestamp, Powerline powerTransmissionLine)
+            List<NanoDateTime> sourceTimestamp, List<NanoDateTime> targetTimestamp, Powerline powerTransmissionLine)
         {
             this.travelingWaveSourceRecord = travelingWaveSourceRecord;
             this.travelingWaveTargetRecord = travelingWaveTargetRecord;
-            this.sourceTimestamp = sourceTimetamp;
+            this.sourceTimestamp = sourceTimestamp;
             this.targetTimestamp = targetTimestamp;
             this.powerTransmissionLine = powerTransmissionLine;
         }

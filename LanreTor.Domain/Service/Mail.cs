@@ -31,7 +31,7 @@ namespace LanreTor.Domain.Service
 			return mailSender.Send(receiver, subject, body, equipment.MailConfig.Enabled,path);
 		}
 
-        public static bool SendEmailAlarm(Model.Equipment.Equipment equipment, string subject, string receiver, List<Model.Alarm> AlarmList)
+        public static bool SendEmailAlarm(Model.Equipment.Equipment equipment, string subject, string receiver, List<Model.Alarm> alarmList)
         {
             var body = "RPV " +  equipment.Name + " - " + Resources.Active_Alarms + ": \n \n";
 
@@ -45,7 +45,7 @@ namespace LanreTor.Domain.Service
                 Ssl = equipment.MailConfig.Ssl
             };
 
-            body = AlarmList.Aggregate(body, (current, alarm) => current + alarm.NameAlarm + "\n");
+            body = alarmList.Aggregate(body, (current, alarm) => current + alarm.NameAlarm + "\n");
             body += "\n" + Resources.Sent_by_Reason_DR_Manager;
 
             return mailSender.Send(receiver, subject, body, equipment.MailConfig.Enabled, null);

@@ -13,10 +13,10 @@ namespace LanreTor.Domain.Service
         private DateTime AddMinuteToTimestamp(string utcTimestamp, int minutes)
         {
             var dotIndex = utcTimestamp.IndexOf(".", StringComparison.Ordinal);
-            DateTime dt;
-            if (!DateTime.TryParse(dotIndex < 0 ? utcTimestamp : utcTimestamp.Substring(0, dotIndex), out dt))
-                dt = DateTime.UtcNow;
-            return dt.AddMinutes(minutes);
+            DateTime date;
+            if (!DateTime.TryParse(dotIndex < 0 ? utcTimestamp : utcTimestamp.Substring(0, dotIndex), out date))
+                date = DateTime.UtcNow;
+            return date.AddMinutes(minutes);
         }
 
         public Model.Comtrade.Comtrade MatchRecord(IComtradeRepository comtradeRepository, Model.Comtrade.Comtrade sourceRecord,

@@ -40,7 +40,7 @@ namespace LanreTor.Domain.Service
                 }
             }
 
-            var commtradeWithoutError = new List<Model.Comtrade.Comtrade>();
+            var notifiedComtrades = new List<Model.Comtrade.Comtrade>();
             foreach (var comtrade in comtrades)
             {
                 var sendNotification = false;
@@ -64,10 +64,10 @@ namespace LanreTor.Domain.Service
 
                 if (sendNotification)
                 {
-                    commtradeWithoutError.Add(comtrade);
+                    notifiedComtrades.Add(comtrade);
                 }
             }
-            comtradeRepository.MarkComtradeWithFaultAsSent(commtradeWithoutError);
+            comtradeRepository.MarkComtradeWithFaultAsSent(notifiedComtrades);
         }
     }
 }

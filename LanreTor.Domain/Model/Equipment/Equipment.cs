@@ -710,15 +710,15 @@ namespace LanreTor.Domain.Model.Equipment
 
         public bool LogOut(string user, string pass)
         {
-            var r = (HttpWebRequest)WebRequest.Create(Url + "/config/logout/");
+            var request = (HttpWebRequest)WebRequest.Create(Url + "/config/logout/");
             // Basic credentials are the Base64 of "user:pass" encoded in the machine's default
             // ANSI code page, so any non-ASCII characters depend on the system locale.
             var auth = "Basic " + Convert.ToBase64String(Encoding.Default.GetBytes(user + ":" + pass));
             // A null Proxy makes the request skip any system proxy and go directly to the device.
-            r.Proxy = null;
-            r.AuthenticationLevel = System.Net.Security.AuthenticationLevel.MutualAuthRequested;
-            r.Headers.Add("Authorization", auth);
-            r.GetResponse().Close();
+            request.Proxy = null;
+            request.AuthenticationLevel = System.Net.Security.AuthenticationLevel.MutualAuthRequested;
+            request.Headers.Add("Authorization", auth);
+            request.GetResponse().Close();
 
             return true;
         }

@@ -415,7 +415,7 @@ namespace LanreTor.Domain.Model.Equipment
             Trigger = GetElementValue(post, "trigger");
             // TryParse uses the current culture; when the text is missing or unreadable, Date is
             // not assigned and keeps default(DateTime), so that value means no usable reading.
-            if (DateTime.TryParse(GetElementValue(post, "date"), out var d)) Date = d;
+            if (DateTime.TryParse(GetElementValue(post, "date"), out var parsedDate)) Date = parsedDate;
             // The lowercased text is compared with "on": "ON" or "On" give true, while "off", any
             // other text or a missing element give false. SyncAlarm and PrimaryPowerAlarm follow
             // the same rule.
@@ -437,7 +437,7 @@ namespace LanreTor.Domain.Model.Equipment
             TimeQuality = GetElementValue(post, "time_quality");
 
             // Same rule as Date: an unreadable or missing last_power_up leaves default(DateTime).
-            if (DateTime.TryParse(GetElementValue(post, "last_power_up"), out var l)) LastPowerUp = l;
+            if (DateTime.TryParse(GetElementValue(post, "last_power_up"), out var parsedLastPowerUp)) LastPowerUp = parsedLastPowerUp;
 
             // Produces one LocationFaultLine per fault element found anywhere beneath
             // fault_location, so a document with two fault entries gives a two-item list; a
