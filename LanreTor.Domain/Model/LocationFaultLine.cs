@@ -18,13 +18,9 @@ namespace LanreTor.Domain.Model
 
 
 			var locationFaultLines = new List<LocationFaultLine>();
-			using (var zp = new ZipFile(comtradeRecordPath))
+			using (var zipFile = new ZipFile(comtradeRecordPath))
 			{
-				foreach (var zipEntry in zp.Entries.Select(zipEntry => new
-				{
-					zipEntry,
-					fname = zipEntry.FileName
-				}).Where(o => o.fname.Contains(".hdr")).Select(o => o.zipEntry).ToList())
+				foreach (var zipEntry in zipFile.Entries.Where(zipEntry => zipEntry.FileName.Contains(".hdr")).ToList())
 				{
 					zipEntry.Extract(memoryStream);
 					var sr = new StreamReader(memoryStream);
@@ -51,16 +47,16 @@ namespace LanreTor.Domain.Model
 					if (isLocationFaultLine && !containsDate)
 					{
 						string faultTypeStr;
-						string lenght;
+						string length;
 						if (locationFaultLineContent[1].Split(new[] { ',' }).Count() > 1)
 						{
 							faultTypeStr = locationFaultLineContent[1].Split(new[] { ',' })[0].Trim();
-							lenght = locationFaultLineContent[1].Split(new[] { ',' })[1].Trim();
+							length = locationFaultLineContent[1].Split(new[] { ',' })[1].Trim();
 						}
 						else
 						{
 							faultTypeStr = locationFaultLineContent[1];
-							lenght = string.Empty;
+							length = string.Empty;
 						}
 
 						var faultType = (FaultType)System.Enum.Parse(typeof(FaultType), faultTypeStr.Replace(" ", ""));
@@ -68,7 +64,7 @@ namespace LanreTor.Domain.Model
 						var locationFaultLine = new LocationFaultLine
 						{
 							Circuit = locationFaultLineContent[0],
-							Length = lenght,
+							Length = length,
 							Type = (int)faultType
 						};
 

@@ -15,8 +15,7 @@ namespace LanreTor.Domain.Service
         public static DataTable PopulateDataTableEquipment(IEquipmentRepository equipmentRepository)
         {
             Logger.Debug("Populating RPV list.");
-            var dataTable = equipmentRepository.GetDataTableEquipmentAndInstallation();
-            return dataTable;
+            return equipmentRepository.GetDataTableEquipmentAndInstallation();
         }
 
         public static List<Download> PopulateDownloadList(List<Model.Equipment.Equipment> equipmentList,
@@ -24,7 +23,6 @@ namespace LanreTor.Domain.Service
             int comtradeTime)
         {
             var downloadList = new List<Download>();
-            downloadList.Clear();
 
             foreach (var equipment in equipmentList.ToList())
             {
@@ -39,16 +37,13 @@ namespace LanreTor.Domain.Service
         public static List<Contact> PopulateContacts(IContactRepository contactRepository)
         {
             Logger.Debug("Populating Contacts list.");
-            List<Contact> contacts = contactRepository.GetList();
-
-            return contacts;
+            return contactRepository.GetList();
         }
 
         public static List<Installation> PopulateInstallation(IInstallationRepository installationRepository)
         {
             Logger.Debug("Populating Substations list.");
-            var installations =  installationRepository.GetList();
-            return installations;
+            return installationRepository.GetList();
         }
 
         public static List<ContactInstallation> PopulateContactInstallation(IContactInstallationRepository contactInstallationRepository)
