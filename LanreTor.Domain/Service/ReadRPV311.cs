@@ -39,7 +39,7 @@ namespace LanreTor.Domain.Service
 
                     Model.Comtrade.Comtrade comtrade = new Model.Comtrade.Comtrade();
 
-                    string dataFormat = string.Empty;
+                    string trigger = string.Empty;
                     if (type == "soe")
                     {
                         string[] register = record.Split(new char[0], StringSplitOptions.RemoveEmptyEntries);
@@ -49,22 +49,22 @@ namespace LanreTor.Domain.Service
                         {
                             DateTime dateTime = Utility.GetComtradeDateTime(register, index);
                             comtrade.Name = Utility.GetComtradeName(dateTime);
-                            dataFormat = Utility.GetComtradeTrigger(dateTime);
+                            trigger = Utility.GetComtradeTrigger(dateTime);
                         }
                     }
                     else if (record.Contains(".zic"))
                     {
                         int directoryLength = directory.Length;
                         comtrade.Name = record.Substring(directoryLength, record.Length - directoryLength - 4);
-                        dataFormat = Utility.GetComtradeTrigger(comtrade.Name);
+                        trigger = Utility.GetComtradeTrigger(comtrade.Name);
                     }
 
-                    if (dataFormat != string.Empty)
+                    if (trigger != string.Empty)
                     {
-                        if (DateTime.TryParse(dataFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime dateTime))
+                        if (DateTime.TryParse(trigger, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime dateTime))
                         {
                             comtrade.Trigger = dateTime;
-                            comtrade.TriggerUtc = dataFormat;
+                            comtrade.TriggerUtc = trigger;
                         }
 
                         if (type == "fault" || type == "waveform")
