@@ -3,6 +3,7 @@ using NLog;
 using Timestamp;
 using System.Linq;
 using System.Collections.Generic;
+using FaultLocator.Utility;
 
 namespace FaultLocator
 {
@@ -217,11 +218,11 @@ namespace FaultLocator
         {
             double b1 = kSectionB / kSectionA;
 
-            double d1 = (lengthSectionB + (b1 * lengthSectionA) + (b1 * kSectionA * 299792.458 * differenceInSeconds)) / (2 * b1);
+            double d1 = (lengthSectionB + (b1 * lengthSectionA) + (b1 * kSectionA * Constants.SPEED_OF_LIGHT_KM * differenceInSeconds)) / (2 * b1);
 
             if ((lengthSectionA - d1) < 0)
             {
-                double d2 = (lengthSectionB + (b1 * lengthSectionA) - (b1 * kSectionA * 299792.458 * differenceInSeconds)) / 2;
+                double d2 = (lengthSectionB + (b1 * lengthSectionA) - (b1 * kSectionA * Constants.SPEED_OF_LIGHT_KM * differenceInSeconds)) / 2;
                 d1 = (lengthSectionA + lengthSectionB) - d2;
             }
             return d1;
@@ -230,7 +231,7 @@ namespace FaultLocator
         protected double CalculateDistance(double length, double k, double differenceInSeconds)
         {
 
-            return (length + (k * 299792.458 * differenceInSeconds)) / 2;
+            return (length + (k * Constants.SPEED_OF_LIGHT_KM * differenceInSeconds)) / 2;
         }
 
         protected virtual bool ObtainTimeDifferenceInSeconds(out double differenceInSeconds, T fault)
@@ -244,9 +245,9 @@ namespace FaultLocator
             }
 
             differenceInSeconds = DifferenceInSeconds(fault.timestampFromSource, fault.timestampFromTarget);
-            if (Math.Abs(differenceInSeconds) > 0.02)
+            if (Math.Abs(differenceInSeconds) > Constants.MAXIMUM_TIMESTAMP_DIFFERENCE)
             {
-                string warning = $"Invalid fault. The timestamp difference ({differenceInSeconds} seconds) is greater than {0.02} seconds. Source Ts: {fault.timestampFromSource}, Target Ts: {fault.timestampFromTarget}";
+                string warning = $"Invalid fault. The timestamp difference ({differenceInSeconds} seconds) is greater than {Constants.MAXIMUM_TIMESTAMP_DIFFERENCE} seconds. Source Ts: {fault.timestampFromSource}, Target Ts: {fault.timestampFromTarget}";
                 fault.isValid = false;
                 logger.Warn(warning);
                 return false;

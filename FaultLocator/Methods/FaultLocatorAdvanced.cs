@@ -189,7 +189,7 @@ namespace FaultLocator.Methods
                     }
 
                     double differenceInSeconds = DifferenceInSeconds(innerSourceSOTF, innerTargetSOTF);
-                    if (Math.Abs(differenceInSeconds) > 0.02)
+                    if (Math.Abs(differenceInSeconds) > Constants.MAXIMUM_TIMESTAMP_DIFFERENCE)
                     {
                         continue;
                     }
@@ -234,7 +234,7 @@ namespace FaultLocator.Methods
                     }
 
                     double differenceInSeconds = DifferenceInSeconds(innerSourceSOTF, innerTargetSOTF);
-                    if (Math.Abs(differenceInSeconds) > 0.02)
+                    if (Math.Abs(differenceInSeconds) > Constants.MAXIMUM_TIMESTAMP_DIFFERENCE)
                     {
                         continue;
                     }
@@ -359,7 +359,7 @@ namespace FaultLocator.Methods
                 Matrix<double> waveTravelingData = Useful.GetData(travelingWave);
 
                 indexM = Useful.GetIndexFromTime(kalmanTime - 1E-03, travelingWave);
-                int N2 = Convert.ToInt32(0.002 * travelingWave.Configuration.SampleRate);
+                int N2 = Convert.ToInt32(Constants.TW_RECORD_WINDOW_SECONDS * travelingWave.Configuration.SampleRate);
                 Matrix<double> travelingWaveSection = Useful.GetSection(travelingWave, indexM, N2);
 
                 return travelingWaveSection;

@@ -22,7 +22,7 @@ namespace FaultLocator.Utility
 		public double TwRegionSize { get; private set; }
 
 		public FaultParameters()
-			: this(1) {
+			: this(Constants.MAXIMUM_FAULTS) {
 		}
 
 		public FaultParameters(
@@ -57,8 +57,8 @@ namespace FaultLocator.Utility
 						Constants.MINIMUM_SIGNAL_WAVELET_PERCENTAGE_ENERGY);
 			var standard = new StandardProfile(correlation, Constants.STANDARD_PROFILE_ENABLED);
 			var saturated = new SaturatedProfile(waveletDb3, Constants.SATURATED_PROFILE_ENABLED);
-			var highFrequencyAttenuation = new HighFrequencyAttenuationProfile(highImpedance, true, Constants.SIGNAL_ATTENUATION_THRESHOLD_RATIO);
-			var switchOn = new SwitchOnProfile(waveletSpline, true,
+			var highFrequencyAttenuation = new HighFrequencyAttenuationProfile(highImpedance, Constants.HIGH_ATTENUATION_PROFILE_ENABLED, Constants.SIGNAL_ATTENUATION_THRESHOLD_RATIO);
+			var switchOn = new SwitchOnProfile(waveletSpline, Constants.SWITCH_ON_PROFILE_ENABLED,
 						Constants.SOTF_DEADBAND_BEFORE_FAULT_SECONDS,
 						Constants.SOTF_ANALYSIS_WINDOW_CYCLES,
 						Constants.SOTF_THRESHOLD_ZEROCROSS,

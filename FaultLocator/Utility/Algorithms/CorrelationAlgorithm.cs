@@ -51,14 +51,14 @@ namespace FaultLocator.Utility.Algorithms
         {
             Matrix<double> complete = Useful.GetData(travelingWaveRecord);
             Matrix<double> invariantSection = travelingWaveSection.Subtract(mathFunctions.Ones(travelingWaveSection.RowCount, 1).Multiply(mathFunctions.Mean(complete.SubMatrix(0, 10000, 0, complete.ColumnCount))));
-            return GetAuxiliarIndex(invariantSection, (1.0 / 128), this.TwFactor);
+            return GetAuxiliarIndex(invariantSection, Constants.QUANTIZATION_STEP, this.TwFactor);
         }
 
         protected override List<int> GetListTWArrivalTimeIndexes(IComtradeRecord travelingWaveRecord, Matrix<double> travelingWaveSection)
         {
             Matrix<double> complete = Useful.GetData(travelingWaveRecord);
             Matrix<double> invariantSection = travelingWaveSection.Subtract(mathFunctions.Ones(travelingWaveSection.RowCount, 1).Multiply(mathFunctions.Mean(complete.SubMatrix(0, 10000, 0, complete.ColumnCount))));
-            return GetAuxiliarIndexes(invariantSection, (1.0 / 128), this.TwFactor);
+            return GetAuxiliarIndexes(invariantSection, Constants.QUANTIZATION_STEP, this.TwFactor);
         }
 
         private double? CalculateCorrelation(Matrix<double> sectionSourceMatrix, Matrix<double> sectionTargetMatrix, double dt, int indexSource, int indexTarget, double sampleRate)

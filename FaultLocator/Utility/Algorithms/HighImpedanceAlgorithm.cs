@@ -36,13 +36,13 @@ namespace FaultLocator.Utility.Algorithms
         protected override int GetTravelingWaveArrivalTimeIndex(IComtradeRecord travelingWaveRecord, Matrix<double> travelingWaveSection)
         {
             Matrix<double> complete = this.mathFunctions.Diff(travelingWaveSection);
-            return GetAuxiliarIndex(complete, (1.0 / 128), TwFactor);
+            return GetAuxiliarIndex(complete, Constants.QUANTIZATION_STEP, TwFactor);
         }
 
         protected override List<int> GetListTWArrivalTimeIndexes(IComtradeRecord travelingWaveRecord, Matrix<double> travelingWaveSection)
         {
             Matrix<double> complete = this.mathFunctions.Diff(travelingWaveSection);
-            return GetAuxiliarIndexes(complete, (1.0 / 128), TwFactor);
+            return GetAuxiliarIndexes(complete, Constants.QUANTIZATION_STEP, TwFactor);
         }
     }
 }

@@ -20,7 +20,7 @@ namespace FaultLocator.Utility.Profiles
             try
             {
                 double divValue = (sourceLocalMaxValue.AbsMaxValue < targetLocalMaxValue.AbsMaxValue) ? sourceLocalMaxValue.AbsMaxValue / targetLocalMaxValue.AbsMaxValue : targetLocalMaxValue.AbsMaxValue / sourceLocalMaxValue.AbsMaxValue;
-                return (divValue < this.SignalAttenuationThresholdRatio) && ((sourceLocalMaxValue.AbsMaxValue < 0.04) ^ (targetLocalMaxValue.AbsMaxValue < 0.04));
+                return (divValue < this.SignalAttenuationThresholdRatio) && ((sourceLocalMaxValue.AbsMaxValue < Constants.MIN_WAVELET_ENERGY) ^ (targetLocalMaxValue.AbsMaxValue < Constants.MIN_WAVELET_ENERGY));
             }
             catch (Exception ex)
             {

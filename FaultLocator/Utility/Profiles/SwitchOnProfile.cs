@@ -103,7 +103,7 @@ namespace FaultLocator.Utility.Profiles
                     throw (new LineCurrentException());
                 }
 
-                double current = waveFormRecord.Configuration.AnalogInputChannelHeaders[curCirc].PrimaryFactor * 0.03;
+                double current = waveFormRecord.Configuration.AnalogInputChannelHeaders[curCirc].PrimaryFactor * Constants.SOTF_THRESHOLD_NOMINAL_PERCENTAGE;
 
                 if (rmsValues.At(curCirc) == 0)
                     return true;
