@@ -81,8 +81,7 @@ namespace FaultLocator
                 List<double> distanceFromSoruceList = new List<double>();
                 foreach (T fault in faults.TakeWhile(obj => obj.isValid).ToList())
                 {
-                    FaultBase auxFault = fault;
-                    distanceFromSoruceList.Add(auxFault.distanceFromSource);
+                    distanceFromSoruceList.Add(fault.distanceFromSource);
                 }
                 return distanceFromSoruceList;
             }
@@ -99,8 +98,7 @@ namespace FaultLocator
                 List<double> distanceFromTargetList = new List<double>();
                 foreach (T fault in faults.TakeWhile(obj => obj.isValid).ToList())
                 {
-                    FaultBase auxFault = fault;
-                    distanceFromTargetList.Add(auxFault.distanceFromTarget);
+                    distanceFromTargetList.Add(fault.distanceFromTarget);
                 }
                 return distanceFromTargetList;
             }
@@ -117,8 +115,7 @@ namespace FaultLocator
                 List<NanoDateTime> faultTimestampFromSource = new List<NanoDateTime>();
                 foreach (T fault in faults.TakeWhile(obj => obj.isValid).ToList())
                 {
-                    FaultBase aux = fault;
-                    faultTimestampFromSource.Add(aux.timestampFromSource);
+                    faultTimestampFromSource.Add(fault.timestampFromSource);
                 }
                 return faultTimestampFromSource;
             }
@@ -135,8 +132,7 @@ namespace FaultLocator
                 List<NanoDateTime> faultTimestampFromTarget = new List<NanoDateTime>();
                 foreach (T fault in faults.TakeWhile(obj => obj.isValid).ToList())
                 {
-                    FaultBase aux = fault;
-                    faultTimestampFromTarget.Add(aux.timestampFromTarget);
+                    faultTimestampFromTarget.Add(fault.timestampFromTarget);
                 }
                 return faultTimestampFromTarget;
             }
@@ -150,8 +146,7 @@ namespace FaultLocator
                 List<FaultBase> FaultBaseList = new List<FaultBase>();
                 foreach (T fault in faults.TakeWhile(obj => obj.isValid).ToList())
                 {
-                   FaultBase aux = fault;
-                   FaultBaseList.Add(aux);
+                   FaultBaseList.Add(fault);
                 }
                 return FaultBaseList;
             }

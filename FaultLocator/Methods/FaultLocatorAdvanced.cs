@@ -342,9 +342,8 @@ namespace FaultLocator.Methods
                 SNRFac = MathFunctions.Abs(snrmat).PointwiseMultiply(MathFunctions.Pow(SVSNR2));
 
                 double thresholdSNRFac = faultParameters.WaveformFactor * MathFunctions.Max(SNRFac.ToColumnMajorArray());
-                Vector<double> vecArray = MathFunctions.FindIndexes(SNRFac.Transpose(), thresholdSNRFac, true).PointwiseMultiply(
+                return MathFunctions.FindIndexes(SNRFac.Transpose(), thresholdSNRFac, true).PointwiseMultiply(
                                           MathFunctions.FindIndexes(Residual.Transpose(), 5, true)).ColumnSums();
-                return vecArray;
             }
             catch
             {
@@ -360,9 +359,7 @@ namespace FaultLocator.Methods
 
                 indexM = Useful.GetIndexFromTime(kalmanTime - 1E-03, travelingWave);
                 int N2 = Convert.ToInt32(Constants.TW_RECORD_WINDOW_SECONDS * travelingWave.Configuration.SampleRate);
-                Matrix<double> travelingWaveSection = Useful.GetSection(travelingWave, indexM, N2);
-
-                return travelingWaveSection;
+                return Useful.GetSection(travelingWave, indexM, N2);
             }
             catch
             {
@@ -386,9 +383,7 @@ namespace FaultLocator.Methods
                 diag[i] = 1.0 / (A2.Column(i).Sum() / A2.Column(i).Count);
             }
 
-            Matrix<double> Residual = A1.Multiply(Matrix<double>.Build.DenseOfDiagonalArray(diag));
-
-            return Residual;
+            return A1.Multiply(Matrix<double>.Build.DenseOfDiagonalArray(diag));
         }
 
         private Matrix<double> GetMatrixX(int n)
