@@ -77,10 +77,10 @@ namespace FaultLocator.Methods
 
             double auxTime = Useful.GetSecondsFromTimestamp(travelingWaveConfig.StartDate);
             double kalmanTime = Useful.GetSecondsFromTimestamp(waveformConfig.StartDate);
-            int num = Convert.ToInt32(waveformConfig.SampleRate / waveformConfig.Frequency);
-            int m = (auxTime - kalmanTime) < 0 ? 1 : Convert.ToInt32(Math.Floor((auxTime - kalmanTime) * waveformConfig.SampleRate) - 2 * num);
+            int samplesPerCycle = Convert.ToInt32(waveformConfig.SampleRate / waveformConfig.Frequency);
+            int m = (auxTime - kalmanTime) < 0 ? 1 : Convert.ToInt32(Math.Floor((auxTime - kalmanTime) * waveformConfig.SampleRate) - 2 * samplesPerCycle);
 
-            return kalmanTime + (m + 2 * num + indexAux - 1) / waveformConfig.SampleRate;
+            return kalmanTime + (m + 2 * samplesPerCycle + indexAux - 1) / waveformConfig.SampleRate;
         }
 
         private void ObtainFaultsTimestamp()
@@ -287,19 +287,19 @@ namespace FaultLocator.Methods
                 double auxTime = Useful.GetSecondsFromTimestamp(travelingWave.Configuration.StartDate);
                 double kalmanTime = Useful.GetSecondsFromTimestamp(waveForm.Configuration.StartDate);
 
-                int num = Convert.ToInt32(waveForm.Configuration.SampleRate / waveForm.Configuration.Frequency);
-                int m1 = (auxTime - kalmanTime) < 0 ? 1 : Convert.ToInt32(Math.Floor((auxTime - kalmanTime) * waveForm.Configuration.SampleRate) - 2 * num);
+                int samplesPerCycle = Convert.ToInt32(waveForm.Configuration.SampleRate / waveForm.Configuration.Frequency);
+                int m1 = (auxTime - kalmanTime) < 0 ? 1 : Convert.ToInt32(Math.Floor((auxTime - kalmanTime) * waveForm.Configuration.SampleRate) - 2 * samplesPerCycle);
 
                 int c = Convert.ToInt32(Math.Round(waveTravelingData.RowCount * (waveForm.Configuration.SampleRate / travelingWave.Configuration.SampleRate)));
-                int ne = c + 2 * num + NREG;
+                int ne = c + 2 * samplesPerCycle + NREG;
                 if ((m1 - 1 + ne) > waveFormData.RowCount)
                 {
                     return MathFunctions.Zeros(waveFormData.ColumnCount);
                 }
                 Matrix<double> xArray = waveFormData.SubMatrix(m1 - 1, ne, 0, waveFormData.ColumnCount);
 
-                Matrix<double> matrixResVarAux = MathFunctions.Zeros(c + 2 * num + NREG, 3);
-                Matrix<double> SNR2Aux = MathFunctions.Zeros(c + 2 * num + NREG, 3);
+                Matrix<double> matrixResVarAux = MathFunctions.Zeros(c + 2 * samplesPerCycle + NREG, 3);
+                Matrix<double> SNR2Aux = MathFunctions.Zeros(c + 2 * samplesPerCycle + NREG, 3);
 
                 for (int j = 0; j < 3; j++)
                 {
@@ -317,7 +317,7 @@ namespace FaultLocator.Methods
                     SNR2Aux.SetColumn(j, MathFunctions.Conv(residualVariance, auxLine, true).ToArray());
                 }
 
-                Matrix<double> Residual = GetMatrixSnr(2 * num + c - 2 * num, num, SNR2Aux);
+                Matrix<double> Residual = GetMatrixSnr(2 * samplesPerCycle + c - 2 * samplesPerCycle, samplesPerCycle, SNR2Aux);
 
                 Matrix<double> snrmat = MathFunctions.Zeros(c, 3);
                 Matrix<double> SVSNR2 = MathFunctions.Zeros(c, 3);
@@ -327,7 +327,7 @@ namespace FaultLocator.Methods
 
                 for (int k = 0; k < c; k++)
                 {
-                    SNRsample = matrixResVarAux.SubMatrix(2 * num + k + 1, NREG, 0, matrixResVarAux.ColumnCount);
+                    SNRsample = matrixResVarAux.SubMatrix(2 * samplesPerCycle + k + 1, NREG, 0, matrixResVarAux.ColumnCount);
                     double[] snr1 = x.PointwiseMultiply(SNRsample).ColumnSums().PointwiseDivide(MathFunctions.Pow(x).ColumnSums()).ToArray();
                     snrmat.SetRow(k, snr1);
 

@@ -85,9 +85,9 @@ namespace FaultLocator.Utility.Algorithms
                     c.At(0, i, this.MathFunctions.FirstMax(matrixYXccTarget.Column(i).ToArray(), maxTarget.At(i)));
                 }
 
-                var func1 = this.MathFunctions.Max(this.MathFunctions.ConcatenateArrays(maxSource.ToArray(), maxTarget.ToArray()));
+                var maxCorrelation = this.MathFunctions.Max(this.MathFunctions.ConcatenateArrays(maxSource.ToArray(), maxTarget.ToArray()));
 
-                if (func1 > 0.95)
+                if (maxCorrelation > 0.95)
                 {
                     double val1 = this.MathFunctions.Max(maxSource.ToArray());
                     double val2 = this.MathFunctions.Max(maxTarget.ToArray());
