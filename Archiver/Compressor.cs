@@ -19,16 +19,16 @@ namespace Archiver
 
         public static void CompressFilesTo(FileInfo targetFile, FileInfo[] files)
         {
-            var arrFilename = new List<string>();
+            var fileNames = new List<string>();
             for (var i = 0; i < files.Length; i++)
             {
-                arrFilename.Add(files[i].FullName);
+                fileNames.Add(files[i].FullName);
             }
 
             using (var zipFile = new ZipFile())
             {
                 zipFile.CompressionLevel = CompressionLevel.Default;
-                zipFile.AddFiles(arrFilename);
+                zipFile.AddFiles(fileNames);
                 zipFile.Save(targetFile.FullName);
             }
         }
