@@ -34,7 +34,7 @@ namespace Timestamp
         // There is no need to create a new instance. They are readonly. 
         public static readonly NanoDateTime MinValue = new NanoDateTime(DateTime.MinValue, 0.0);
         public static readonly NanoDateTime MaxValue = new NanoDateTime(DateTime.MaxValue,
-            999999999e0);
+            NANOSECONDS_MAXIMUM_VALUE);
 
         public DateTime Datetime;
 
@@ -96,13 +96,13 @@ namespace Timestamp
             {
                 var micro = Nanoseconds -
                             Milliseconds*NANOSECONDS_FOR_MILLISECOND;
-                return ((int) (micro/1000));
+                return ((int) (micro/NANOSECONDS_FOR_MICROSECOND));
             }
         }
 
         public int Milliseconds
         {
-            get { return ((int) (Nanoseconds/1000000)); }
+            get { return ((int) (Nanoseconds/NANOSECONDS_FOR_MILLISECOND)); }
         }
 
         public int OnlyNanoseconds

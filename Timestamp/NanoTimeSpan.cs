@@ -24,7 +24,7 @@ namespace Timestamp
         /// TimeSpan.MaxValue with 999999999 nanoseconds.
         /// </summary>
         public static readonly NanoTimeSpan MinValue = new NanoTimeSpan(TimeSpan.MinValue, 0);
-        public static readonly NanoTimeSpan MaxValue = new NanoTimeSpan(TimeSpan.MaxValue, 999999999e0);
+        public static readonly NanoTimeSpan MaxValue = new NanoTimeSpan(TimeSpan.MaxValue, MAX_NANOSECONDS);
 
         public TimeSpan TimeSpan;
         public double Nanoseconds;
@@ -71,17 +71,17 @@ namespace Timestamp
         public double TotalMilliseconds
         {
             // For example, 2 seconds with 500000 ns gives 2 * 1e3 + 0.5 = 2000.5 ms.
-            get { return TimeSpan.TotalSeconds * 1e3 + Nanoseconds / 1e6; }
+            get { return TimeSpan.TotalSeconds * 1e3 + Nanoseconds / NANOSECONDS_FOR_MILLISECOND; }
         }
 
         public double TotalMicroseconds
         {
-            get { return TimeSpan.TotalSeconds * 1e3 * 1e3 + Nanoseconds / 1e3; }
+            get { return TimeSpan.TotalSeconds * 1e3 * 1e3 + Nanoseconds / NANOSECONDS_FOR_MICROSECOND; }
         }
 
         public double TotalNanoseconds
         {
-            get { return TimeSpan.TotalSeconds * 1e9 + Nanoseconds; }
+            get { return TimeSpan.TotalSeconds * NANOSECONDS_FOR_SECOND + Nanoseconds; }
         }
 
         /// <summary>
@@ -94,17 +94,17 @@ namespace Timestamp
         {
             Nanoseconds += nanoseconds;
 
-            if (Nanoseconds > 1e9)
+            if (Nanoseconds > NANOSECONDS_FOR_SECOND)
             {
                 TimeSpan = TimeSpan.Add(new TimeSpan(0, 0, 1));
-                Nanoseconds -= 1e9;
+                Nanoseconds -= NANOSECONDS_FOR_SECOND;
             }
             else if (Nanoseconds < 0)
             {
-                if (Nanoseconds <= -1e9)
+                if (Nanoseconds <= -NANOSECONDS_FOR_SECOND)
                 {
                     TimeSpan = TimeSpan.Add(new TimeSpan(0, 0, -1));
-                    Nanoseconds += 1e9;
+                    Nanoseconds += NANOSECONDS_FOR_SECOND;
                 }
             }
         }
@@ -152,10 +152,10 @@ namespace Timestamp
                         strPrint = string.Format(@"{0}.{1}s", TimeSpan.Seconds, Nanoseconds);
                     else
                     {
-                        if (Nanoseconds / 1e6 > 1)
-                            strPrint = (Nanoseconds / 1e6).ToString("N3") + "ms";
+                        if (Nanoseconds / NANOSECONDS_FOR_MILLISECOND > 1)
+                            strPrint = (Nanoseconds / NANOSECONDS_FOR_MILLISECOND).ToString("N3") + "ms";
                         else
-                            strPrint = (Nanoseconds / 1e3).ToString("N3") + "μs";
+                            strPrint = (Nanoseconds / NANOSECONDS_FOR_MICROSECOND).ToString("N3") + "μs";
                     }
                 }
             }
@@ -175,9 +175,9 @@ namespace Timestamp
             string resultString = TimeSpan.ToString(format);
 
             if (resultString.IndexOf("ms") > -1) 
-                resultString = resultString.Substring(0, resultString.IndexOf("ms")) + (int)(Nanoseconds / 1e6) + resultString.Substring(resultString.IndexOf("ms") + 2);
+                resultString = resultString.Substring(0, resultString.IndexOf("ms")) + (int)(Nanoseconds / NANOSECONDS_FOR_MILLISECOND) + resultString.Substring(resultString.IndexOf("ms") + 2);
             if (resultString.IndexOf("us") > -1) 
-                resultString = resultString.Substring(0, resultString.IndexOf("us")) + (int)(Nanoseconds / 1e3) + resultString.Substring(resultString.IndexOf("us") + 2);
+                resultString = resultString.Substring(0, resultString.IndexOf("us")) + (int)(Nanoseconds / NANOSECONDS_FOR_MICROSECOND) + resultString.Substring(resultString.IndexOf("us") + 2);
             if (resultString.IndexOf("ns") > -1) 
                 resultString = resultString.Substring(0, resultString.IndexOf("ns")) + (int) (Nanoseconds) + resultString.Substring(resultString.IndexOf("ns") + 2);
 
