@@ -189,7 +189,7 @@ namespace Timestamp
             if (obj is NanoTimeSpan)
             {
                 NanoTimeSpan val = (NanoTimeSpan)obj;
-                return ((this.TimeSpan.CompareTo((TimeSpan)val.TimeSpan) == 0) && (this.Nanoseconds == val.Nanoseconds));
+                return ((this.TimeSpan.CompareTo(val.TimeSpan) == 0) && (this.Nanoseconds == val.Nanoseconds));
             }
             return false;
         }
