@@ -300,12 +300,12 @@ namespace Timestamp
         /// </summary>
         public double TotalSecondsFromUnixTimestamp()
         {
-            var date1 = new DateTime(1970, 1, 1, 0, 0, 0, 0);
-            var diff = Datetime.ToUniversalTime() - date1;
+            var unixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, 0);
+            var diff = Datetime.ToUniversalTime() - unixEpoch;
 
-            double ts = Math.Floor(diff.TotalSeconds);
+            double wholeSeconds = Math.Floor(diff.TotalSeconds);
 
-            return (ts + Nanoseconds/NANOSECONDS_FOR_SECOND);
+            return (wholeSeconds + Nanoseconds/NANOSECONDS_FOR_SECOND);
         }    
 
 
