@@ -74,28 +74,28 @@ namespace LanreTor.ViewModel
             {
                 if (args.Error == null && args.Result != null)
                 {
-                    var loc = (List<List<Alarm>>)args.Result;
-                    var olalarms = loc[0];
-                    var rohistory = loc[1];
+                    var alarmLists = (List<List<Alarm>>)args.Result;
+                    var activeAlarms = alarmLists[0];
+                    var alarmHistory = alarmLists[1];
 
-                    if (olalarms != null)
+                    if (activeAlarms != null)
                     {
-                        var view = CollectionViewSource.GetDefaultView((from q in (((List<Alarm>)dataGridAlarms.ItemsSource) ?? new List<Alarm>()) select q).ToList());
-                        SortDescriptionCollection temp = null;
+                        var view = CollectionViewSource.GetDefaultView((from alarm in (((List<Alarm>)dataGridAlarms.ItemsSource) ?? new List<Alarm>()) select alarm).ToList());
+                        SortDescriptionCollection sortDescriptions = null;
                         if (view != null)
                         {
-                            temp = new SortDescriptionCollection();
+                            sortDescriptions = new SortDescriptionCollection();
                             foreach (SortDescription sortDescription in view.SortDescriptions)
                             {
-                                temp.Add(sortDescription);
+                                sortDescriptions.Add(sortDescription);
                             }
                         }
-                        dataGridAlarms.ItemsSource = olalarms;
-                        view = CollectionViewSource.GetDefaultView((from ab in (List<Alarm>)dataGridAlarms.ItemsSource select ab).ToList());
+                        dataGridAlarms.ItemsSource = activeAlarms;
+                        view = CollectionViewSource.GetDefaultView((from alarm in (List<Alarm>)dataGridAlarms.ItemsSource select alarm).ToList());
 
-                        if (temp != null)
+                        if (sortDescriptions != null)
                         {
-                            foreach (SortDescription sortDescription in temp)
+                            foreach (SortDescription sortDescription in sortDescriptions)
                             {
                                 view.SortDescriptions.Add(sortDescription);
                             }
@@ -105,29 +105,29 @@ namespace LanreTor.ViewModel
                     }
 
 
-                    if (rohistory != null)
+                    if (alarmHistory != null)
                     {
-                        var viewoh = CollectionViewSource.GetDefaultView((from q in (((List<Alarm>)dataGridHistory.ItemsSource) ?? new List<Alarm>()) select q).ToList());
-                        SortDescriptionCollection tempoh = null;
-                        if (viewoh != null)
+                        var historyView = CollectionViewSource.GetDefaultView((from alarm in (((List<Alarm>)dataGridHistory.ItemsSource) ?? new List<Alarm>()) select alarm).ToList());
+                        SortDescriptionCollection historySortDescriptions = null;
+                        if (historyView != null)
                         {
-                            tempoh = new SortDescriptionCollection();
-                            foreach (SortDescription sortDescription in viewoh.SortDescriptions)
+                            historySortDescriptions = new SortDescriptionCollection();
+                            foreach (SortDescription sortDescription in historyView.SortDescriptions)
                             {
-                                tempoh.Add(sortDescription);
+                                historySortDescriptions.Add(sortDescription);
                             }
                         }
-                        dataGridHistory.ItemsSource = rohistory;
-                        viewoh = CollectionViewSource.GetDefaultView((from ab in (List<Alarm>)dataGridHistory.ItemsSource select ab).ToList());
+                        dataGridHistory.ItemsSource = alarmHistory;
+                        historyView = CollectionViewSource.GetDefaultView((from alarm in (List<Alarm>)dataGridHistory.ItemsSource select alarm).ToList());
 
-                        if (tempoh != null)
+                        if (historySortDescriptions != null)
                         {
-                            foreach (SortDescription sortDescription in tempoh)
+                            foreach (SortDescription sortDescription in historySortDescriptions)
                             {
-                                viewoh.SortDescriptions.Add(sortDescription);
+                                historyView.SortDescriptions.Add(sortDescription);
                             }
 
-                            viewoh.Refresh();
+                            historyView.Refresh();
                         }
                     }
                     statusText.Text = Resources.Last_refresh + DateTime.Now.ToLongTimeString();
