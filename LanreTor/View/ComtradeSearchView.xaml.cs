@@ -78,8 +78,8 @@ namespace LanreTor.View
 		}
 
 		/// <summary>
-		/// Each filter appends a clause and sets flag, and later clauses put AND in front only when
-		/// flag is already set, so the clause never starts with AND.
+		/// Each filter appends a clause and sets hasCondition, and later clauses put AND in front only
+		/// when hasCondition is already set, so the clause never starts with AND.
 		/// </summary>
 		private void buttonSearchClick(object sender, RoutedEventArgs e)
 		{
@@ -87,57 +87,57 @@ namespace LanreTor.View
 			buttonSearch.IsEnabled = false;
 			comtradeSearchDataGrid.IsEnabled = false;
 			string queryWhere = string.Empty;
-			bool flag = false;
-			List<Domain.Model.Equipment.Equipment> list = new List<Domain.Model.Equipment.Equipment>(listBoxEquipmentList.SelectedItems.Cast<Domain.Model.Equipment.Equipment>());
+			bool hasCondition = false;
+			List<Domain.Model.Equipment.Equipment> selectedEquipment = new List<Domain.Model.Equipment.Equipment>(listBoxEquipmentList.SelectedItems.Cast<Domain.Model.Equipment.Equipment>());
 			if (textBox_Cause.Text != string.Empty)
 			{
 				// The column and the typed text are both lowered for a case-insensitive match, and
 				// single quotes are doubled so a quote in the cause stays inside the LIKE literal.
 				queryWhere = queryWhere + " LOWER(reason) LIKE '%" + textBox_Cause.Text.ToLower().Replace("'", "''") + "%' ";
-				flag = true;
+				hasCondition = true;
 			}
 			if (comboBox_Type.SelectedItem != null && comboBox_Type.Text != WelreNix.Util.Properties.Resources.All)
 			{
-				if (flag)
+				if (hasCondition)
 				{
 					queryWhere += " AND ";
 				}
 				queryWhere = queryWhere + "(" + comtradeSearchViewModel.GetSQLQuery("type", comboBox_Type.SelectedIndex) + ")";
-				flag = true;
+				hasCondition = true;
 			}
 			if (datePicker1.SelectedDate.HasValue)
 			{
-				if (flag)
+				if (hasCondition)
 				{
 					queryWhere += " AND ";
 				}
 				// The start date counts from midnight and the end date runs to 23:59:59, so both
 				// chosen days are included in full.
 				queryWhere = queryWhere + " trigger >= '" + ((DateTime)datePicker1.SelectedDate).ToString("yyyy-MM-dd 00:00:00", CultureInfo.InvariantCulture) + "' ";
-				flag = true;
+				hasCondition = true;
 			}
 			if (datePicker2.SelectedDate.HasValue)
 			{
-				if (flag)
+				if (hasCondition)
 				{
 					queryWhere += " AND ";
 				}
 				queryWhere = queryWhere + " trigger <= '" + ((DateTime)datePicker2.SelectedDate).ToString("yyyy-MM-dd 23:59:59", CultureInfo.InvariantCulture) + "' ";
-				flag = true;
+				hasCondition = true;
 			}
-			int count = list.Count();
-			int num = 0;
+			int count = selectedEquipment.Count();
+			int listed = 0;
 			if (count > 0)
 			{
 				// Selected equipment ids are ORed inside one parenthesised group that joins the
 				// other filters by AND. Example: cause "Arc" with ids 3 and 7 gives LOWER(reason)
 				// LIKE '%arc%' AND ( "equipmentId" = 3 OR "equipmentId" = 7 ).
-				queryWhere = ((!flag) ? (queryWhere + " (") : (queryWhere + " AND ("));
-				foreach (Domain.Model.Equipment.Equipment item in list)
+				queryWhere = ((!hasCondition) ? (queryWhere + " (") : (queryWhere + " AND ("));
+				foreach (Domain.Model.Equipment.Equipment equipment in selectedEquipment)
 				{
-					num++;
-					queryWhere = queryWhere + " \"equipmentId\" = " + item.Id.ToString(CultureInfo.InvariantCulture);
-					if (num < count)
+					listed++;
+					queryWhere = queryWhere + " \"equipmentId\" = " + equipment.Id.ToString(CultureInfo.InvariantCulture);
+					if (listed < count)
 					{
 						queryWhere += " OR ";
 						continue;
@@ -165,10 +165,10 @@ namespace LanreTor.View
 				// loading window closes, and the grid and buttons keep the disabled state set above.
 				if (args.Error == null && args.Result != null)
 				{
-					List<Domain.Model.Comtrade.Comtrade> list2 = (List<Domain.Model.Comtrade.Comtrade>)args.Result;
-					comtradeSearchViewModel.LoadEquipmentNames(list2);
+					List<Domain.Model.Comtrade.Comtrade> records = (List<Domain.Model.Comtrade.Comtrade>)args.Result;
+					comtradeSearchViewModel.LoadEquipmentNames(records);
 					comtradeSearchDataGrid.IsEnabled = true;
-					comtradeSearchDataGrid.ItemsSource = list2.ToList();
+					comtradeSearchDataGrid.ItemsSource = records.ToList();
 					buttonSearch.IsEnabled = true;
 					labelTotal.Content = WelreNix.Util.Properties.Resources.Total + comtradeSearchDataGrid.Items.Count.ToString(CultureInfo.InvariantCulture);
 					buttonSelectAll.IsEnabled = true;
