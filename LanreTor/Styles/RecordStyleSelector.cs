@@ -15,7 +15,7 @@ namespace LanreTor.Styles
         public override Style SelectStyle(object item, DependencyObject container)
         {
 
-            if (item is Comtrade comtradeDi && !comtradeDi.LocalData)
+            if (item is Comtrade comtrade && !comtrade.LocalData)
             {
                 return NotLocalStyle;
             }

@@ -89,7 +89,7 @@ namespace LanreTor.ViewModel
 
             if (result == MessageBoxResult.Yes)
             {
-                Boolean flagError = false;
+                Boolean deleteFailed = false;
                 Boolean wasRunning = false;
 
                 //  First delete the device and related elements
@@ -115,7 +115,7 @@ namespace LanreTor.ViewModel
                 }
                 catch
                 {
-                    flagError = true;
+                    deleteFailed = true;
                 }
 
                 if (wasRunning)
@@ -128,7 +128,7 @@ namespace LanreTor.ViewModel
 
                 //  Message result for the user
 
-                if (flagError)
+                if (deleteFailed)
                 {
                     GetService<IMessageBoxService>().ShowInfoMessage(Resources.Unable_to_delete_the_device_Please_check_the_log_messages_file);
                 }

@@ -453,7 +453,7 @@ namespace LanreTor.ViewModel
         /// </summary>
         internal void GetInformation(string equipmentType)
         {
-            ModalLoading _modalLoading;
+            ModalLoading modalLoading;
 
             try
             {
@@ -469,20 +469,20 @@ namespace LanreTor.ViewModel
                     // DoWork runs on a thread-pool thread, and RunWorkerCompleted is raised back
                     // on the thread that started the worker, so the property updates in the
                     // handlers happen on the UI thread.
-                    var bw = new BackgroundWorker();
+                    var backgroundWorker = new BackgroundWorker();
                     //Se for RT
                     if (equipmentType.ToUpper() == "RT")
                     {
                         // The comparison upper-cases the model text, so "rt" also takes this
                         // branch.
-                        _modalLoading = new ModalLoading("Get RT information");
+                        modalLoading = new ModalLoading("Get RT information");
 
                         var snmp = new Snmp { Host = HostOrIp, ObjectID = "1.3.6.1.2.1.1" };
 
                         // The SNMP call's boolean result is passed to the completion handler as
                         // args.Result.
-                        bw.DoWork += (s, args) => { args.Result = snmp.GetSnmp(); };
-                        bw.RunWorkerCompleted += (s, args) =>
+                        backgroundWorker.DoWork += (s, args) => { args.Result = snmp.GetSnmp(); };
+                        backgroundWorker.RunWorkerCompleted += (s, args) =>
                         {
 
                             if ((bool)args.Result)
@@ -503,10 +503,10 @@ namespace LanreTor.ViewModel
                                     Name = string.Empty;
                                 }
 
-                                var scanGear = new NetworkScan();
+                                var networkScan = new NetworkScan();
                                 // Location is filled with the MAC address found for the host in
                                 // the ARP table, not a place description.
-                                Location = scanGear.GetMACAddressFromARP(HostOrIp);
+                                Location = networkScan.GetMACAddressFromARP(HostOrIp);
                             }
                             else
                             {
@@ -516,14 +516,14 @@ namespace LanreTor.ViewModel
                             }
                             // Closing the dialog ends the ShowDialog call below, which lets
                             // GetInformation return.
-                            _modalLoading.Close();
+                            modalLoading.Close();
                         };
-                        bw.RunWorkerAsync();
-                        _modalLoading.ShowDialog();
+                        backgroundWorker.RunWorkerAsync();
+                        modalLoading.ShowDialog();
                     }
                     else
                     {
-                        _modalLoading = new ModalLoading(WelreNix.Util.Properties.Resources.Get_Device_information);
+                        modalLoading = new ModalLoading(WelreNix.Util.Properties.Resources.Get_Device_information);
 
                         // A temporary entity carries the form's host and credentials, so the
                         // edited Equipment stays unchanged until Add copies the form into it.
@@ -539,17 +539,17 @@ namespace LanreTor.ViewModel
 
                         // The service's reply is treated as a string; null or empty means the
                         // query failed.
-                        bw.DoWork += (s, args) => { args.Result = equipmentService.GetEquipmentInfo(equipment); };
-                        bw.RunWorkerCompleted += (s, args) =>
+                        backgroundWorker.DoWork += (s, args) => { args.Result = equipmentService.GetEquipmentInfo(equipment); };
+                        backgroundWorker.RunWorkerCompleted += (s, args) =>
                            {
-                               var str = (string)args.Result;
+                               var equipmentInfo = (string)args.Result;
 
-                               if (!string.IsNullOrEmpty(str))
+                               if (!string.IsNullOrEmpty(equipmentInfo))
                                {
                                    // Location and Owner are copied only when the reply parses into
                                    // the temporary entity; a failed parse leaves them as they
                                    // were.
-                                   if (equipmentService.UpdateEquipmentInfo(equipment, str))
+                                   if (equipmentService.UpdateEquipmentInfo(equipment, equipmentInfo))
                                    {
                                        Location = equipment.Location;
                                        Owner = equipment.Owner;
@@ -564,10 +564,10 @@ namespace LanreTor.ViewModel
                                // Name is always taken from the temporary entity, whether the query
                                // succeeded or not.
                                Name = equipment.Name;
-                               _modalLoading.Close();
+                               modalLoading.Close();
                            };
-                        bw.RunWorkerAsync();
-                        _modalLoading.ShowDialog();
+                        backgroundWorker.RunWorkerAsync();
+                        modalLoading.ShowDialog();
                     }
                 }
             }

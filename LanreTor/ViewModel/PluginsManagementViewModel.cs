@@ -116,8 +116,8 @@ namespace LanreTor.ViewModel
 			{
 				// Takes the text after the last backslash, e.g. C:\dl\Foo.exe gives Foo.exe; with
 				// no backslash, LastIndexOf returns -1 and the whole string is kept.
-				int length = filename.LastIndexOf(char.Parse(@"\"));
-				string pluginName = filename.Substring(length + 1);
+				int lastBackslash = filename.LastIndexOf(char.Parse(@"\"));
+				string pluginName = filename.Substring(lastBackslash + 1);
 
 				if (filename != string.Empty)
 				{
@@ -185,10 +185,9 @@ namespace LanreTor.ViewModel
 
 		public void StartUpdating()
 		{
-			TimeSpan dueTime = TimeSpan.FromSeconds(5);
-			// The first scan runs after 10 ms, then every five seconds; the value named dueTime is
-			// the period.
-			this.updatePluginsTimer = new Timer(this.callbackUpdating, null, new TimeSpan(0, 0, 0, 0, 10), dueTime);
+			TimeSpan period = TimeSpan.FromSeconds(5);
+			// The first scan runs after 10 ms, then every five seconds.
+			this.updatePluginsTimer = new Timer(this.callbackUpdating, null, new TimeSpan(0, 0, 0, 0, 10), period);
 		}
 
 		public void StopUpdating()
@@ -225,10 +224,10 @@ namespace LanreTor.ViewModel
 					// Only looking for installed plugins.
 					if (File.Exists(Path.Combine(pluginDirPath, "main.html")))
 					{
-						int length = pluginDirPath.LastIndexOf(char.Parse(@"\"));
+						int lastBackslash = pluginDirPath.LastIndexOf(char.Parse(@"\"));
 
 						var plugin = new Plugin();
-						plugin.PluginName = pluginDirPath.Substring(length + 1);
+						plugin.PluginName = pluginDirPath.Substring(lastBackslash + 1);
 						plugin.UninstallFilePath = Path.Combine(pluginDirPath, "Uninstall.exe");
 						installedPlugins.Add(plugin);
 					}
