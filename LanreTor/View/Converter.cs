@@ -37,10 +37,10 @@ namespace LanreTor.View
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             var visibility = Visibility.Collapsed;
-            bool? visibil = (bool?)value;
-            if (visibil.HasValue)
+            bool? visible = (bool?)value;
+            if (visible.HasValue)
             {
-                if (visibil.Value)
+                if (visible.Value)
                 {
                     visibility = Visibility.Visible;
                 }
@@ -59,23 +59,23 @@ namespace LanreTor.View
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            bool? returnVisibil = false;
+            bool? visible = false;
             switch ((Visibility)value)
             {
                 case Visibility.Collapsed:
-                    returnVisibil = false;
+                    visible = false;
                     break;
 
                 case Visibility.Hidden:
-                    returnVisibil = null;
+                    visible = null;
                     break;
 
                 case Visibility.Visible:
-                    returnVisibil = true;
+                    visible = true;
                     break;
             }
 
-            return returnVisibil;
+            return visible;
         }
     }
 }

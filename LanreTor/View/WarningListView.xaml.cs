@@ -31,12 +31,12 @@ namespace LanreTor.View
         {
             var newInstallation = new Installation();
             var newContact = new Contact(this.contactInstallationRepository);
-            var newFrom = new WarningView(this.installationRepository, this.contactRepository,
+            var warningView = new WarningView(this.installationRepository, this.contactRepository,
                                     this.contactInstallationRepository, newInstallation, newContact, true)
             {
                 Owner = this
             };
-            newFrom.ShowDialog();
+            warningView.ShowDialog();
             this.warningListViewModel = new WarningListViewModel(this.contactInstallationRepository);
             DataContext = this.warningListViewModel;
         }
@@ -71,15 +71,15 @@ namespace LanreTor.View
                 var contactId = row.Row["contactId"].ToString();
                 var installationId = row.Row["installationId"].ToString();
 
-                var c = this.contactRepository.Get(Convert.ToInt32(contactId));
-                var i = this.installationRepository.Get(Convert.ToInt32(installationId));
+                var contact = this.contactRepository.Get(Convert.ToInt32(contactId));
+                var installation = this.installationRepository.Get(Convert.ToInt32(installationId));
                 this.contactInstallationRepository.GetList();
-                var newFrom = new WarningView(this.installationRepository, this.contactRepository,
-                                                this.contactInstallationRepository, i, c, false)
+                var warningView = new WarningView(this.installationRepository, this.contactRepository,
+                                                this.contactInstallationRepository, installation, contact, false)
                 {
                     Owner = this
                 };
-                newFrom.ShowDialog();
+                warningView.ShowDialog();
                 this.warningListViewModel = new WarningListViewModel(this.contactInstallationRepository);
                 DataContext = this.warningListViewModel;
             }

@@ -167,9 +167,9 @@ namespace LanreTor.View
                 ShowWarningMessageForComponent(textBox_LineName, title, message);
                 return isValid;
             }
-            var list = powerlineRepository.VerifyIfPowerlineExists(deviceA.Id, terminalA, circuitNameA, deviceB.Id, terminalB, circuitNameB);
+            var matchingPowerlines = powerlineRepository.VerifyIfPowerlineExists(deviceA.Id, terminalA, circuitNameA, deviceB.Id, terminalB, circuitNameB);
 
-            var existPowerline = list.Count > 0;
+            var existPowerline = matchingPowerlines.Count > 0;
 
             var existPowerlineDic = new Dictionary<string, Powerline>();
             existPowerlineDic.Add(sideA, null);
@@ -180,14 +180,14 @@ namespace LanreTor.View
             string existSide = string.Empty;
             if (existPowerline)
             {
-                var exists = list.Find(p => (p.TerminalA == terminalA && p.CurrentCircuitNameA == circuitNameA && p.TerminalB == terminalB && p.CurrentCircuitNameB == circuitNameB) || (p.TerminalB == terminalA && p.CurrentCircuitNameB == circuitNameA && p.TerminalA == terminalB && p.CurrentCircuitNameA == circuitNameB));
+                var exists = matchingPowerlines.Find(p => (p.TerminalA == terminalA && p.CurrentCircuitNameA == circuitNameA && p.TerminalB == terminalB && p.CurrentCircuitNameB == circuitNameB) || (p.TerminalB == terminalA && p.CurrentCircuitNameB == circuitNameA && p.TerminalA == terminalB && p.CurrentCircuitNameA == circuitNameB));
 
                 if (exists == null)
                 {
-                    exists = list.Find(p => (p.TerminalA == terminalA && p.CurrentCircuitNameA == circuitNameA) || (p.TerminalB == terminalA && p.CurrentCircuitNameB == circuitNameA));
+                    exists = matchingPowerlines.Find(p => (p.TerminalA == terminalA && p.CurrentCircuitNameA == circuitNameA) || (p.TerminalB == terminalA && p.CurrentCircuitNameB == circuitNameA));
                     existPowerlineDic[sideA] = exists;
 
-                    exists = list.Find(p => (p.TerminalB == terminalB && p.CurrentCircuitNameB == circuitNameB) || (p.TerminalA == terminalB && p.CurrentCircuitNameA == circuitNameB));
+                    exists = matchingPowerlines.Find(p => (p.TerminalB == terminalB && p.CurrentCircuitNameB == circuitNameB) || (p.TerminalA == terminalB && p.CurrentCircuitNameA == circuitNameB));
                     existPowerlineDic[sideB] = exists;
 
                     bool sideAIsOtherRegister = existPowerlineDic[sideA] != null && powerTransmissionLine.Id != existPowerlineDic[sideA].Id;

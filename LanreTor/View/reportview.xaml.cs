@@ -25,9 +25,9 @@ namespace LanreTor.View
         {
             if (e != null && e.PropertyName == "RecordsReport")
             {
-                Binding myBind = new Binding();
-                myBind.Source = reportViewModel.RecordsReport;
-                pieChartRecords.SetBinding(AmCharts.Windows.PieChart.SlicesSourceProperty, myBind);
+                Binding binding = new Binding();
+                binding.Source = reportViewModel.RecordsReport;
+                pieChartRecords.SetBinding(AmCharts.Windows.PieChart.SlicesSourceProperty, binding);
             }
         }
     }
