@@ -40,10 +40,10 @@ namespace LanreTor.View
 
 		private void NewClick(object sender, RoutedEventArgs e)
 		{
-			// A new Contact gets the installation repository, and editionMode true makes
+			// A new Contact gets the installation repository, and insertMode true makes
 			// ContactView create it rather than update it.
 			Contact contact = new Contact(contactInstallationRepository);
-			new ContactView(contactRepository, editionMode: true, contact)
+			new ContactView(contactRepository, insertMode: true, contact)
 			{
 				Owner = this
 			}.ShowDialog();
@@ -89,9 +89,9 @@ namespace LanreTor.View
 			if (dataGridContact.SelectedIndex > -1)
 			{
 				Contact contact = (Contact)dataGridContact.SelectedItem;
-				// editionMode false fills the dialog with the existing values and makes OK update
+				// insertMode false fills the dialog with the existing values and makes OK update
 				// this contact.
-				new ContactView(contactRepository, editionMode: false, contact)
+				new ContactView(contactRepository, insertMode: false, contact)
 				{
 					Owner = this
 				}.ShowDialog();

@@ -1,5 +1,5 @@
 /*
- * Edits one contact in a modal dialog. With editionMode true the contact is new: the fields start
+ * Edits one contact in a modal dialog. With insertMode true the contact is new: the fields start
  * empty and OK creates it. With false the fields are filled in and OK updates it. OK checks the
  * name, the e-mail and uniqueness in that order and stops at the first failure with a message;
  * only after all checks pass does it copy the fields into the contact and save it.
@@ -31,7 +31,7 @@ namespace LanreTor.View
 		/// <summary>
 		/// Defaults to true, but the constructor always overwrites it.
 		/// </summary>
-		private readonly bool editionMode = true;
+		private readonly bool insertMode = true;
 
 		public bool HasChanged;
 
@@ -39,17 +39,17 @@ namespace LanreTor.View
 
 		private readonly ContactViewModel contactViewModel;
 
-		public ContactView(IContactRepository contactRepository, bool editionMode, Contact contact)
+		public ContactView(IContactRepository contactRepository, bool insertMode, Contact contact)
 		{
 			InitializeComponent();
 			contactViewModel = new ContactViewModel();
 			base.DataContext = contactViewModel;
 			this.contactRepository = contactRepository;
-			this.editionMode = editionMode;
+			this.insertMode = insertMode;
 			this.contact = contact;
 			InitializeComponent();
 			textBoxName.Focus();
-			if (!editionMode)
+			if (!insertMode)
 			{
 				textBoxName.Text = contact.Name;
 				textBoxTelephoneNumber.Text = contact.Telephone;
@@ -89,7 +89,7 @@ namespace LanreTor.View
 				contact.Name = textBoxName.Text;
 				contact.Telephone = textBoxTelephoneNumber.Text;
 				contact.Email = textBoxEmail.Text.Trim();
-				if (editionMode)
+				if (insertMode)
 				{
 					contactRepository.Create(contact);
 				}
@@ -121,7 +121,7 @@ namespace LanreTor.View
 			Contact contactForUniquenessCheck = contactRepository.GetList().Find((Contact o) => o.Name.ToUpper() == name.ToUpper() && o.Email.ToUpper() == email.ToUpper());
 			// A new contact is rejected on any match. When editing, a match with the contact's own
 			// Id is ignored, so saving it with unchanged or only re-cased details is accepted.
-			if (editionMode)
+			if (insertMode)
 			{
 				return contactForUniquenessCheck != null;
 			}

@@ -15,21 +15,21 @@ namespace LanreTor.View
         private readonly LanreTor.Domain.Repository.IInstallationRepository installationRepository;
         private readonly Installation installation;
         public bool HasChanged = false;
-        private readonly bool editionMode;
+        private readonly bool insertMode;
         private readonly InstallationViewModel installationViewModel;
 
-        public InstallationView(LanreTor.Domain.Repository.IInstallationRepository installationRepository, Installation installation, bool editionMode)
+        public InstallationView(LanreTor.Domain.Repository.IInstallationRepository installationRepository, Installation installation, bool insertMode)
         {
             InitializeComponent();
 
             installationViewModel = new InstallationViewModel();
             this.DataContext = installationViewModel;
             this.installationRepository = installationRepository;
-            this.editionMode = editionMode;
+            this.insertMode = insertMode;
             this.installation = installation;
             this.textBoxInstallationName.Focus();
 
-            if (!editionMode)
+            if (!insertMode)
             {
                 this.textBoxInstallationName.Text = installation.Name;
             }
@@ -48,14 +48,14 @@ namespace LanreTor.View
                 }
                 var exists = installationRepository.InstallationExists(installationName);
 
-                if (editionMode & exists || (!editionMode && installationName != installation.Name & exists))
+                if (insertMode & exists || (!insertMode && installationName != installation.Name & exists))
                 {
                     installationViewModel.GetService<IMessageBoxService>().ShowInfoMessage(string.Format(WelreNix.Util.Properties.Resources.Installation_already_exists, installationName));
                     Logger.Debug("Installation already exists - " + installationName + "!");
                     return;
                 }
                 installation.Name = installationName;
-                if (editionMode)
+                if (insertMode)
                 {
                     installationRepository.Create(installation);
                 }
