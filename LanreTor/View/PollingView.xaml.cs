@@ -60,8 +60,7 @@ namespace LanreTor.View
 
             if (dlg.ShowDialog() == true)
             {
-                var path = System.IO.Path.GetDirectoryName(dlg.FileName);
-                textBoxComtradePath.Text = path;
+                textBoxComtradePath.Text = System.IO.Path.GetDirectoryName(dlg.FileName);
             }
         }
 

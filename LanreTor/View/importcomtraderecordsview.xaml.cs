@@ -82,8 +82,7 @@ namespace LanreTor.View
             // before.
             if (comboBox_Devices.SelectedIndex > -1)
             {
-                var equipment = (Equipment)comboBox_Devices.SelectedValue;
-                importComtradeRecordsViewModel.SelectedDevice = equipment;
+                importComtradeRecordsViewModel.SelectedDevice = (Equipment)comboBox_Devices.SelectedValue;
             }
         }
     }

@@ -73,7 +73,7 @@ namespace LanreTor.ViewModel
             {
                 return command ?? (command = new RelayCommand(param =>
                 {
-                    List<Contact> contacts = contactRepository.GetList();
+                    contactRepository.GetList();
                 }));
             }
         }

@@ -33,9 +33,7 @@ namespace LanreTor.ViewModel
                 FileName = Resources.Select_Folder,
                 InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Desktop)
             };
-            bool? result = openFile.ShowDialog();
-
-            if (result.Value)
+            if (openFile.ShowDialog().Value)
             {
                 textBoxDirectory.Text = System.IO.Path.GetDirectoryName(openFile.FileName);
             }

@@ -295,12 +295,11 @@ namespace LanreTor.ViewModel
         {
             get
             {
-                var source = new Dictionary<string, string>
+                return new Dictionary<string, string>
                     {
                         {"RPV", "RPV"},
                         {"DR60", "DR60"}
                     };
-                return source;
             }
         }
         /// <summary>
@@ -310,13 +309,11 @@ namespace LanreTor.ViewModel
         {
             get
             {
-                var source = new Dictionary<string, string>
+                return new Dictionary<string, string>
                     {
                         {"cfg", "cfg"},
                         {"adm", "adm"}
                     };
-
-                return source;
             }
         }
         /// <summary>
