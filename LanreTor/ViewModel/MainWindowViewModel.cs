@@ -598,9 +598,9 @@ namespace LanreTor.ViewModel
                 {
                     download.FileName = record.Name;
                     bool? result = device.DeviceModel == "DR60"
-                        ? equipmentService.DownloadAndEvaluateComtradeRecord(record, device, config.ComtradeDirectory, config.BinaryOrAscii == 1)
+                        ? equipmentService.DownloadAndEvaluateComtradeRecord(record, device, config.ComtradeDirectory, config.BinaryOrAscii == Constants.DAT_FILE_ASCII)
                         : equipmentService.DownloadAndEvaluateComtradeRecord(record, device, poolManager.ContactList, poolManager.ContactInstallationList,
-                            config.ComtradeDirectory, config.AutomaticallyCalculateDistanceComtrade, config.BinaryOrAscii == 1, serverModbusService);
+                            config.ComtradeDirectory, config.AutomaticallyCalculateDistanceComtrade, config.BinaryOrAscii == Constants.DAT_FILE_ASCII, serverModbusService);
                     download.FileName = string.Empty;
                     if (result == null)
                     {
