@@ -4,16 +4,14 @@
  */
 using LanreTor.ViewModel;
 using WelreNix.Util;
-using System.CodeDom.Compiler;
 using System.Windows;
-using System.Windows.Markup;
 
 namespace LanreTor.View
 {
 	/// <summary>
 	/// Interaction logic for BrowserView.xaml
 	/// </summary>
-	public partial class BrowserView : Window, IComponentConnector
+	public partial class BrowserView : Window
 	{
 		public BrowserView()
 		{
@@ -23,7 +21,7 @@ namespace LanreTor.View
 			{
 				Close();
 			};
-			base.DataContext = browserViewModel;
+			DataContext = browserViewModel;
 		}
 	}
 }

@@ -23,7 +23,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using System.Windows.Markup;
 using Services;
 
 namespace LanreTor.View
@@ -31,7 +30,7 @@ namespace LanreTor.View
 	/// <summary>
 	/// Interaction logic for ComtradeSearchView.xaml
 	/// </summary>
-	public partial class ComtradeSearchView : Window, INotifyPropertyChanged, IComponentConnector
+	public partial class ComtradeSearchView : Window, INotifyPropertyChanged
 	{
 		private static readonly Logger logger = LogManager.GetCurrentClassLogger();
 
@@ -71,7 +70,7 @@ namespace LanreTor.View
 		{
 			InitializeComponent();
 			comtradeSearchViewModel = new ComtradeSearchViewModel(poolManager);
-			base.DataContext = comtradeSearchViewModel;
+			DataContext = comtradeSearchViewModel;
 			this.poolManager = poolManager;
 			this.comtradeRepository = comtradeRepository;
 			this.equipmentPoolManagerConfigRepository = equipmentPoolManagerConfigRepository;
@@ -201,7 +200,7 @@ namespace LanreTor.View
 					Domain.Model.Comtrade.Comtrade comtradeRecord = dataGrid.SelectedItem as Domain.Model.Comtrade.Comtrade;
 					if (comtradeRecord != null)
 					{
-						Domain.Model.Equipment.Equipment equipment = this.poolManager.EquipmentList.FirstOrDefault((Domain.Model.Equipment.Equipment o) => o.Id == comtradeRecord.EquipmentId);
+						Domain.Model.Equipment.Equipment equipment = this.poolManager.EquipmentList.FirstOrDefault(o => o.Id == comtradeRecord.EquipmentId);
 						if (equipment != null)
 						{
 							string localComtradeRecordPath = Domain.Service.Comtrade.GetLocalComtradeRecordPath(equipment, comtradeRecord, poolManager.EquipmentPoolManagerConfig.ComtradeDirectory);

@@ -9,11 +9,9 @@ using LanreTor.Domain.Repository;
 using LanreTor.ViewModel;
 using WelreNix.Util;
 using System;
-using System.CodeDom.Compiler;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using System.Windows.Markup;
 using Services;
 
 namespace LanreTor.View
@@ -21,7 +19,7 @@ namespace LanreTor.View
 	/// <summary>
 	/// Interaction logic for ContactListView.xaml
 	/// </summary>
-	public partial class ContactListView : Window, IComponentConnector, IStyleConnector
+	public partial class ContactListView : Window
 	{
 		private readonly IContactInstallationRepository contactInstallationRepository;
 
@@ -33,7 +31,7 @@ namespace LanreTor.View
 		{
 			InitializeComponent();
 			contactListViewModel = new ContactListViewModel(contactInstallationRepository, contactRepository);
-			base.DataContext = contactListViewModel;
+			DataContext = contactListViewModel;
 			this.contactInstallationRepository = contactInstallationRepository;
 			this.contactRepository = contactRepository;
 		}
@@ -49,7 +47,7 @@ namespace LanreTor.View
 			}.ShowDialog();
 			// Rebuilding here reloads the list whether the dialog saved or was cancelled.
 			contactListViewModel = new ContactListViewModel(contactInstallationRepository, contactRepository);
-			base.DataContext = contactListViewModel;
+			DataContext = contactListViewModel;
 		}
 
 		private void RemoveClick(object sender, RoutedEventArgs e)
@@ -80,7 +78,7 @@ namespace LanreTor.View
 					contactListViewModel.GetService<IMessageBoxService>().ShowErrorMessage(ex.Message);
 				}
 				contactListViewModel = new ContactListViewModel(contactInstallationRepository, contactRepository);
-				base.DataContext = contactListViewModel;
+				DataContext = contactListViewModel;
 			}
 		}
 
@@ -96,7 +94,7 @@ namespace LanreTor.View
 					Owner = this
 				}.ShowDialog();
 				contactListViewModel = new ContactListViewModel(contactInstallationRepository, contactRepository);
-				base.DataContext = contactListViewModel;
+				DataContext = contactListViewModel;
 			}
 		}
 

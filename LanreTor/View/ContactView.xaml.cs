@@ -10,10 +10,8 @@ using LanreTor.Domain.Repository;
 using LanreTor.ViewModel;
 using WelreNix.Util;
 using System;
-using System.CodeDom.Compiler;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Markup;
 using LanreTor.Useful.Helpers;
 using Services;
 
@@ -22,7 +20,7 @@ namespace LanreTor.View
 	/// <summary>
 	/// Interaction logic for ContactView.xaml
 	/// </summary>
-	public partial class ContactView : Window, IComponentConnector
+	public partial class ContactView : Window
 	{
 		private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
 
@@ -43,7 +41,7 @@ namespace LanreTor.View
 		{
 			InitializeComponent();
 			contactViewModel = new ContactViewModel();
-			base.DataContext = contactViewModel;
+			DataContext = contactViewModel;
 			this.contactRepository = contactRepository;
 			this.insertMode = insertMode;
 			this.contact = contact;
@@ -118,7 +116,7 @@ namespace LanreTor.View
 		{
 			// Name and e-mail are compared case-insensitively through ToUpper, and a stored
 			// contact matches only when both agree; the same name with another e-mail is allowed.
-			Contact contactForUniquenessCheck = contactRepository.GetList().Find((Contact o) => o.Name.ToUpper() == name.ToUpper() && o.Email.ToUpper() == email.ToUpper());
+			Contact contactForUniquenessCheck = contactRepository.GetList().Find(o => o.Name.ToUpper() == name.ToUpper() && o.Email.ToUpper() == email.ToUpper());
 			// A new contact is rejected on any match. When editing, a match with the contact's own
 			// Id is ignored, so saving it with unchanged or only re-cased details is accepted.
 			if (insertMode)

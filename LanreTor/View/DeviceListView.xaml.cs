@@ -34,7 +34,7 @@ namespace LanreTor.View
             this.InitializeComponent();
             this.deviceListViewModel = new DeviceListViewModel(equipmentRepository, autoPollingManager);
             this.deviceListViewModel.CloseRequested += (s, e) => this.Close();
-            base.DataContext = this.deviceListViewModel;
+            DataContext = this.deviceListViewModel;
 
             this.equipmentRepository = equipmentRepository;
             this.comtradeRepository = comtradeRepository;

@@ -30,7 +30,7 @@ namespace LanreTor.View
             this.InitializeComponent();
             this.deviceViewModel = new DeviceViewModel(equipmentRepository, installationRepository, comtradeRepository, powerlineRepository, equipment, equipmentService, poolManager);
             this.deviceViewModel.FocusRequested += OnFocusRequested;
-            base.DataContext = this.deviceViewModel;
+            DataContext = this.deviceViewModel;
 
             this.textBoxHost.Focus();
             this.insertNewDevice = insertNewDevice;

@@ -25,7 +25,7 @@ namespace LanreTor.View
         {
             this.InitializeComponent();
             this.emailViewModel = new EmailViewModel();
-            base.DataContext = this.emailViewModel;
+            DataContext = this.emailViewModel;
 
             this.mailConfigRepository = mailConfigRepository;
             this.mailConfig = mailConfigRepository.Get();

@@ -23,7 +23,7 @@ namespace LanreTor.View
         {
             this.InitializeComponent();
             this.installationListViewModel = new InstallationListViewModel(installationRepository);
-            base.DataContext = this.installationListViewModel;
+            DataContext = this.installationListViewModel;
 
             this.installationRepository = installationRepository;
             this.equipmentRepository = equipmentRepository;
@@ -36,7 +36,7 @@ namespace LanreTor.View
             InstallationView view = new InstallationView(this.installationRepository, installation, true) { Owner = this };
             view.ShowDialog();
             this.installationListViewModel = new InstallationListViewModel(this.installationRepository);
-            base.DataContext = this.installationListViewModel;
+            DataContext = this.installationListViewModel;
         }
         private void RemoveClick(object sender, RoutedEventArgs e)
         {
@@ -65,7 +65,7 @@ namespace LanreTor.View
                             this.installationListViewModel.GetService<Services.IMessageBoxService>().ShowErrorMessage(ex.Message);
                         }
                         this.installationListViewModel = new InstallationListViewModel(this.installationRepository);
-                        base.DataContext = this.installationListViewModel;
+                        DataContext = this.installationListViewModel;
                     }
                 }
             }
@@ -78,7 +78,7 @@ namespace LanreTor.View
                 InstallationView view = new InstallationView(this.installationRepository, installation, false) { Owner = this };
                 view.ShowDialog();
                 this.installationListViewModel = new InstallationListViewModel(this.installationRepository);
-                base.DataContext = this.installationListViewModel;
+                DataContext = this.installationListViewModel;
             }
         }
         private void Close(object sender, RoutedEventArgs e)
