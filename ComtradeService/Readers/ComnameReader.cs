@@ -39,24 +39,24 @@ namespace ComtradeService.Readers
             if (words.Length < _REQUIRED_FIELDS_LENGTH)
                 throw new Exceptions.MalformedComnameException(fileName);
 
-            if (words[0].Length < _REQUIRED_START_DATE_LENGTH)
+            if (words[_START_DATE_IDX].Length < _REQUIRED_START_DATE_LENGTH)
                 throw new Exceptions.MalformedComnameException(fileName);
-            Comname.StartDate = words[0];
+            Comname.StartDate = words[_START_DATE_IDX];
 
-            if (words[1].Length < _REQUIRED_START_TIME_LENGTH)
+            if (words[_START_TIME_IDX].Length < _REQUIRED_START_TIME_LENGTH)
                 throw new Exceptions.MalformedComnameException(fileName);
-            Comname.StartTime = words[1];
+            Comname.StartTime = words[_START_TIME_IDX];
 
-            Comname.TimeCode = words[2];
-            Comname.StationIdentifier = words[3];
-            Comname.DeviceIdentifier = words[4];
-            Comname.CompanyName = words[5];
-            if (words.Length > 6)
-                Comname.Duration = words[6];
-            if (words.Length > 7)
-                Comname.Type = words[7];
-            if (words.Length > 8)
-                Comname.GeographicPositionCoordinates = words[8];
+            Comname.TimeCode = words[_TIME_CODE_IDX];
+            Comname.StationIdentifier = words[_STATION_IDENTIFIER_IDX];
+            Comname.DeviceIdentifier = words[_DEVICE_IDENTIFIER_IDX];
+            Comname.CompanyName = words[_COMPANY_NAME_IDX];
+            if (words.Length > _DURATION_IDX)
+                Comname.Duration = words[_DURATION_IDX];
+            if (words.Length > _TYPE_IDX)
+                Comname.Type = words[_TYPE_IDX];
+            if (words.Length > _GEO_POS_IDX)
+                Comname.GeographicPositionCoordinates = words[_GEO_POS_IDX];
         }
 
     }
