@@ -16,7 +16,7 @@ namespace ComtradeService.Models
             };
         }
 
-        public void AddPoweTransmissionLineGroup(PowerTransmissionLineGroup powerTransmissionLineGroup)
+        public void AddPowerTransmissionLineGroup(PowerTransmissionLineGroup powerTransmissionLineGroup)
         {
             PowerTransmissionLineGroups.Add(powerTransmissionLineGroup);
         }

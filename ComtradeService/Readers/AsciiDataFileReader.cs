@@ -18,7 +18,7 @@ namespace ComtradeService.Readers
         /// <summary>
         /// Índice do CHANNEL que contém o timestamp da amostra.
         /// </summary>
-        private const int _SAMPLE_TIMESPAMP_FIELD = 1;
+        private const int _SAMPLE_TIMESTAMP_FIELD = 1;
 
         /// <summary>
         /// Primeiro índice dos CHANNELS contendo os valores dos canais analógicos.
@@ -79,7 +79,7 @@ namespace ComtradeService.Readers
                         LoadAnalogInputChannelsValues(dataSampleRecord, fields);
 
                         if (_digitalInputChannelsLength > 0)
-                            LaodDigitalInputChannelsValues(dataSampleRecord, fields);
+                            LoadDigitalInputChannelsValues(dataSampleRecord, fields);
 
                         Data.DataSampleRecords.Add(dataSampleRecord);
                     }
@@ -104,7 +104,7 @@ namespace ComtradeService.Readers
         /// <param name="fields">Dados em forma de vetor.</param>
         private void LoadTimestamp(DataSampleRecord dataSampleRecord, string[] fields)
         {
-            dataSampleRecord.Timestamp = Convert.ToUInt32(fields[_SAMPLE_TIMESPAMP_FIELD]);
+            dataSampleRecord.Timestamp = Convert.ToUInt32(fields[_SAMPLE_TIMESTAMP_FIELD]);
         }
 
         /// <summary>
@@ -132,7 +132,7 @@ namespace ComtradeService.Readers
         /// </summary>
         /// <param name="dataSampleRecord">Registro de dados da amostra.</param>
         /// <param name="fields">Dados em forma de vetor.</param>
-        private void LaodDigitalInputChannelsValues(DataSampleRecord dataSampleRecord, string[] fields)
+        private void LoadDigitalInputChannelsValues(DataSampleRecord dataSampleRecord, string[] fields)
         {
             dataSampleRecord.DigitalInputChannelsStatus = new bool[_digitalInputChannelsLength];
             for (int fieldIdx = _SAMPLE_START_CHANNELS_FIELD + _analogInputChannelsLength, digitalIdx = 0;

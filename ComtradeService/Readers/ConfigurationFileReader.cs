@@ -217,7 +217,7 @@ namespace ComtradeService.Readers
             }
         }
 
-        private NormalStateType ParseNormalState(int normalState, string channeLine)
+        private NormalStateType ParseNormalState(int normalState, string channelLine)
         {
             try
             {
@@ -225,7 +225,7 @@ namespace ComtradeService.Readers
             }
             catch
             {
-                throw new NormalStateNotSupportedException(normalState, channeLine);
+                throw new NormalStateNotSupportedException(normalState, channelLine);
             }
         }
 

@@ -132,7 +132,7 @@ namespace ComtradeService.Readers
                         row++;
                     }
 
-                    Inf.AddPoweTransmissionLineGroup(powerTransmissionLineGroup);
+                    Inf.AddPowerTransmissionLineGroup(powerTransmissionLineGroup);
                 }
             }
             catch (IndexOutOfRangeException)
