@@ -53,9 +53,9 @@ namespace ComtradeService.Models
         public double Frequency { get; set; }
 
         /// <summary>
-        /// Gets ou sets a quantidade de linhas no arquivo de dados.
+        /// Gets ou sets a quantidade de taxas de amostragem.
         /// </summary>
-        public int Samples { get; set; }
+        public int NumberOfSampleRates { get; set; }
 
         /// <summary>
         /// Gets ou sets a amostra final de cada taxa de amostragem.

@@ -280,7 +280,7 @@ namespace ComtradeService.Readers
             int lineNumber = _FIRST_CHANNEL_LINE + Cfg.TotalInputChannels + _ADD_RATES_LINE;
             if (lineNumber > Lines.Count) throw new MalformedComtradeConfigurationException(lineNumber);
 
-            Cfg.Samples = Convert.ToInt32(Lines[lineNumber].Trim());
+            Cfg.NumberOfSampleRates = Convert.ToInt32(Lines[lineNumber].Trim());
 
             string[] fields = Lines[lineNumber + 1].Trim().Split(_FIELD_SEPARATOR);
             if (fields.Length >= 2)
@@ -296,7 +296,7 @@ namespace ComtradeService.Readers
         /// </summary>
         private int ExtraRatesLines
         {
-            get { return Math.Max(Cfg.Samples, 1) - 1; }
+            get { return Math.Max(Cfg.NumberOfSampleRates, 1) - 1; }
         }
 
         private void LoadDates()
