@@ -58,12 +58,9 @@ namespace ComtradeService.Models
                 fractionalSeconds += "0";
             var fractionalSecondsAsDouble = Convert.ToDouble(fractionalSeconds);
 
-            var startNanoTime = new NanoTimeSpan(startTime.Days, startTime.Hours, startTime.Minutes, startTime.Seconds, fractionalSecondsAsDouble);
             // Year, month and day come from the parsed date; the clock fields and nanoseconds come
             // from the parsed time.
-            var startNanoDate = new NanoDateTime(startDate.Year, startDate.Month, startDate.Day, startTime.Hours, startTime.Minutes, startTime.Seconds, fractionalSecondsAsDouble);
-
-            return startNanoDate;
+            return new NanoDateTime(startDate.Year, startDate.Month, startDate.Day, startTime.Hours, startTime.Minutes, startTime.Seconds, fractionalSecondsAsDouble);
         }
         
     }

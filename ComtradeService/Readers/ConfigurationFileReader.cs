@@ -350,10 +350,7 @@ namespace ComtradeService.Readers
             {
                 string nanosecondsString = fields[_NANOSECONDS_IDX];
                 while (nanosecondsString.Length < 9) nanosecondsString += "0";
-                nanosecondsSpan = Convert.ToInt32(
-                                                    String.Format("{0:000000000}",
-                                                    Convert.ToInt32(nanosecondsString))
-                                                 );
+                nanosecondsSpan = Convert.ToInt32(nanosecondsString);
             }
 
             return new NanoDateTime(parsedDate.Add(timeSpan), nanosecondsSpan);

@@ -109,7 +109,7 @@ namespace ComtradeService.Readers
                     PowerTransmissionLineGroup powerTransmissionLineGroup = Inf.CreatePowerTransmissionLineGroup(ptlName, numberOfMeasureGroups);
                     row++; // next line
 
-                    fields = Lines[row].ToString(CultureInfo.InvariantCulture).Split(_FIELD_SEPARATOR);
+                    fields = Lines[row].Split(_FIELD_SEPARATOR);
                     powerTransmissionLineGroup.VoltageNominalValue = double.Parse(fields[_VOLTAGE_NOMINAL_VALUE_IDX], CultureInfo.InvariantCulture.NumberFormat);
                     powerTransmissionLineGroup.CurrentNominalValue = double.Parse(fields[_CURRENT_NOMINAL_VALUE_IDX], CultureInfo.InvariantCulture.NumberFormat);
                     powerTransmissionLineGroup.Length = double.Parse(fields[_POWER_TRANSMISSION_LINE_LENGTH_IDX], CultureInfo.InvariantCulture.NumberFormat);
