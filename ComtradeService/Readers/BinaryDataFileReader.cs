@@ -106,10 +106,10 @@ namespace ComtradeService.Readers
         private void LoadDigitalInputChannelsStatus(DataSampleRecord dataSampleRecord, BinaryReader reader)
         {
             dataSampleRecord.DigitalInputChannelsStatus = new bool[_digitalInputChannelsLength];
-            short[] arrayBlock = new short[GetDigitalInputChannelsDataBlockLength()];
+            short[] dataBlocks = new short[GetDigitalInputChannelsDataBlockLength()];
 
-            for (int i = 0; i < arrayBlock.Length; i++)
-                arrayBlock[i] = reader.ReadInt16();
+            for (int i = 0; i < dataBlocks.Length; i++)
+                dataBlocks[i] = reader.ReadInt16();
 
             for (int bitCounter = 0, shortSize = 16, comparedBit = 0, blockIndex = 0;
                 comparedBit < _digitalInputChannelsLength; comparedBit++)
@@ -117,7 +117,7 @@ namespace ComtradeService.Readers
                 blockIndex = comparedBit / shortSize;
                 bitCounter = comparedBit - blockIndex * shortSize;
                 dataSampleRecord.DigitalInputChannelsStatus[comparedBit] =
-                    ((arrayBlock[blockIndex] & (1 << bitCounter)) > 0) ? true : false;
+                    ((dataBlocks[blockIndex] & (1 << bitCounter)) > 0) ? true : false;
             }
         }
 
